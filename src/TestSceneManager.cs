@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TestSceneManager : MonoBehaviour 
+{
+	//---------------------------------------------------------------
+	public PlayHavenNotifierView mNotifierView;
+	//---------------------------------------------------------------
+}

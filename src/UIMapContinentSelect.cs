@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class UIMapContinentSelect : UIMapSelectBase
+{
+	public override void Start ()
+	{
+		renderer.enabled = false;
+		
+		base.Start();
+	}
+}
