@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Ray: an origin and a unit direction.
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Ray
+	{
+		Vector3 m_origin;
+		Vector3 m_direction;
+
+		public Ray(Vector3 origin, Vector3 direction)
+		{
+			m_origin = origin;
+			m_direction = direction.normalized;
+		}
+
+		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
+		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+
+		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_origin, m_direction);
+		}
+	}
+}
