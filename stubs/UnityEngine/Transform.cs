@@ -55,7 +55,7 @@ namespace UnityEngine
 			get
 			{
 				Vector3 s = m_localScale;
-				for (Transform p = m_parent; p != null; p = p.m_parent) s = Mul(s, p.m_localScale);
+				for (Transform p = m_parent; p != null; p = p.m_parent) s = Vector3.Scale(s, p.m_localScale);
 				return s;
 			}
 		}
@@ -82,7 +82,7 @@ namespace UnityEngine
 
 		public Vector3 TransformPoint(Vector3 point)
 		{
-			Vector3 p = m_localPosition + m_localRotation * Mul(point, m_localScale);
+			Vector3 p = m_localPosition + m_localRotation * Vector3.Scale(point, m_localScale);
 			return m_parent == null ? p : m_parent.TransformPoint(p);
 		}
 
@@ -136,7 +136,6 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
-		static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 		static Vector3 Div(Vector3 a, Vector3 b) { return new Vector3(Div(a.x, b.x), Div(a.y, b.y), Div(a.z, b.z)); }
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 	}
