@@ -111,7 +111,8 @@ namespace UnityEngine
 		{
 			angle %= 360f;
 			if (angle < 0f) angle += 360f;
-			return angle >= 360f ? 0f : angle;
+			// Adding zero turns -0 into 0.
+			return angle >= 360f ? 0f : angle + 0f;
 		}
 
 		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
