@@ -1,0 +1,4 @@
+// Stands in for the namespace of Unity's social platform API, which the game imports but does not use.
+namespace UnityEngine.SocialPlatforms
+{
+}
