@@ -80,11 +80,14 @@ namespace UnityEngine
 
 		// --- set by the host or a test, for the frames that follow ---
 
-		// the touches now on the screen; a touch that began or moved reads as stationary after the frame, one that ended is gone
+		// the touches now on the screen; a touch that began or moved reads as stationary after the frame, one that ended is gone.
+		// As on a device, the mouse position follows the first touch.
 		public static void SetTouches(params Touch[] touches)
 		{
 			ms_touches.Clear();
 			ms_touches.AddRange(touches);
+			if (touches.Length > 0)
+				ms_mousePosition = new Vector3(touches[0].position.x, touches[0].position.y, 0f);
 		}
 
 		public static void SetMouse(Vector3 position)
