@@ -19,6 +19,9 @@ namespace UnityEngine
 		// every layer but "Ignore Raycast" (2)
 		public const int DefaultRaycastLayers = ~(1 << 2);
 
+		// pairs of layers whose colliders never touch (the project's layer collision matrix; all touch by default)
+		static readonly HashSet<int> ms_ignoredLayers = new HashSet<int>();
+
 		// trigger pairs overlapping at the last step
 		static readonly HashSet<KeyValuePair<Collider, Collider>> ms_touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
@@ -33,6 +36,24 @@ namespace UnityEngine
 					live.Add(c);
 			}
 			return live;
+		}
+
+		static int LayerPair(int layer1, int layer2)
+		{
+			return Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
+		}
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore)
+				ms_ignoredLayers.Add(LayerPair(layer1, layer2));
+			else
+				ms_ignoredLayers.Remove(LayerPair(layer1, layer2));
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+		{
+			return ms_ignoredLayers.Contains(LayerPair(layer1, layer2));
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius)
@@ -84,7 +105,8 @@ namespace UnityEngine
 		}
 
 		// Once a frame (the loop calls it): pairs of colliders that start or stop overlapping, where at least one
-		// is a trigger and at least one has a rigid body, get OnTriggerEnter / OnTriggerExit on both sides.
+		// is a trigger, at least one has a rigid body and their layers are not ignored by each other, get
+		// OnTriggerEnter / OnTriggerExit on both sides.
 		// As in Unity, a pair whose collider is destroyed, disabled or deactivated is dropped without OnTriggerExit.
 		internal static void StepTriggers()
 		{
@@ -114,6 +136,8 @@ namespace UnityEngine
 					if (bodies[i] == null && bodies[j] == null)
 						continue;
 					if (bodies[i] == bodies[j] || live[i].gameObject == live[j].gameObject)
+						continue;
+					if (GetIgnoreLayerCollision(live[i].gameObject.layer, live[j].gameObject.layer))
 						continue;
 					if (!boxes[i].Intersects(boxes[j]) || !shapes[i].Overlaps(shapes[j]))
 						continue;
