@@ -351,6 +351,10 @@ public class UnitBase : MonoBehaviour
     {
         if (m_unitSpriteAnim != null)
         {
+            if (m_unitSpriteAnim.GetAnim(animName) == null)
+            {
+                return;
+            }
             m_queuedSpriteAnim = null;
             m_spriteAnimName = animName;
             m_unitSpriteAnim.PlayAnim(animName);
@@ -385,6 +389,10 @@ public class UnitBase : MonoBehaviour
         if (m_unitSpriteAnim != null)
         {
             // sprites can't blend: the queued one starts when the current one ends (see Update)
+            if (m_unitSpriteAnim.GetAnim(animName) == null)
+            {
+                return;
+            }
             if (m_unitSpriteAnim.IsAnimating())
             {
                 m_queuedSpriteAnim = animName;
