@@ -30,7 +30,7 @@ public class JALVANEXOpenFeint : AutoCreatedSingleton<JALVANEXOpenFeint>
       }
    }
 
-   public void StartUpOpenFeint( string name, string key, string secret, string id, int orientation )
+   public void StartUpOpenFeint( string name, string key, string secret, string id, int orientation = 0 )
    {
       Debug.Log("JALVANEXOpenFeint:StartUpOpenFeint");
       if (m_started == true)

@@ -1,0 +1,4 @@
+// The studio's JSON namespace, named by a using; nothing from it is used.
+namespace JALVANEXJson
+{
+}
