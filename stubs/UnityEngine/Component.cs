@@ -15,13 +15,9 @@ namespace UnityEngine
 		public Renderer renderer { get { return m_go.renderer; } }
 		public Collider collider { get { return m_go.collider; } }
 		public AudioSource audio { get { return m_go.audio; } }
-		public Animation animation { get { return m_go.animation; } }
 		public Rigidbody rigidbody { get { return m_go.rigidbody; } }
 		public Camera camera { get { return m_go.camera; } }
-		public Light light { get { return m_go.light; } }
 		public ParticleEmitter particleEmitter { get { return m_go.particleEmitter; } }
-
-		public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
 
 		public Component GetComponent(Type type) { return m_go.GetComponent(type); }
 		public T GetComponent<T>() { return m_go.GetComponent<T>(); }

@@ -28,6 +28,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_transform; } }
+		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
 

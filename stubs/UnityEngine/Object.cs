@@ -11,12 +11,10 @@ namespace UnityEngine
 
 	public class Object
 	{
-		static int s_nextId;
 		// Objects that live outside the scene hierarchy (materials, textures, clips...), weakly held for the searches.
 		static readonly List<WeakReference<Object>> s_assets = new List<WeakReference<Object>>();
 		static int s_assetsPruned;
 
-		int m_id = ++s_nextId;
 		internal string m_name = "";
 		internal bool m_destroyed, m_dying;
 
@@ -36,8 +34,6 @@ namespace UnityEngine
 		}
 
 		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_id; }
 
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
@@ -81,11 +77,11 @@ namespace UnityEngine
 		}
 
 		// The array is of the asked type, so callers may cast it to T[].
-		public static Object[] FindObjectsOfType(Type type) { return Find(type, false, true); }
-		public static Object[] FindSceneObjectsOfType(Type type) { return Find(type, false, false); }
-		public static Object[] FindObjectsOfTypeIncludingAssets(Type type) { return Find(type, true, true); }
+		public static Object[] FindObjectsOfType(Type type) { return Search(type, false, true); }
+		public static Object[] FindSceneObjectsOfType(Type type) { return Search(type, false, false); }
+		public static Object[] FindObjectsOfTypeIncludingAssets(Type type) { return Search(type, true, true); }
 
-		static Object[] Find(Type type, bool inactiveToo, bool assetsToo)
+		static Object[] Search(Type type, bool inactiveToo, bool assetsToo)
 		{
 			List<Object> found = new List<Object>();
 			foreach (GameObject go in EngineHost.s_gameObjects)
@@ -114,7 +110,6 @@ namespace UnityEngine
 			if (srcGo == null)
 			{
 				Object copy = (Object)original.MemberwiseClone();
-				copy.m_id = ++s_nextId;
 				copy.m_name = original.m_name + "(Clone)";
 				if (!(copy is GameObject) && !(copy is Component)) s_assets.Add(new WeakReference<Object>(copy));
 				return copy;
