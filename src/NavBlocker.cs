@@ -231,7 +231,7 @@ public partial class NavBlocker : MonoBehaviour
     }
 
     /// <summary>
-    /// Non-null once the shape has been added; GetPlanes returns nothing without it.
+    /// Non-null while the shape is in the database; GetPlanes returns nothing without it.
     /// </summary>
     OverlapDatabase<BlockerShape>.Token m_blockerToken;
 
@@ -416,7 +416,7 @@ public partial class NavBlocker : MonoBehaviour
 
     private void AddToOverlapDB()
     {
-        // Adds only once, because a token already held blocks re-adding.
+        // Adds only while no token is held, so the shape is in the database at most once.
         if ( m_blocker != null && m_blockerToken == null )
         {
             Vector3 posV3 = gameObject.transform.position;
@@ -534,6 +534,7 @@ public partial class NavBlocker : MonoBehaviour
         if ( m_blockerToken != null )
         {
             OverlapDB.Remove( m_blockerToken );
+            m_blockerToken = null;
         }
     }
 
@@ -553,6 +554,7 @@ public partial class NavBlocker : MonoBehaviour
         else if ( m_blockerToken != null )
         {
             OverlapDB.Remove( m_blockerToken );
+            m_blockerToken = null;
         }
     }
 }
