@@ -209,6 +209,7 @@ public class NavMesh : Singleton<NavMesh>
     public void EmergencyNeedPath(PathReqCallback pathReqCallback, PathCallback pathCallback)
     {
         Debug.Log("NavMesh: EmergencyNeedPath");
+        RunScheduledPath(new ScheduledPath(pathReqCallback, pathCallback));
     }
 
     public ScheduleToken Schedule (PathReqCallback pathReqCallback, PathCallback pathCallback)
@@ -242,6 +243,36 @@ public class NavMesh : Singleton<NavMesh>
 
     public void UpdateScheduler()
     {
+        Scheduler<ScheduledPath> scheduler = Scheduler;
+        for (int s = s_scheduleConsume; s > 0 && scheduler.Pending; --s)
+        {
+            RunScheduledPath(scheduler.CycleSchedule());
+        }
+    }
+
+    void RunScheduledPath(ScheduledPath scheduledPath)
+    {
+        if (scheduledPath.m_pathReqCallback == null || _m_polyTree == null)
+            return;
+
+        PathRequest request = scheduledPath.m_pathReqCallback();
+        PathReqResult result = PathReqResult.KEEP;
+        if (request.m_path != null && request.m_type != PathReqType.KEEP)
+        {
+            bool found = (request.m_type == PathReqType.WANDER)
+                ? Wander(request.m_path, request.m_start, (request.m_dest - request.m_start).normalized)
+                : SetPathDest(request.m_path, request.m_dest);
+            result = found ? PathReqResult.SUCCESS : PathReqResult.FAIL;
+        }
+
+        if (scheduledPath.m_pathCallback != null)
+            scheduledPath.m_pathCallback(new PathResult(request, result));
+    }
+
+    static bool SetPathDest(NavPath path, Vector3 dest)
+    {
+        path.SetDest(dest);
+        return path.m_destPolyIdx != (int)PolyIDs.NO_POLY;
     }	
     #endregion
 

@@ -234,7 +234,7 @@ public class NavPath
             m_cachedStepTarget = m_nm.ToWorld(scaledStepTarget);
         }
 
-        DebugLines.Line(pos, m_projDest, Color.green);
+        DebugLines.Line(pos, m_projDest, Color.green, true);
 
         Vector3 dir = m_cachedStepTarget - pos;
         dir.y = 0f;
