@@ -109,9 +109,10 @@ namespace UnityEngine
 			GameObject srcGo = original as GameObject ?? (original as Component)?.m_go;
 			if (srcGo == null)
 			{
+				// an asset (material, clip...): a shallow copy
 				Object copy = (Object)original.MemberwiseClone();
 				copy.m_name = original.m_name + "(Clone)";
-				if (!(copy is GameObject) && !(copy is Component)) s_assets.Add(new WeakReference<Object>(copy));
+				s_assets.Add(new WeakReference<Object>(copy));
 				return copy;
 			}
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
