@@ -187,7 +187,7 @@ public partial class InfectedObjectCatalogue
             return PlayerUser.Instance.PlayerData["extra"][bought_tag + GetObjectName()].AsBool();
         }
 
-        public bool IsAvailable(bool bIgnoreConsumable) 
+        public bool IsAvailable(bool bIgnoreConsumable = false) 
         {
             if (InfectedDebug.m_bAllUnitsAvailable)
             {

@@ -66,11 +66,11 @@ public class UpgradePanelManager : SingletonResource<UpgradePanelManager>, IUIBu
 			{
 				if(UIZollarManager.Instance != null)
 				{
-					UIZollarManager.Instance.BringInTargeted(UIZollarManager.eCurrencyMode.ZIOMONDS_ONLY, m_ziomonds, (string)str);
+					UIZollarManager.Instance.BringInTargeted(0, m_ziomonds, (string)str);
 				}
 				return false;
 			}
-			PlayerUser.Instance.AddCurrency(UIZollarManager.eCurrencyMode.ZIOMONDS_ONLY, -m_ziomonds);
+			PlayerUser.Instance.AddCurrency(0, -m_ziomonds);
 			return true;
 		}
 		

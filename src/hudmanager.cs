@@ -277,7 +277,7 @@ public class HUDManager : Photon.MonoBehaviour
 		return new Vector3(((hudPos.x/(200.0f*aspect_ratio) + 0.5f)*Screen.width), ((hudPos.y/200.0f) - 0.5f)*-Screen.height, 1.0f);
 	}
 	
-	public Vector3 ClampToHUDLimits(Vector3 pos, float border)
+	public Vector3 ClampToHUDLimits(Vector3 pos, float border = 0f)
 	{
 		float minx = m_HUDLimits.xMin + border;
 		float maxx = m_HUDLimits.xMax - border;
