@@ -106,6 +106,7 @@ namespace UnityEngine
 		internal Component AddComponentInternal(Type type, bool wake)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			if (c is MonoBehaviour) Object.FillSerialized(c, type, 0);
 			c.m_go = this;
 			m_components.Add(c);
 			MonoBehaviour mb = c as MonoBehaviour;

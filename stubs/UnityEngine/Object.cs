@@ -165,6 +165,28 @@ namespace UnityEngine
 				CopyDeclared(t, from, to, map, !script, 0);
 		}
 
+		// As the inspector leaves a script: no serialized field null (strings empty, arrays and lists empty, [Serializable] classes made).
+		internal static void FillSerialized(object o, Type type, int depth)
+		{
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft)
+						&& !typeof(Delegate).IsAssignableFrom(ft) && (ft.Namespace == null || !ft.Namespace.StartsWith("System")))
+					{
+						object made = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+							? Activator.CreateInstance(ft, true) : RuntimeHelpers.GetUninitializedObject(ft);
+						FillSerialized(made, ft, depth + 1);
+						f.SetValue(o, made);
+					}
+				}
+		}
+
 		static void CopyDeclared(Type t, object from, object to, Dictionary<Object, Object> map, bool all, int depth)
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
