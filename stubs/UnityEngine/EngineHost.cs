@@ -41,6 +41,9 @@ namespace UnityEngine
 			RunInvokes();
 			RunCoroutines(false);
 			CallAll("LateUpdate");
+			GUILayout.BeginPass();
+			CallAll("OnGUI");
+			GUILayout.EndPass();
 			RunCoroutines(true);
 			RunDestroys();
 			RunLoads();
@@ -73,6 +76,7 @@ namespace UnityEngine
 			SceneBuilders.Clear();
 			Physics.Reset();
 			Input.Reset();
+			GUILayout.Reset();
 			Resources.Reset();
 			PlayerPrefs.Reset();
 		}
