@@ -58,7 +58,6 @@ public class InvitationsManager : MonoBehaviour
                 string url = this.m_redeemUrl + this.m_invitingEmailCode;
                 string bodyHTML = String.Format(this.m_InviteHTMLBody, url);
                 JALVANEXEtcetera.Instance.ShowMailComposer(string.Empty, this.m_InviteSubject, bodyHTML, true);
-                this.m_invitingEmailCode = 0;
             }
             else
             {

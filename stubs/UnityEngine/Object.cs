@@ -174,8 +174,8 @@ namespace UnityEngine
 					Type ft = f.FieldType;
 					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
 					if (ft == typeof(string)) f.SetValue(o, "");
-					else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
+					else if (ft.IsArray && ft.GetArrayRank() == 1) { if (Storable(ft.GetElementType())) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0)); }
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { if (Storable(ft.GetGenericArguments()[0])) f.SetValue(o, Activator.CreateInstance(ft)); }
 					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft)
 						&& !typeof(Delegate).IsAssignableFrom(ft) && (ft.Namespace == null || !ft.Namespace.StartsWith("System")))
 					{
@@ -185,6 +185,13 @@ namespace UnityEngine
 						f.SetValue(o, made);
 					}
 				}
+		}
+
+		// An element type the inspector keeps in an array or list (a list of anything else is not serialized and stays null).
+		static bool Storable(Type e)
+		{
+			return e.IsPrimitive || e.IsEnum || e == typeof(string) || typeof(Object).IsAssignableFrom(e)
+				|| (e.IsValueType ? e.Namespace == "UnityEngine" || e.IsSerializable : e.IsSerializable && !e.IsAbstract && !e.IsGenericType && !e.IsArray);
 		}
 
 		static void CopyDeclared(Type t, object from, object to, Dictionary<Object, Object> map, bool all, int depth)
