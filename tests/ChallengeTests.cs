@@ -1,0 +1,140 @@
+// J41 editing a challenge, J42 sharing and playing it; then the rules of the challenge file and of the editor's timeline.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class ChallengeTests : GameTest
+{
+	public ChallengeTests()
+	{
+		ChallengeEditUi.m_nextChallengePayload = null;
+	}
+
+
+	static void Tap(AutoSpriteControlBase control)
+	{
+		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+	}
+
+	static void Tap(string name)
+	{
+		Tap(GameObject.Find(name).GetComponent<AutoSpriteControlBase>());
+	}
+
+	// A finger put down on the map where the world point shows, and lifted.
+	static void TouchMap(Vector3 world)
+	{
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		Input.SetTouches(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Began });
+		Frames(1);
+		Input.SetTouches(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Ended });
+		Frames(2);
+	}
+
+	// A control dragged until the pointer is over the UI point (x, y) and let go.
+	static void Drag(AutoSpriteControlBase control, float x, float y)
+	{
+		Ray ray = new Ray(new Vector3(x, y, -100), Vector3.forward);
+		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.DRAG, ray = ray });
+		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.RELEASE, ray = ray });
+	}
+
+	// The time on the timeline (5 units a second from x 0, at y -200) as a point of the UI.
+	const float TimelineY = -200f;
+	static float TimelineX(float seconds) { return seconds * 5f; }
+
+	// Opens the editor on a level from the challenge level list, as the player picks it.
+	static ChallengeScene OpenEditor()
+	{
+		ChallengeScene scene = ChallengeScene.Register();
+		Level_UnitSelection.CreateInstance();
+		Level_UnitSelection.Instance.SetUnits(new[] { scene.Gunner });
+
+		GameObject item = EngineHost.BuildPrefab(() =>
+		{
+			GameObject go = new GameObject("levelItem");
+			go.AddComponent<UIListItemContainer>();
+			new GameObject("ChallengeLevelText").AddComponent<SpriteText>().transform.parent = go.transform;
+			new GameObject("button").AddComponent<UIRadioBtn>().transform.parent = go.transform;
+			return go;
+		});
+		ChallengeLevelManager picker = new GameObject("challengeLevels").AddComponent<ChallengeLevelManager>();
+		picker.m_levelsOnList = new[] { "Harbor", ChallengeScene.Level };
+		picker.m_LevelTextPrefab = item;
+		picker.m_scrollList = new GameObject("levelList").AddComponent<UIScrollList>();
+		UIButton open = new GameObject("challengeEditorButton").AddComponent<UIButton>();
+		open.scriptWithMethodToInvoke = picker;
+		open.methodToInvoke = "CreateList";
+		UIButton edit = new GameObject("editButton").AddComponent<UIButton>();
+		edit.scriptWithMethodToInvoke = picker;
+		edit.methodToInvoke = "LoadChallengeLevel";
+		Frames(1);
+
+		Tap(open);
+		Tap(picker.m_scrollList.GetItem(1).transform.Find("button").GetComponent<UIRadioBtn>());
+		Assert.Equal(ChallengeScene.Level, picker.SelectedLevel);
+		Tap(edit);
+		Frames(4);
+		Assert.Equal(ChallengeScene.Level, Application.loadedLevelName);
+		Assert.NotNull(ChallengeEditUi.Instance);
+		return scene;
+	}
+
+	[Fact]
+	public void EditAChallengePlacingEmitterVipAndBlockerWithATimedSpawnThenSave()
+	{
+		OpenEditor();
+		ChallengeEditUi ui = ChallengeEditUi.Instance;
+
+		// an emitter: its spawn palette pops up and a zombie group dragged to 12 s goes to it, then its count is set to 5
+		Tap("addSpawnButton");
+		TouchMap(new Vector3(20, 0, 10));
+		EmitCreepsGizmo gizmo = (EmitCreepsGizmo)Object.FindObjectOfType(typeof(EmitCreepsGizmo));
+		Assert.True(Vector3.Distance(new Vector3(20, 0, 13), gizmo.transform.position) < 0.1f);
+		Assert.Equal(gizmo, ui.m_selectedEmitterGizmo);
+		Assert.Equal("spawnPopupPanel", GameObject.Find("spawnOptionPanelManager").GetComponent<UIPanelManager>().CurrentPanel.name);
+
+		Drag(GameObject.Find("paletteZombie").GetComponent<UIButton>(), TimelineX(12.3f), TimelineY);
+		ChallengeTimelineSpawn spawn = Assert.Single(ui.m_spawns);
+		Assert.Equal(12f, spawn.m_time);
+		Assert.Equal(gizmo, spawn.m_emitterGizmo);
+		Assert.Equal(gizmo.m_color, spawn.transform.Find("bg").GetComponent<PackedSprite>().Color);
+
+		Tap(spawn.transform.parent.GetComponent<UIButton>());
+		Assert.Equal("zombieNumberPanel", GameObject.Find("popupPanelManager").GetComponent<UIPanelManager>().CurrentPanel.name);
+		Tap(GameObject.Find("number5").transform.Find("button").GetComponent<UIButton>());
+		Assert.Equal(5, spawn.m_count);
+		Assert.Equal("5", spawn.transform.parent.GetComponent<ChallengeButtonTimelineSpawn>().m_numberText.Text);
+
+		// a VIP, and a taxi picked from the blocker panel
+		Tap("addCiviButton");
+		TouchMap(new Vector3(-10, 0, 3));
+		Tap("addBlockerButton");
+		Tap("taxiButton");
+		Assert.Null(ui.m_blockerPanelManager.CurrentPanel);
+		Assert.Equal("Place Unit", GameObject.Find("placeUnitText").GetComponent<SpriteText>().Text);
+		TouchMap(new Vector3(0, 0, -17));
+
+		Tap("saveButton");
+		string path = Path.Combine(Application.persistentDataPath, ChallengeScene.Level + "_challengeData.dat");
+		using (BinaryReader r = new BinaryReader(File.OpenRead(path)))
+		{
+			Assert.Equal(new[] { 4, 30, 120, 500, 1 }, new[] { r.ReadInt32(), r.ReadInt32(), r.ReadInt32(), r.ReadInt32(), r.ReadInt32() });
+			Assert.Equal("Gunner", r.ReadString());
+			Assert.Equal(3, r.ReadInt32());
+			string placed = "";
+			for (int i = 0; i < 3; i++)
+			{
+				string name = r.ReadString();
+				placed += string.Format("{0} {1:0} {2:0} {3:0};", name, r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
+				r.ReadSingle();
+				if (name == "EmitterGizmoPrefab")
+					Assert.Equal("1 Zombie 12 5", string.Format("{0} {1} {2} {3}", r.ReadInt32(), r.ReadString(), r.ReadSingle(), r.ReadInt32()));
+			}
+			Assert.Equal(r.BaseStream.Length, r.BaseStream.Position);
+			Assert.Contains("EmitterGizmoPrefab 20 0 13;", placed);
+			Assert.Contains("VIP -10 0 6;", placed);
+			Assert.Contains("Taxi 0 0 -14;", placed);
+		}
+	}
+}

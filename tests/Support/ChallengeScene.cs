@@ -1,0 +1,222 @@
+// The challenge editor's scenes as the project held them: a base level ("Downtown": a square nav mesh), "challengeEdit" and
+// "challengePlay" (the level's systems: LevelSetup, HumanPlacement with its placement mesh and camera, civilians, creep
+// schedule), "challengeGUI" (ChallengeEditUi with its tool buttons, timeline, spawn palette, number and blocker panels),
+// and the catalogue's prefabs a challenge names.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ChallengeScene
+{
+	public const string Level = "Downtown_1";
+	public GameObject Gunner, EmitterGizmo, Emitter, Vip, Taxi, Zombie;
+
+	public static ChallengeScene Register()
+	{
+		ChallengeScene scene = new ChallengeScene();
+		scene.MakeCatalogue();
+		EngineHost.SceneBuilders[Level] = BuildLevel;
+		EngineHost.SceneBuilders["challengeEdit"] = () => BuildSystems(true);
+		EngineHost.SceneBuilders["challengePlay"] = () => BuildSystems(false);
+		EngineHost.SceneBuilders["challengeGUI"] = () => scene.BuildGUI();
+		Screen.width = 960; Screen.height = 640;
+		return scene;
+	}
+
+	static GameObject Prefab(string name, Action<GameObject> fill)
+	{
+		return EngineHost.BuildPrefab(() => { GameObject go = new GameObject(name); fill(go); return go; });
+	}
+
+	static T Child<T>(GameObject parent, string name, Vector3 localPos) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		go.transform.localPosition = localPos;
+		return go.AddComponent<T>();
+	}
+
+	void MakeCatalogue()
+	{
+		Gunner = Prefab("Gunner", go => go.AddComponent<HumanBase>());
+		EmitterGizmo = Prefab("EmitterGizmoPrefab", go => { go.AddComponent<SphereCollider>().radius = 1f; go.AddComponent<EmitCreepsGizmo>(); });
+		Emitter = Prefab("EmitterPrefab", go => go.AddComponent<EmitCreeps>());
+		Zombie = Prefab("Zombie", go => go.AddComponent<SphereCollider>());
+		GameObject widget = Prefab("moveWidget", go => { });
+		Vip = Prefab("VIP", go =>
+		{
+			go.AddComponent<SphereCollider>().radius = 1f;
+			go.AddComponent<HumanVIP>().m_moveWidgetPrefab = widget;
+		});
+		Taxi = Prefab("Taxi", go => { go.AddComponent<BoxCollider>().size = new Vector3(2, 2, 4); go.AddComponent<HumanBlockade>(); });
+		GameObject catalogue = Prefab("InfectedObjectCatalogue", go =>
+		{
+			InfectedObjectCatalogue cat = go.AddComponent<InfectedObjectCatalogue>();
+			cat.m_infectedUnits = new[] { Zombie };
+			cat.m_otherObjects = new[] { Gunner, EmitterGizmo, Emitter, Vip, Taxi };
+		});
+		Resources.Register("InfectedObjectCatalogue", catalogue);
+	}
+
+	// The base level: a 100 by 100 walkable square around the origin, its mesh (lying in the mesh's XY plane) for the placement collider.
+	static void BuildLevel()
+	{
+		NavMesh nav = (NavMesh)UnityEngine.Object.Instantiate(Prefab("_NavMesh", go =>
+		{
+			NavMesh nm = go.AddComponent<NavMesh>();
+			nm.m_meshVerts = new List<Vector3> { new Vector3(-50, 0, -50), new Vector3(-50, 0, 50), new Vector3(50, 0, 50), new Vector3(50, 0, -50) };
+			nm.m_meshEdges = new List<NavMesh.MeshEdge>();
+			for (int i = 0; i < 4; i++)
+				nm.m_meshEdges.Add(new NavMesh.MeshEdge { m_fromVert = i, m_toVert = (i + 1) % 4, m_fromPoly = 0, m_toPoly = -1 });
+			nm.m_meshPolyEdgeIndices = new List<int> { 0, 1, 2, 3 };
+			nm.m_meshPolyEdgeCounts = new List<int> { 4 };
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-50, -50, -0.1f), new Vector3(50, 50, 0.1f) } };
+		}).GetComponent<NavMesh>());
+		nav.name = "_NavMesh";
+	}
+
+	// What challengeEdit and challengePlay hold: the level's systems, the editor's set to edit (its GUI comes with it).
+	static void BuildSystems(bool edit)
+	{
+		GameObject cam = new GameObject("Main Camera");
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.transform.position = new Vector3(0, 60, 0);
+		cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+
+		UnityEngine.Object.Instantiate(Prefab("LevelSetup", go =>
+		{
+			go.AddComponent<AudioSource>();
+			go.AddComponent<AudioSourceExtras>();
+			LevelSetup level = go.AddComponent<LevelSetup>();
+			level.m_bChallengeEdit = edit;
+			level.m_bChallengeLoad = true;
+			level.m_timeToInvasion = 10;
+			level.m_timeToSurvive = 60;
+			level.m_VOPlayer = go.GetComponent<AudioSource>();
+			level.m_musicPlayer = go.AddComponent<MusicControl>();
+		}));
+
+		GameObject ring = Prefab("ring", go => go.AddComponent<MeshRenderer>());
+		GameObject projector = Prefab("vipProjector", go => go.AddComponent<Projector>());
+		GameObject root = (GameObject)UnityEngine.Object.Instantiate(Prefab("GameRoot", go =>
+		{
+			HumanPlacement hp = Child<HumanPlacement>(go, "HumanPlacement", Vector3.zero);
+			hp.gameObject.layer = 8;
+			hp.gameObject.AddComponent<PlacementMesh>().m_vipProjectorPrefab = projector;
+			hp.m_radiusRing = hp.m_blockerRing = ring;
+			hp.m_HUDFunds = Child<SpriteText>(go, "funds", Vector3.zero);
+		}));
+		root.GetComponentInChildren<HumanPlacement>().cameras = new[] { cam };
+
+		CiviliansManager civilians = new GameObject("CiviliansManager").AddComponent<CiviliansManager>();
+		civilians.m_bFakeFriendsOnly = true;
+		civilians.m_fakeFriends = new[] { new CiviliansManager.FakeFriends { m_name = new LocalizedString("Pat") } };
+		civilians.m_levelStats = new[] { new CivilianIdentity.LevelStats { m_health = 100, m_zollarsValue = 500 } };
+		civilians.m_defaultFriendIcons = Prefab("friendIcons", go => go.AddComponent<PackedSprite>()).GetComponent<PackedSprite>();
+		new GameObject("ScheduleCreeps").AddComponent<ScheduleCreeps>();
+	}
+
+	static UIButton ToolButton(GameObject parent, string name, int id, ChallengeEditUi ui)
+	{
+		UIButton b = Child<UIButton>(parent, name, Vector3.zero);
+		b.m_buttonId = id;
+		b.m_clickResponder = ui;
+		return b;
+	}
+
+	static UIPanelManager PanelManager(GameObject parent, string name, string panel, out GameObject panelObj)
+	{
+		UIPanelManager mgr = Child<UIPanelManager>(parent, name, Vector3.zero);
+		panelObj = Child<UIPanel>(mgr.gameObject, panel, Vector3.zero).gameObject;
+		return mgr;
+	}
+
+	// Timeline spawn: the spawn, its coloured background; and the draggable button it sits on, with its count.
+	public GameObject SpawnPrefab, SpawnButtonPrefab;
+
+	// The editor's screen: the timeline 5 units a second from x 0 at (0, -200, 10); the palette and popups above it.
+	void BuildGUI()
+	{
+		GameObject gui = new GameObject("challengeGUI");
+		ChallengeEditUi ui = gui.AddComponent<ChallengeEditUi>();
+		ui.m_prefabEmitterGizmo = EmitterGizmo;
+		ui.m_prefabEmitter = Emitter;
+		ui.m_prefabVip = Vip;
+		ui.m_prefabTaxi = Taxi;
+		foreach (string[] field in new[] { new[] { "time1Button", "30" }, new[] { "time2Button", "120" }, new[] { "cashButton", "500" } })
+			Child<UITextField>(gui, field[0], Vector3.zero).Text = field[1];
+		ToolButton(gui, "addSpawnButton", 10, ui);
+		ToolButton(gui, "addCiviButton", 11, ui);
+		ToolButton(gui, "deleteButton", 14, ui);
+		ToolButton(gui, "saveButton", 40, ui);
+		ToolButton(gui, "testButton", 50, ui);
+		ToolButton(gui, "exitButton", 60, ui);
+		ToolButton(gui, "uploadButton", 80, ui);
+
+		GameObject panel;
+		ui.m_blockerPanelManager = PanelManager(gui, "blockerPanelManager", "blockerPanel", out panel);
+		UIButton addBlocker = ToolButton(gui, "addBlockerButton", -1, null);
+		addBlocker.scriptWithMethodToInvoke = ui.m_blockerPanelManager;
+		addBlocker.methodToInvoke = "BringIn";
+		blockerSelectedController blockers = panel.AddComponent<blockerSelectedController>();
+		blockers.blockerPanelManager = ui.m_blockerPanelManager;
+		blockers.blockerHighlightIcon = Child<MeshRenderer>(panel, "highlight", Vector3.zero).gameObject;
+		Child<MeshRenderer>(blockers.blockerHighlightIcon, "HL1", Vector3.zero);
+		blockers.placeUnitText = Child<SpriteText>(panel, "placeUnitText", Vector3.zero);
+		UIButton taxi = ToolButton(panel, "taxiButton", 20, ui);
+		taxi.scriptWithMethodToInvoke = blockers;
+		taxi.methodToInvoke = "SpawnTaxi";
+
+		ui.m_timelinePanel = new GameObject("timelinePanel");
+		ui.m_timelinePanel.transform.position = new Vector3(0, -200, 10);
+		ui.m_timelinePanel.AddComponent<UIListItemContainer>();
+		ui.m_timelinePanel.AddComponent<ChallengeTimelineDropTarget>();
+		BoxCollider strip = ui.m_timelinePanel.AddComponent<BoxCollider>();
+		strip.center = new Vector3(1000, 0, 0);
+		strip.size = new Vector3(2400, 120, 1);
+		Child<Transform>(ui.m_timelinePanel, "timeMeasure0", Vector3.zero);
+		Child<Transform>(ui.m_timelinePanel, "timeMeasure60", new Vector3(300, 0, 0));
+		Child<Transform>(ui.m_timelinePanel, "timeTextAttachPoint", new Vector3(0, -40, 0));
+		ui.m_timelineTextPrefab = Prefab("timeText", go => go.AddComponent<SpriteText>());
+
+		SpawnPrefab = Prefab("zombieSpawn", go =>
+		{
+			go.AddComponent<ChallengeTimelineSpawn>().m_prefabZombie = Zombie;
+			Child<PackedSprite>(go, "bg", Vector3.zero);
+		});
+		ui.m_prefabSpawns = new[] { SpawnPrefab };
+		SpawnButtonPrefab = Prefab("timelineSpawnButton", go =>
+		{
+			go.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
+			ChallengeButtonTimelineSpawn cbts = go.AddComponent<ChallengeButtonTimelineSpawn>();
+			cbts.m_numberText = Child<SpriteText>(go, "count", Vector3.zero);
+			UIButton b = go.AddComponent<UIButton>();
+			b.isDraggable = true;
+			b.scriptWithMethodToInvoke = cbts;
+			b.methodToInvoke = "OnClick";
+		});
+		ui.m_prefabButtonTimelineSpawn = SpawnButtonPrefab;
+
+		// the spawn palette that pops up beside a selected emitter: one zombie group to drag onto the timeline
+		PanelManager(gui, "spawnOptionPanelManager", "spawnPopupPanel", out panel);
+		GameObject palette = Child<UIButton>(panel, "paletteZombie", new Vector3(0, 100, 10)).gameObject;
+		palette.GetComponent<UIButton>().isDraggable = true;
+		palette.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
+		GameObject paletteSpawn = (GameObject)UnityEngine.Object.Instantiate(SpawnPrefab);
+		paletteSpawn.transform.parent = palette.transform;
+		paletteSpawn.transform.localPosition = Vector3.zero;
+
+		// the count picker: labels 1, 5 and 10, each with the button that passes its number on
+		PanelManager(gui, "popupPanelManager", "zombieNumberPanel", out panel);
+		foreach (string n in new[] { "1", "5", "10" })
+		{
+			SpriteText label = Child<SpriteText>(panel, "number" + n, Vector3.zero);
+			label.Text = n;
+			UIButton pick = Child<UIButton>(label.gameObject, "button", Vector3.zero);
+			pick.scriptWithMethodToInvoke = pick.gameObject.AddComponent<zombieNumberSelect>();
+			pick.methodToInvoke = "passOnNumber";
+		}
+		new GameObject("zombieSelectedManager").AddComponent<zombieSelectedManager>();
+	}
+}
