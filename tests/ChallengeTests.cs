@@ -11,6 +11,7 @@ public class ChallengeTests : GameTest
 	}
 
 
+
 	static void Tap(AutoSpriteControlBase control)
 	{
 		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
@@ -136,5 +137,81 @@ public class ChallengeTests : GameTest
 			Assert.Contains("VIP -10 0 6;", placed);
 			Assert.Contains("Taxi 0 0 -14;", placed);
 		}
+	}
+
+	// A challenge record written field by field: ints, floats and strings in the order given.
+	static byte[] Record(params object[] fields)
+	{
+		MemoryStream stream = new MemoryStream();
+		BinaryWriter w = new BinaryWriter(stream);
+		foreach (object f in fields)
+		{
+			if (f is int) w.Write((int)f);
+			else if (f is float) w.Write((float)f);
+			else w.Write((string)f);
+		}
+		return stream.ToArray();
+	}
+
+	// The challenge saved in J42: 45 s to the invasion, 90 to survive, 700 to spend, the gunner; an emitter at (10, 0, 5)
+	// sending 3 zombies at 20 s, and a VIP at (-10, 0, 0).
+	static readonly byte[] Saved = Record(4, 45, 90, 700, 1, "Gunner", 2,
+		"EmitterGizmoPrefab", 10f, 0f, 5f, 90f, 1, "Zombie", 20f, 3,
+		"VIP", -10f, 0f, 0f, 0f);
+
+	static string ChallengeFile { get { return Path.Combine(Application.persistentDataPath, ChallengeScene.Level + "_challengeData.dat"); } }
+
+	// The play scene as the saved challenge sets it up.
+	static void AssertSetUpAsSaved(ChallengeScene scene)
+	{
+		Assert.Equal(ChallengeScene.Level, Application.loadedLevelName);
+		LevelSetup level = LevelSetup.theLevel;
+		Assert.False(level.m_bChallengeEdit);
+		Assert.Equal(new[] { 45f, 90f }, new[] { level.m_timeToInvasion, level.m_timeToSurvive });
+		Assert.Equal(700, SingletonPhotonBehavior<HumanPlacement>.Instance.Funds);
+		Assert.Equal(new[] { "Gunner" }, Level_UnitSelection.Instance.m_unitNames);
+		ScheduleCreeps schedule = Singleton<ScheduleCreeps>.Instance;
+		EmitCreeps emitter = Assert.Single(schedule.m_creepEmitters);
+		Assert.Equal("A EmitterPrefab", emitter.name);
+		Assert.Equal(new Vector3(10, 0, 5), emitter.transform.position);
+		Assert.Equal(scene.Zombie, schedule.m_creepPrefabs[0]);
+		Assert.Equal(20f, schedule.m_creepRequests[0].m_emitTime);
+		Assert.Equal(3, schedule.m_creepRequests[0].m_numEmit);
+		Assert.Equal(new Vector3(-10, 0, 0), GameObject.Find("A VIP").transform.position);
+		Assert.Null(Object.FindObjectOfType(typeof(ChallengeEditUi)));
+	}
+
+	[Fact]
+	public void ShareAChallengeAndPlayItFromTheFileAndFromTheServersList()
+	{
+		Backend.BackendServer server = TestBackend.Server;
+		Online.Login("id", "77", "Maker");
+		File.WriteAllBytes(ChallengeFile, Saved);
+		ChallengeScene scene = OpenEditor();
+		Assert.Equal(20f, Assert.Single(ChallengeEditUi.Instance.m_spawns).m_time);
+
+		int before = server.State.Challenges.Count;
+		Tap("uploadButton");
+		RunUntil(() => server.State.Challenges.Count > before);
+		Backend.Challenge shared = server.State.Challenges[before];
+		Assert.Equal(ChallengeScene.Level, shared.Level);
+		Assert.Equal(System.Convert.ToBase64String(File.ReadAllBytes(ChallengeFile)), shared.Payload);
+
+		Tap("testButton");
+		Frames(3);
+		AssertSetUpAsSaved(scene);
+
+		// from the world map's list, with no file left on this device
+		File.Delete(ChallengeFile);
+		Application.LoadLevel(ChallengeScene.Map);
+		Frames(1);
+		Tap("challengeButton");
+		RunUntil(() => GameObject.Find("challenges") != null && GameObject.Find("challenges").transform.childCount > 0);
+		Tap(GameObject.Find("challenges").transform.GetChild(0).GetComponent<UIButton>());
+		Assert.Equal("Maker", GameObject.Find("ValLabel_Challenger").GetComponent<SpriteText>().Text);
+		Tap("playChallengeButton");
+		Frames(3);
+		AssertSetUpAsSaved(scene);
+		Assert.Null(ChallengeEditUi.m_nextChallengePayload);
 	}
 }

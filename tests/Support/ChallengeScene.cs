@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class ChallengeScene
 {
-	public const string Level = "Downtown_1";
+	public const string Level = "Downtown_1", Map = "MainMenu";
 	public GameObject Gunner, EmitterGizmo, Emitter, Vip, Taxi, Zombie;
 
 	public static ChallengeScene Register()
@@ -19,6 +19,7 @@ public class ChallengeScene
 		EngineHost.SceneBuilders["challengeEdit"] = () => BuildSystems(true);
 		EngineHost.SceneBuilders["challengePlay"] = () => BuildSystems(false);
 		EngineHost.SceneBuilders["challengeGUI"] = () => scene.BuildGUI();
+		EngineHost.SceneBuilders[Map] = BuildMap;
 		Screen.width = 960; Screen.height = 640;
 		return scene;
 	}
@@ -56,6 +57,8 @@ public class ChallengeScene
 			cat.m_otherObjects = new[] { Gunner, EmitterGizmo, Emitter, Vip, Taxi };
 		});
 		Resources.Register("InfectedObjectCatalogue", catalogue);
+		Resources.Register("GameConfig", Prefab("GameConfig", go =>
+			go.AddComponent<GameConfig>().m_configs = new[] { new TextAsset("Mission\texp\r\n") { name = "Missions" } }));
 	}
 
 	// The base level: a 100 by 100 walkable square around the origin, its mesh (lying in the mesh's XY plane) for the placement collider.
@@ -218,5 +221,42 @@ public class ChallengeScene
 			pick.methodToInvoke = "passOnNumber";
 		}
 		new GameObject("zombieSelectedManager").AddComponent<zombieSelectedManager>();
+	}
+
+	// The world map's challenge part: its challenges button and list panel, the panel of a picked challenge (challenger,
+	// leaderboard, play button), a dot prefab for each challenge. The map's own round (Start, Update) is another job's: it
+	// stays switched off here.
+	static void BuildMap()
+	{
+		GameObject cam = new GameObject("mapCamera");
+		cam.AddComponent<Camera>();
+		SkyCam sky = cam.AddComponent<SkyCam>();
+		sky.enabled = false;
+		GameObject map = (GameObject)UnityEngine.Object.Instantiate(Prefab("UIMapManager", go =>
+		{
+			UIMapManager mgr = go.AddComponent<UIMapManager>();
+			mgr.m_camera = sky;
+			mgr.m_challengeIcon = Prefab("challengeDot", dot => dot.AddComponent<UIButton>());
+			GameObject panel;
+			mgr.m_panelMgr = PanelManager(go, "mapPanels", "ChallengePanel", out panel);
+			panel = Child<UIPanel>(mgr.m_panelMgr.gameObject, "SelectChallengePanel", Vector3.zero).gameObject;
+			Child<SpriteText>(panel, "ValLabel_Challenger", Vector3.zero);
+			UIScrollList board = Child<UIScrollList>(panel, "leaderboardList", Vector3.zero);
+			for (int i = 0; i < 10; i++)
+			{
+				UIListItemContainer row = Child<UIListItemContainer>(board.gameObject, "row" + i, Vector3.zero);
+				Child<SpriteText>(row.gameObject, "playerName", Vector3.zero);
+				Child<SpriteText>(row.gameObject, "Score", Vector3.zero);
+			}
+			foreach (string[] b in new[] { new[] { "challengeButton", "OnPressChallengeButton" }, new[] { "playChallengeButton", "OnPlayChallenge" } })
+			{
+				UIButton button = Child<UIButton>(go, b[0], Vector3.zero);
+				button.scriptWithMethodToInvoke = mgr;
+				button.methodToInvoke = b[1];
+			}
+		}));
+		UIScrollList list = map.GetComponentInChildren<UIScrollList>();
+		foreach (UIListItemContainer row in list.GetComponentsInChildren<UIListItemContainer>()) list.AddItem(row);
+		map.GetComponent<UIMapManager>().enabled = false;
 	}
 }
