@@ -73,4 +73,35 @@ public class DebugTests : GameTest
 		Assert.Equal("", PlayerUser.Instance.Token);
 		Assert.Equal("intro_login", Application.loadedLevelName);
 	}
+
+	[Fact]
+	public void InLevelOverlaySwitchesTheFpsCounterAndEndsTheTime()
+	{
+		ChallengeScene.Register();
+		LoadingHelpers.LoadWithChallengePlay(ChallengeScene.Level);
+		Frames(2);
+		// what the level's scene and HUD hold: the debug overlay and the FPS label
+		new GameObject("InfectedDebugObject").AddComponent<InfectedDebugObject>();
+		HUDFPS fps = new GameObject("HUDFPS").AddComponent<HUDFPS>();
+		fps.m_sprite = new GameObject("fpsText").AddComponent<SpriteText>();
+		Frames(2);
+		Assert.Contains("Main Camera", GUILayout.Shown);
+		Assert.Contains("Num VIPs: 0 (0)", GUILayout.Shown);
+		Assert.True(fps.m_sprite.IsHidden());
+
+		GUILayout.Click("Show FPS");
+		Frames(300);
+		Assert.True(InfectedDebug.m_bDebugShowFPS);
+		Assert.False(fps.m_sprite.IsHidden());
+		Assert.Equal("30", fps.m_sprite.Text);
+		GUILayout.Click("Show FPS");
+		Frames(2);
+		Assert.True(fps.m_sprite.IsHidden());
+
+		GUILayout.Click("Times up");
+		Frames(1);
+		Assert.True(LevelSetup.theLevel.InvasionStarted);
+		Frames(30);
+		Assert.True(LevelSetup.theLevel.GameWon);
+	}
 }
