@@ -11,11 +11,6 @@ public class MenuTests : GameTest
 		AudioManager.Instance.m_tempMuted = new bool[3];
 	}
 
-	static void Tap(AutoSpriteControlBase control)
-	{
-		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-	}
-
 	static AudioSource Source(string name, AudioSourceExtras.eType type, float volume)
 	{
 		GameObject go = new GameObject(name);
@@ -25,32 +20,24 @@ public class MenuTests : GameTest
 		return source;
 	}
 
-	static UIStateToggleBtn Toggle(string name, MonoBehaviour script, string method)
-	{
-		UIStateToggleBtn button = new GameObject(name).AddComponent<UIStateToggleBtn>();
-		button.scriptWithMethodToInvoke = script;
-		button.methodToInvoke = method;
-		return button;
-	}
-
 	[Fact]
 	public void SoundOptionsMuteSavedAndAppliedAndMusicShuffles()
 	{
 		AudioSource music = Source("music", AudioSourceExtras.eType.MUSIC, 0.8f);
 		AudioSource sfx = Source("sfx", AudioSourceExtras.eType.SFX, 0.5f);
-		OptionControls options = new GameObject("Options").AddComponent<OptionControls>();
-		UIStateToggleBtn musicBtn = Toggle("musicBtn", options, "OptionsMusicToggle");
-		Toggle("soundBtn", options, "OptionsSoundToggle");
+		OptionControls options = Ui.Add<OptionControls>("Options");
+		UIStateToggleBtn musicBtn = Ui.Button<UIStateToggleBtn>("musicBtn", options, "OptionsMusicToggle");
+		Ui.Button<UIStateToggleBtn>("soundBtn", options, "OptionsSoundToggle");
 		Frames(1);
 
-		Tap(musicBtn);
+		Ui.Tap(musicBtn);
 		Assert.Equal("Off", musicBtn.StateName);
 		Assert.Equal(1, PlayerPrefs.GetInt("OptionsMusicMuted"));
 		Assert.Equal(0f, music.volume);
 		Assert.Equal(0.5f, sfx.volume);
-		Tap(musicBtn);
+		Ui.Tap(musicBtn);
 		Assert.Equal(0.8f, music.volume);
-		Tap(musicBtn);
+		Ui.Tap(musicBtn);
 
 		// next scene: a tagged source and the option buttons start from the saved mute
 		EngineHost.Reset();
@@ -64,9 +51,9 @@ public class MenuTests : GameTest
 			return go;
 		});
 		MusicControl control = ((GameObject)Object.Instantiate(player)).GetComponent<MusicControl>();
-		options = new GameObject("Options").AddComponent<OptionControls>();
-		musicBtn = Toggle("musicBtn", options, "OptionsMusicToggle");
-		Toggle("soundBtn", options, "OptionsSoundToggle");
+		options = Ui.Add<OptionControls>("Options");
+		musicBtn = Ui.Button<UIStateToggleBtn>("musicBtn", options, "OptionsMusicToggle");
+		Ui.Button<UIStateToggleBtn>("soundBtn", options, "OptionsSoundToggle");
 		Frames(1);
 		Assert.Equal("Off", musicBtn.StateName);
 

@@ -18,11 +18,6 @@ public class SocialTests : GameTest
 		EtceteraAndroid.Mails.Clear();
 	}
 
-	static void Tap(AutoSpriteControlBase control)
-	{
-		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-	}
-
 	[Fact]
 	public void GoalCountsUpUnlocksAtItsThresholdSavedReportedAndListed()
 	{
@@ -67,18 +62,9 @@ public class SocialTests : GameTest
 		Assert.False(Logged("for " + Infected_OpenFeintGC.Leaderboard_totalZombiesKilled));
 		Assert.Equal(0, extra["GCLRefresh"].AsInt());
 
-		GameObject probe = new GameObject("Sandbox");
-		probe.AddComponent<EvvolorSandbox>();
+		Ui.Add<EvvolorSandbox>("Sandbox");
 		RunUntil(() => Logged("Score: "));
 		Assert.True(Logged("Score: " + best.Id + " Prober 42"));
-	}
-
-	static UIButton Button(string name, MonoBehaviour script, string method)
-	{
-		UIButton button = new GameObject(name).AddComponent<UIButton>();
-		button.scriptWithMethodToInvoke = script;
-		button.methodToInvoke = method;
-		return button;
 	}
 
 	static ArrayList FacebookFriends(params string[] idsAndNames)
@@ -95,11 +81,11 @@ public class SocialTests : GameTest
 		Online.Login("facebook", "7001", "Inez");
 		InvitationsManager invites = new GameObject("Invites").AddComponent<InvitationsManager>();
 		invites.m_InviteHTMLBody = new LocalizedString("Join me: {0}");
-		invites.m_facebookInviteList = new GameObject("FBList").AddComponent<UIScrollList>();
-		UIButton email = Button("Email", invites, "OnEmail");
-		UIButton facebook = Button("Facebook", invites, "OnFacebook");
+		invites.m_facebookInviteList = Ui.Add<UIScrollList>("FBList");
+		UIButton email = Ui.Button("Email", invites, "OnEmail");
+		UIButton facebook = Ui.Button("Facebook", invites, "OnFacebook");
 
-		Tap(email);
+		Ui.Tap(email);
 		string body = EtceteraAndroid.Mails.Single().Body;
 		string code = body.Substring(body.IndexOf("code=") + 5);
 		EtceteraAndroid.FinishMail("Sent");
@@ -113,14 +99,53 @@ public class SocialTests : GameTest
 		Assert.Equal("Invitation accepted.", redeem.text);
 
 		OnlineFriends.ReceiveFBFriends(FacebookFriends("7002", "Finn"));
-		invites.m_facebookInviteList.AddItem(new GameObject("Finn").AddComponent<UIListItem>());
+		invites.m_facebookInviteList.AddItem(Ui.Add<UIListItem>("Finn"));
 		invites.m_facebookInviteList.GetItem(0).Data = OnlineFriends.GetFriend(0);
 		invites.m_facebookInviteList.SetSelectedItem(0);
-		Tap(facebook);
+		Ui.Tap(facebook);
 		Frames(3);
-		Tap(facebook);                                  // refused by the sign-in stand-in: the next press asks again
+		Ui.Tap(facebook);                                  // refused by the sign-in stand-in: the next press asks again
 		Frames(3);
 		Assert.Equal(2, Log.Count(l => l.Contains("Facebook: dialog feed")));
 		Assert.Equal(1, TestBackend.Server.State.Invites.Count(i => i.Inviter == PlayerUser.Instance.PID));
+	}
+
+	[Fact]
+	public void ClanCreatedWithAFriendIsListedWithItsMembers()
+	{
+		Backend.Player me = TestBackend.Server.State.NewPlayer(0, "Cleo");
+		TestBackend.Server.State.NewPlayer(0, "Dov")["facebookid"] = "5501";
+		me.Friends.Add("5501");
+		Online.Login("id", me.Id.ToString(), "Cleo");
+
+		UIPanelManager panels = Ui.Panels("ClanPanels", 1, "ClanPanel");
+		UIClanManager clans = Ui.Add<UIClanManager>("Clans", Ui.Panel(panels, "ClanPanel"));
+		clans.m_ClanLabelString = "Clans: {0}";
+		clans.m_ClanLabelSprite = Ui.Label("label", clans);
+		clans.m_totInfText = Ui.Label("infected", clans);
+		clans.m_expText = Ui.Label("exp", clans);
+		clans.m_ClanButtonPrefab = Ui.ItemPrefab<UIListItem>();
+		clans.m_ClanMemberPrefab = Ui.ItemPrefab<UIListItemContainer>(false, true);
+		clans.m_ClanList = Ui.Add<UIScrollList>("ClanList", clans);
+		clans.m_MemberList = Ui.Add<UIScrollList>("MemberList", clans);
+		clans.m_clanNameTextField = Ui.Add<UITextField>("Name", clans);
+		clans.m_createInviteList = Ui.Add<UIScrollList>("Invite", clans);
+		clans.m_createInviteList.CreateItem(Ui.ItemPrefab<UIListItemContainer>(true), "Dov");
+		UIButton create = Ui.Button("Create", clans, "OnCreateClan", clans);
+		panels.BringIn("ClanPanel");
+		RunUntil(() => clans.m_ClanLabelSprite.Text == "Clans: 0");
+
+		clans.m_clanNameTextField.Text = "Zeds";
+		Ui.Tap(clans.m_createInviteList.transform.GetChild(0).GetComponentInChildren<UIStateToggleBtn>());
+		Ui.Tap(create);
+		RunUntil(() => clans.m_ClanLabelSprite.Text == "Clans: 1");
+		Assert.Equal("Zeds", clans.m_ClanList.GetItem(0).Text);
+		Assert.Equal(new[] { "Cleo", "Dov" }, Enumerable.Range(0, clans.m_MemberList.Count).Select(i => clans.m_MemberList.GetItem(i).Text));
+		Assert.Equal("0", clans.m_totInfText.Text);
+
+		Ui.Tap(create);                                 // the name is taken: refused, the list stays
+		RunUntil(() => Logged("couldn't create Zeds"));
+		Assert.Single(TestBackend.Server.State.Clans.Where(c => c.Name == "Zeds"));
+		Assert.Equal(1, clans.m_ClanList.Count);
 	}
 }

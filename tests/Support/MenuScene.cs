@@ -1,0 +1,62 @@
+// Small builders for what the menu scenes hold (objects with the game's components, EZ GUI panels, buttons and lists) and a tap on a control.
+using UnityEngine;
+
+public static class Ui
+{
+	public static T Add<T>(string name, Component parent = null) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
+	}
+
+	public static SpriteText Label(string name, Component parent = null)
+	{
+		return Add<SpriteText>(name, parent);
+	}
+
+	/// A button calling the script's method when tapped, as the inspector wires it.
+	public static T Button<T>(string name, MonoBehaviour script, string method, Component parent = null) where T : AutoSpriteControlBase
+	{
+		T button = Add<T>(name, parent);
+		button.scriptWithMethodToInvoke = script;
+		button.methodToInvoke = method;
+		return button;
+	}
+
+	public static UIButton Button(string name, MonoBehaviour script, string method, Component parent = null)
+	{
+		return Button<UIButton>(name, script, method, parent);
+	}
+
+	public static void Tap(AutoSpriteControlBase control)
+	{
+		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+	}
+
+	/// A panel manager with its panels, indexed in order from the first index given.
+	public static UIPanelManager Panels(string name, int firstIndex, params string[] panels)
+	{
+		UIPanelManager manager = Add<UIPanelManager>(name);
+		for (int i = 0; i < panels.Length; i++) Add<UIPanel>(panels[i], manager).index = firstIndex + i;
+		return manager;
+	}
+
+	public static UIPanelBase Panel(UIPanelManager manager, string name)
+	{
+		return manager.transform.Find(name).GetComponent<UIPanelBase>();
+	}
+
+	/// A list item prefab: the item with a label beneath it (and a toggle, or a picture, when asked).
+	public static GameObject ItemPrefab<T>(bool withToggle = false, bool withPicture = false) where T : Component
+	{
+		return EngineHost.BuildPrefab(() =>
+		{
+			T item = Add<T>("Item");
+			Label("label", item);
+			if (withToggle) Add<UIStateToggleBtn>("check", item);
+			if (withPicture) Add<WWWTexture>("picture", item).enabled = false;
+			return item.gameObject;
+		});
+	}
+}
