@@ -214,4 +214,99 @@ public class ChallengeTests : GameTest
 		AssertSetUpAsSaved(scene);
 		Assert.Null(ChallengeEditUi.m_nextChallengePayload);
 	}
+
+	// ---- the rules of the file and of the timeline ----
+
+	[Fact]
+	public void EditorReadsASavedChallengeBackAndWritesItUnchanged()
+	{
+		// two emitters, the second with two spawns, so each emitter's block must hold only its own
+		byte[] saved = Record(4, 15, 200, 90, 1, "Gunner", 3,
+			"EmitterGizmoPrefab", 10f, 0f, 5f, 0f, 1, "Zombie", 20f, 3,
+			"EmitterGizmoPrefab", -20f, 0f, 5f, 0f, 2, "Zombie", 5f, 1, "Zombie", 40f, 8,
+			"VIP", -10f, 0f, 0f, 0f);
+		File.WriteAllBytes(ChallengeFile, saved);
+		OpenEditor();
+		Assert.Equal("200", GameObject.Find("time2Button").GetComponent<UITextField>().Text);
+		Assert.Equal(3, ChallengeEditUi.Instance.m_spawns.Count);
+		Tap("saveButton");
+		Assert.Equal(saved, File.ReadAllBytes(ChallengeFile));
+	}
+
+	[Fact]
+	public void LoadersRefuseAnOldVersionAndCountsTheBytesLeftCannotHold()
+	{
+		File.WriteAllBytes(ChallengeFile, Record(3, 15, 200, 90, 0, 0));
+		OpenEditor();
+		Assert.True(Logged("Challenge version out of date"));
+		Assert.Equal("120", GameObject.Find("time2Button").GetComponent<UITextField>().Text);
+
+		LoadingHelpers.LoadWithChallengePlay(ChallengeScene.Level, System.Convert.ToBase64String(Record(4, 15, 200, 90, 1000, "Gunner")));
+		Frames(2);
+		Assert.True(Logged("Challenge data is malformed"));
+		Assert.Equal(200f, LevelSetup.theLevel.m_timeToSurvive);   // read before the bad count
+		Assert.Equal(new[] { "Gunner" }, Level_UnitSelection.Instance.m_unitNames);   // the list from before stays
+
+		Log.Clear();
+		ChallengeEditUi.LoadPlay(new MemoryStream(Record(4, 15, 200, 90, 0, -1)));
+		Assert.True(Logged("Challenge data is malformed"));
+		Log.Clear();
+		ChallengeEditUi.LoadPlay(new MemoryStream(Record(4, 15, 200, 90, 0, 1, "EmitterGizmoPrefab", 0f, 0f, 0f, 0f, 2, "Zombie", 5f, 1)));
+		Assert.True(Logged("Challenge data is malformed"));
+		Assert.Equal(0, Singleton<ScheduleCreeps>.Instance.Count);
+	}
+
+	[Fact]
+	public void TimelineHoldsOneSpawnASecondAndDropsMoveOrRemoveThem()
+	{
+		OpenEditor();
+		ChallengeEditUi ui = ChallengeEditUi.Instance;
+		UIButton palette = GameObject.Find("paletteZombie").GetComponent<UIButton>();
+		Drag(palette, TimelineX(12), TimelineY);
+		Assert.Empty(ui.m_spawns);                 // no emitter picked yet
+
+		Tap("addSpawnButton");
+		TouchMap(Vector3.zero);
+		Drag(palette, TimelineX(12.3f), TimelineY);
+		Drag(palette, TimelineX(11.6f), TimelineY + 50);
+		ChallengeTimelineSpawn spawn = Assert.Single(ui.m_spawns);    // the second replaced the first at 12 s
+		Tap(spawn.transform.parent.GetComponent<UIButton>());
+		Tap(GameObject.Find("number10").transform.Find("button").GetComponent<UIButton>());
+
+		Drag(spawn.transform.parent.GetComponent<UIButton>(), TimelineX(-1.6f), TimelineY);
+		ChallengeTimelineSpawn moved = Assert.Single(ui.m_spawns);
+		Assert.Equal(new[] { 0f, 10f }, new[] { moved.m_time, moved.m_count });   // clamped at 0, count kept
+		Frames(1);
+		Assert.True(spawn == null);
+
+		Drag(moved.transform.parent.GetComponent<UIButton>(), TimelineX(30), TimelineY + 100);
+		Assert.Empty(ui.m_spawns);                 // dropped above the timeline
+		Drag(palette, TimelineX(40), TimelineY);
+		Drag(ui.m_spawns[0].transform.parent.GetComponent<UIButton>(), -100, 100);
+		Drag(palette, -100, 100);
+		Assert.Empty(ui.m_spawns);                 // the bin took the timeline spawn, not the palette's
+		Frames(1);
+		Assert.True(palette != null);
+	}
+
+	[Fact]
+	public void ScrollingTimelineSlotTakesOneZombieGroupAndOnlyThenOpensTheCount()
+	{
+		OpenEditor();
+		UIPanelManager popups = GameObject.Find("popupPanelManager").GetComponent<UIPanelManager>();
+		GameObject slot = GameObject.Find("slot0");
+		Tap("zombieButton");
+		Assert.Null(popups.CurrentPanel);
+
+		UIButton group = GameObject.Find("zombieGroup").GetComponent<UIButton>();
+		Drag(group, 0, 300);
+		Drag(group, 0, 300);
+		Frames(1);
+		Transform icon = slot.transform.Find("zombieIcon(Clone)");
+		Assert.Equal("Zombie", icon.GetComponent<zombieIcon>().zombieType);
+		Assert.Equal(3, slot.transform.childCount);   // count, button and one icon
+		Assert.Equal("1", slot.GetComponent<timelineDropTarget>().targetNumber.Text);
+		Tap("zombieButton");
+		Assert.Equal("zombieNumberPanel", popups.CurrentPanel.name);
+	}
 }

@@ -177,7 +177,7 @@ public class ChallengeScene
 		ui.m_timelinePanel.AddComponent<ChallengeTimelineDropTarget>();
 		BoxCollider strip = ui.m_timelinePanel.AddComponent<BoxCollider>();
 		strip.center = new Vector3(1000, 0, 0);
-		strip.size = new Vector3(2400, 120, 1);
+		strip.size = new Vector3(2400, 400, 1);
 		Child<Transform>(ui.m_timelinePanel, "timeMeasure0", Vector3.zero);
 		Child<Transform>(ui.m_timelinePanel, "timeMeasure60", new Vector3(300, 0, 0));
 		Child<Transform>(ui.m_timelinePanel, "timeTextAttachPoint", new Vector3(0, -40, 0));
@@ -221,6 +221,25 @@ public class ChallengeScene
 			pick.methodToInvoke = "passOnNumber";
 		}
 		new GameObject("zombieSelectedManager").AddComponent<zombieSelectedManager>();
+
+		// the bin a timeline spawn is dropped in to remove it
+		GameObject bin = new GameObject("spawnBin");
+		bin.transform.position = new Vector3(-100, 100, 10);
+		bin.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+		bin.AddComponent<ChallengeTimelineDropTarget>().m_bSpawnEat = true;
+
+		// the scrolling timeline's slot at (0, 300) with its count and button, and a zombie group to drag into it
+		UIListItemContainer slotBG = Child<UIListItemContainer>(Child<UIScrollList>(gui, "scrollingTimeline", Vector3.zero).gameObject, "slotBG", new Vector3(0, 300, 10));
+		timelineDropTarget slot = Child<timelineDropTarget>(slotBG.gameObject, "slot0", Vector3.zero);
+		slot.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+		slot.targetNumber = Child<SpriteText>(slot.gameObject, "number", Vector3.zero);
+		UIButton slotButton = Child<UIButton>(slot.gameObject, "zombieButton", Vector3.zero);
+		slotButton.scriptWithMethodToInvoke = slotButton.gameObject.AddComponent<zombieButtonController>();
+		slotButton.methodToInvoke = "ZombieButtonPressed";
+		UIButton group = Child<UIButton>(gui, "zombieGroup", new Vector3(100, 300, 10));
+		group.isDraggable = true;
+		group.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
+		Child<zombieIcon>(group.gameObject, "zombieIcon", Vector3.zero).zombieType = "Zombie";
 	}
 
 	// The world map's challenge part: its challenges button and list panel, the panel of a picked challenge (challenger,
