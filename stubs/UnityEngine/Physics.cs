@@ -1,5 +1,6 @@
 // Stands in for Unity's physics queries and trigger messages: overlap and ray tests against the colliders, no simulation.
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -21,6 +22,28 @@ namespace UnityEngine
 
 		// pairs of layers whose colliders never touch (the project's layer collision matrix; all touch by default)
 		static readonly HashSet<int> ms_ignoredLayers = new HashSet<int>();
+
+		// the project's matrix, from ProjectSettings/LayerCollisions.txt beside the program or above it (the file says how)
+		static Physics()
+		{
+			for (DirectoryInfo dir = new DirectoryInfo(System.AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			{
+				string path = Path.Combine(dir.FullName, "ProjectSettings", "LayerCollisions.txt");
+				if (!File.Exists(path))
+					continue;
+				foreach (string line in File.ReadAllLines(path))
+				{
+					string[] parts = line.Split(':');
+					if (line.StartsWith("#") || parts.Length != 2)
+						continue;
+					List<string> meets = new List<string>(parts[1].Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries));
+					for (int other = 0; other < 32; ++other)
+						if (!meets.Contains(other.ToString()))
+							IgnoreLayerCollision(int.Parse(parts[0].Trim()), other);
+				}
+				return;
+			}
+		}
 
 		// trigger pairs overlapping at the last step
 		static readonly HashSet<KeyValuePair<Collider, Collider>> ms_touching = new HashSet<KeyValuePair<Collider, Collider>>();
