@@ -16,6 +16,8 @@ public class SocialTests : GameTest
 		OnlineFriends.ms_friends = null;
 		EtceteraAndroid.Alerts.Clear();
 		EtceteraAndroid.Mails.Clear();
+		// profile pictures are asked of this machine too (and not found)
+		EngineHost.HostMap["graph.facebook.com"] = "127.0.0.1:" + TestBackend.Server.Port;
 	}
 
 	[Fact]
@@ -147,5 +149,114 @@ public class SocialTests : GameTest
 		RunUntil(() => Logged("couldn't create Zeds"));
 		Assert.Single(TestBackend.Server.State.Clans.Where(c => c.Name == "Zeds"));
 		Assert.Equal(1, clans.m_ClanList.Count);
+	}
+
+	[Fact]
+	public void FacebookLoginIsRefusedAndFriendsSyncWithTheBackend()
+	{
+		// the brag button after a match asks for a Facebook login first: the sign-in stand-in refuses it
+		JALVANEXFacebook.Instance.Init("app");
+		MPResults results = Ui.Add<MPResults>("MPResults");
+		Ui.Tap(Ui.Button("Brag", results, "OnFacebook"));
+		RunUntil(() => Logged("Facebook login failed"));
+		Assert.False(Logged("graph POST me/feed"));
+
+		// the friends the plug-in reports are compared with those kept for this player at the login
+		Backend.BackendState state = TestBackend.Server.State;
+		Backend.Player me = state.NewPlayer(0, "Ola");
+		me["facebookid"] = "3001";
+		me.Friends.UnionWith(new[] { "4001", "4009" });
+		Backend.Player pia = state.NewPlayer(0, "Pia");
+		pia["facebookid"] = "4001";
+		PlayerPrefs.SetString("friends_" + me.Id, "4001|4009|");
+		OnlineFriends.ReceiveFBFriends(FacebookFriends("4002", "Quin", "4001", "Pia"));
+		Online.Login("facebook", "3001", "Ola");
+		RunUntil(() => OnlineFriends.NumInfectedFriends > 0);
+		Assert.Equal(new[] { "4001", "4002" }, me.Friends.OrderBy(f => f));
+		Assert.Equal("4001|4002|", PlayerPrefs.GetString("friends_" + me.Id));
+		Assert.Equal(pia.Id, OnlineFriends.GetFriend(0).m_PID);
+		Assert.Equal(0, OnlineFriends.GetFriend(1).m_PID);
+	}
+
+	[Fact]
+	public void FriendsListPagesThroughFriendsAndFiltersThosePlaying()
+	{
+		OnlineFriends.ReceiveFBFriends(FacebookFriends(Enumerable.Range(0, 120).SelectMany(i => new[] { (6000 + i).ToString(), "F" + i.ToString("000") }).ToArray()));
+		OnlineFriends.GetFriend(3).m_PID = 33;
+		UIPanel panel = Ui.Add<UIPanel>("FriendsPanel");
+		UIFriendsList list = Ui.Add<UIFriendsList>("Friends", panel);
+		list.m_friendsItemPrefab = Ui.ItemPrefab<UIListItem>();
+		list.m_uiList = Ui.Add<UIScrollList>("List", list);
+		list.m_forwardButton = Ui.Add<UIButton>("Forward", list);
+		list.m_backwardButton = Ui.Add<UIButton>("Back", list);
+		list.gameObject.SendMessage("OnPanelEnable");      // as the panel does when it comes in
+
+		System.Func<int, string> name = i => list.m_uiList.GetItem(i).transform.GetComponentInChildren<SpriteText>().Text;
+		System.Func<string> shown = () => list.m_uiList.Count + " " + name(0) + " " + list.m_forwardButton.controlIsEnabled + " " + list.m_backwardButton.controlIsEnabled;
+		Assert.Equal("50 F000 True False", shown());
+		Ui.Tap(list.m_forwardButton);
+		Assert.Equal("50 F050 True True", shown());
+		Ui.Tap(list.m_forwardButton);
+		Assert.Equal("20 F100 False True", shown());
+		Ui.Tap(list.m_forwardButton);                      // disabled on the last page
+		Ui.Tap(list.m_backwardButton);
+		Ui.Tap(list.m_backwardButton);
+		Assert.Equal("50 F000 True False", shown());
+
+		list.m_type = UIFriendsList.eListType.PlayingInfected;
+		list.gameObject.SendMessage("OnPanelEnable");
+		Assert.Equal(1, list.m_uiList.Count);
+		Assert.Equal("F003", name(0));
+	}
+
+	[Fact]
+	public void VipsTakeSavedFriendsThenNewFriendsThenFakesLevelUpOnAWinAndLeaveOnDeath()
+	{
+		OnlineFriends.ReceiveFBFriends(FacebookFriends("8001", "Rae", "8002", "Sam"));
+		OnlineFriends.m_infectedFriends.Add(OnlineFriends.GetFriendByFbId(8002));
+		EvvolorNode extra = PlayerUser.Instance.PlayerData["extra"];
+		extra["civilianPoolSize4"].SetValue(1);
+		extra["civilianPool_0_bRealFriend"].SetValue(1);
+		extra["civilianPool_0_fbOrFakeId"].SetValue(8001);
+		extra["civilianPool_0_level"].SetValue(1);
+
+		// the level: its LevelSetup (clock not running), the civilians manager and three VIPs
+		Instance(() => { LevelSetup l = Ui.Add<LevelSetup>("LevelSetup"); l.m_bDoNotLoadPlayerSystem = true; l.enabled = false; return l; });
+		CiviliansManager civilians = Instance(() =>
+		{
+			CiviliansManager civ = Ui.Add<CiviliansManager>("CiviliansManager");
+			civ.m_levelStats = new[] { 10f, 20f, 30f }.Select(h => new CivilianIdentity.LevelStats { m_health = h }).ToArray();
+			civ.m_fakeFriends = new[] { new CiviliansManager.FakeFriends(), new CiviliansManager.FakeFriends() };
+			civ.m_defaultFriendIcons = Ui.Add<PackedSprite>("faces");
+			civ.m_friendFacePrefab = Ui.Add<SimpleSprite>("face");
+			return civ;
+		});
+		HumanVIP[] vips = Enumerable.Range(0, 3).Select(i => Instance(() =>
+		{
+			HumanVIP vip = Ui.Add<HumanVIP>("VIP");
+			vip.m_moveWidgetPrefab = new GameObject("widget");
+			return vip;
+		})).ToArray();
+		Frames(1);
+		Assert.Equal(new[] { "True 8001 1", "True 8002 0", "False 0 0", }, vips.Select(v => Civ(v.m_civilianID.m_saveData).Replace("False 1 ", "False 0 ")));
+		Assert.Equal(20f, vips[0].m_Health);
+
+		civilians.UpdateAndSave(true);                   // as the results do after a win
+		Assert.Equal(3, extra["civilianPoolSize4"].AsInt());
+		Assert.Equal(new[] { 2, 1, 1 }, Enumerable.Range(0, 3).Select(i => extra["civilianPool_" + i + "_level"].AsInt()));
+
+		vips[1].Die(null);
+		Assert.Equal(2, extra["civilianPoolSize4"].AsInt());
+		Assert.Equal(0, extra["civilianPool_1_bRealFriend"].AsInt());
+	}
+
+	static T Instance<T>(System.Func<T> build) where T : Component
+	{
+		return ((GameObject)Object.Instantiate(EngineHost.BuildPrefab(() => build().gameObject))).GetComponent<T>();
+	}
+
+	static string Civ(CivilianIdentity.SaveData data)
+	{
+		return data.m_bRealFriend + " " + data.m_fbOrFakeId + " " + data.m_level;
 	}
 }

@@ -8,8 +8,6 @@ public static class Online
 	public static PlayerUser Login(string type, string id, string name)
 	{
 		Backend.BackendServer server = TestBackend.Server;
-		// profile pictures are asked of this machine too (and not found)
-		EngineHost.HostMap["graph.facebook.com"] = EngineHost.HostMap["svc.evvolor-host.example"];
 		PlayerUser user = PlayerUser.Instance;
 		user.AuthTransaction(type, id, name);
 		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
