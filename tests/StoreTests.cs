@@ -1,0 +1,421 @@
+// The store and economy (J13 to J20): buying, unlocking, upgrades, loadouts, customisation, currency packs, offers and
+// DLC, through the game's store classes with the panels built as the scenes hold them; then the rules they rest on.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Cat = InfectedObjectCatalogue;
+
+public class StoreTests : GameTest
+{
+	public StoreTests()
+	{
+		Backend.BackendServer server = TestBackend.Server;
+		EtceteraAndroid.Alerts.Clear();
+		GoalsManager.Instance.LoadData();      // goal counters are static: back to this test's empty profile
+		BuyConfirmManager.m_bNewItemDiscounted = false;
+		StoreScene.Config("Missions", "Mission\tNew Zombies\tEndless Zombies\r\nbronx1\tZombie, Spewer\tGiant");
+	}
+
+	public override void Dispose()
+	{
+		UISinglePlayerMission.SetCurrentMission(null);                  // the current mission is a static setting
+		DistrictInfo.SetCurrentDistrict(null);
+		base.Dispose();
+	}
+
+	static UIListButton ListButton(UIScrollList list, string itemName)
+	{
+		for (int i = 0; i < list.Count; i++)
+		{
+			UIListButton button = list.GetItem(i).gameObject.GetComponentInChildren<UIListButton>();
+			if (((MonoBehaviour)button.Data).name == itemName) return button;
+		}
+		return null;
+	}
+
+	static EvvolorNode Extra { get { return PlayerUser.Instance.PlayerData["extra"]; } }
+	static int Zollars { get { return PlayerUser.Instance.PlayerData["zollars"].AsInt(); } }
+	static int Ziomonds { get { return PlayerUser.Instance.PlayerData["specials"].AsInt(); } }
+
+	[Fact]
+	public void StoreBuysUnitsBlockadesAndAttacksAndSendsTheShortToTheZollarShop()
+	{
+		HumanBase gunner = StoreScene.Unit<HumanBase>("Gunner"), sniper = StoreScene.Unit<HumanBase>("Sniper");
+		HumanBase tank = StoreScene.Unit<HumanBase>("Tank");
+		HumanBlockade bus = StoreScene.Unit<HumanBlockade>("Bus");
+		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
+		StoreScene.Catalogue(new[] {
+				StoreScene.Unit(gunner, 1, 300, 0), StoreScene.Unit(sniper, 1, 0, 10), StoreScene.Unit(tank, 9, 500, 0, 15),
+				StoreScene.Unit(bus, 1, 200, 0, 0, 2) },
+			StoreScene.Info(new Cat.MPAttackInfo(rage), 1, 0, 5, 0, 3));
+		UIZollarManager shop = StoreScene.Zollars();
+		StoreUnitsManager humans = StoreScene.UnitsStore(StoreUnitsManager.eUnitType.HUMAN);
+		StoreUnitsManager vehicles = StoreScene.UnitsStore(StoreUnitsManager.eUnitType.BLOCKADE);
+		StoreUnitsManager attacks = StoreScene.UnitsStore(StoreUnitsManager.eUnitType.MPATTACK);
+		PlayerUser.Instance.SetCurrency(1000, 40);
+		RunUntil(() => shop.m_scrollList.Count > 0);   // the packs are in
+
+		System.Action<StoreUnitsManager, string, UIButton> buy = (store, item, button) =>
+		{
+			store.gameObject.SendMessage("OnPanelEnable");     // as the panel's FSM does when it comes in
+			Frames(2);
+			StoreScene.Tap(ListButton(store.m_unitsList, item));
+			StoreScene.Tap(button == null ? store.m_buyButton : store.m_unlocknbuyButton);
+			Frames(3);
+		};
+		buy(humans, "Gunner", null);
+		Assert.Equal(700, Zollars);
+		Assert.Equal(1, Extra["_btUnit_Gunner"].AsInt());
+		Assert.True(humans.m_notifyBought.active && !humans.m_buyButton.gameObject.active);
+		buy(humans, "Sniper", null);
+		Assert.Equal(30, Ziomonds);
+		buy(humans, "Tank", humans.m_unlocknbuyButton);          // level 9 unit at level 1: unlock and buy for ziomonds
+		Assert.Equal(15, Ziomonds);
+		Assert.True(Cat.Instance.GetUnitInfo(tank).IsAvailable());
+		buy(vehicles, "Bus", null);
+		Assert.Equal(500, Zollars);
+		Assert.Equal(2, Extra["_consCnt_Bus"].AsInt());
+		buy(attacks, "Rage", null);
+		Assert.Equal(10, Ziomonds);
+		Assert.Equal(3, Extra["_consCnt_Rage"].AsInt());
+
+		PlayerUser.Instance.SetCurrency(500, 2);               // 3 ziomonds short: the targeted offer comes in
+		buy(attacks, "Rage", null);
+		Assert.Equal(3, Extra["_consCnt_Rage"].AsInt());
+		Assert.Equal("CurrencyOffer", shop.GetComponent<UIPanelManager>().CurrentPanel.name);
+		Transform offer = shop.transform.Find("CurrencyOffer");
+		Assert.Equal("Not enough ziomonds!", offer.Find("data_title").GetComponent<SpriteText>().Text);
+		Assert.Equal("5", offer.Find("data_currencyAmt2").GetComponent<SpriteText>().Text);
+		Assert.Equal("Handful of Ziomonds", offer.Find("data_IAPButton").GetComponent<UIButton>().Text);
+	}
+
+	[Fact]
+	public void UnitsUnlockByLevelMissionAndGoalAreMaskedByBetterOnesAndTheUnlockAllPurchaseForcesTheRest()
+	{
+		HumanBase medic = StoreScene.Unit<HumanBase>("Medic"), heavy = StoreScene.Unit<HumanBase>("Heavy");
+		HumanBase hero = StoreScene.Unit<HumanBase>("Hero"), rookie = StoreScene.Unit<HumanBase>("Rookie");
+		HumanBase elite = StoreScene.Unit<HumanBase>("Elite"), tank = StoreScene.Unit<HumanBase>("Tank");
+		HumanBase all = StoreScene.Unit<HumanSpecialPurchases>("UnlockAll").gameObject.AddComponent<HumanBase>();
+		Cat.UnitInfo heavyInfo = StoreScene.Unit(heavy, 0, 0, 0), heroInfo = StoreScene.Unit(hero, 0, 0, 0);
+		Cat.UnitInfo rookieInfo = StoreScene.Unit(rookie, 1, 0, 0), allInfo = StoreScene.Unit(all, 1, 0, 50);
+		heavyInfo.unlockedByMission = "Mission2";
+		heroInfo.unlockedByGoal = "_Headshot";
+		rookieInfo.maskedByUnit = elite;
+		allInfo.specialPurchaseHack = "UnlockAllAttackers";
+		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(medic, 3, 0, 0), heavyInfo, heroInfo, rookieInfo,
+			StoreScene.Unit(elite, 2, 0, 0), StoreScene.Unit(tank, 10, 500, 0, 20), allInfo });
+		Cat.UnitInfo[] u = catalogue.m_units;
+
+		Assert.False(u[0].IsUnlocked() || u[1].IsUnlocked() || u[2].IsUnlocked() || u[3].IsMasked());
+		Assert.False(u[0].TryUnlock(1, 2, "", null));                 // level 2 is not yet the medic's
+		Assert.True(u[0].TryUnlock(2, 3, "", null) && u[0].IsUnlocked() && u[0].IsRecentlyUnlocked);
+		Assert.False(u[1].TryUnlock(1, 1, "Mission1", null));
+		Assert.True(u[1].TryUnlock(1, 1, "Mission2", null) && u[1].IsUnlocked());
+		GoalsManager.Headshot.Add(1);
+		Assert.True(u[2].IsUnlocked());
+		PlayerUser.Instance.PlayerData["level"].SetValue(2);        // the elite comes in and hides the rookie
+		Assert.True(u[3].IsMasked() && u[3].IsMaskedBy(elite) && !u[4].IsMasked());
+
+		StoreScene.Zollars();
+		StoreUnitsManager humans = StoreScene.UnitsStore(StoreUnitsManager.eUnitType.HUMAN);
+		PlayerUser.Instance.SetCurrency(0, 50);
+		humans.gameObject.SendMessage("OnPanelEnable");
+		Frames(2);
+		StoreScene.Tap(ListButton(humans.m_unitsList, "UnlockAll"));
+		StoreScene.Tap(humans.m_buyButton);
+		Frames(3);
+		Assert.Equal(0, Ziomonds);
+		Assert.True(u[5].IsUnlocked() && u[5].HasPurchased());         // level 10 tank bought with the rest
+		Assert.Null(ListButton(humans.m_unitsList, "UnlockAll"));      // a special purchase leaves the list once bought
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void UpgradeStartsCompletesAfterItsMissionsAndIsForcedForZiomonds()
+	{
+		HumanBase gunner = StoreScene.Unit<HumanBase>("Gunner");
+		gunner.m_unitName = new LocalizedString("Gunner");
+		Cat.UnitInfo info = StoreScene.Unit(gunner, 1, 0, 0);
+		info.upgradeNumMissions = 2;
+		info.upgradeAccelZiomonds = 4;
+		info.upgradeCostMultPerLevel = 2f;
+		Cat catalogue = StoreScene.Catalogue(new[] { info });
+		catalogue.m_maxUpgrades = 3;
+		info = catalogue.m_units[0];
+		StoreScene.UpgradePanel();
+		StoreScene.Zollars();
+		UpgradeInventoryMgr roster = StoreScene.Inventory<UpgradeInventoryMgr>(InventoryManager.SaveSlot.Singleplayer);
+		PlayerUser.Instance.SetCurrency(0, 20);
+		EngineHost.Run(0.6f);                                         // the roster fills its lists after half a second
+
+		StoreScene.Tap(ListButton(roster.m_unitsList, "Gunner"));
+		UpgradePanelManager panel = UpgradePanelManager.Instance;
+		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
+		Assert.Equal("Gunner, Damage", panel.m_currentlyUpgradingLabel.Text);
+		Assert.Equal("2", panel.m_missionsLeftLabel.Text);
+		Assert.Equal("8", panel.m_upgradeNowButton.Text);
+		Assert.Null(catalogue.UpdateUpgrading());                     // the end of a mission, as the results screen does
+		HumanBase done = catalogue.UpdateUpgrading();
+		panel.BringInUpgradeComplete(done);
+		Assert.Equal(gunner, done);
+		Assert.Equal("Damage", panel.m_lastUpgradeAttributeLabel.Text);
+		Assert.Equal(1, info.GetUpgradedLevel(Cat.UnitInfo.eUpgradeAttributes.Damage));
+
+		panel.OnCompleteOK();
+		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
+		Assert.Equal("4", panel.m_missionsLeftLabel.Text);            // each level takes twice the missions
+		StoreScene.Tap(panel.m_upgradeNowButton);
+		Assert.Equal(4, Ziomonds);                                    // 4 x 2^2 ziomonds to finish now
+		Assert.Equal(2, info.GetUpgradedLevel(Cat.UnitInfo.eUpgradeAttributes.Damage));
+		Assert.Equal("nothing", panel.m_currentlyUpgradingLabel.Text);
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void NewThreatIsShownThenALoadoutOfSixIsSavedPerModeAndLoadedForTheLevel()
+	{
+		string[] names = { "Gunner", "Sniper", "Medic", "Heavy", "Rifle", "Flamer", "Rocket" };
+		List<Cat.UnitInfo> infos = new List<Cat.UnitInfo>();
+		foreach (string name in names) infos.Add(StoreScene.Unit(StoreScene.Unit<HumanBase>(name), 1, 0, 0));
+		HumanBase shotgun = StoreScene.Unit<HumanBase>("Shotgun");
+		infos.Add(StoreScene.Unit(shotgun, 1, 300, 0));
+		InfectedSpewer spewer = StoreScene.Unit<InfectedSpewer>("Spewer");
+		spewer.m_unitName = new LocalizedString("Spewer");
+		spewer.m_recommendedDefense = shotgun;
+		Cat catalogue = StoreScene.Catalogue(infos.ToArray());
+		catalogue.m_infectedUnits = new[] { spewer.gameObject };
+		DistrictInfo bronx = StoreScene.Add<DistrictInfo>("Bronx");
+		bronx.m_districtName = "Bronx";
+		bronx.m_missions = new[] { StoreScene.Add<UISinglePlayerMission>("bronx1", bronx.transform) };
+		bronx.m_missions[0].m_levelName = "bronx1_gameplay";
+		bronx.m_missions[0].m_missionNumber = 1;
+		catalogue.m_missionDistricts = new[] { bronx };
+		UISinglePlayerMission.SetCurrentMission(bronx.m_missions[0]);
+		StoreScene.Zollars();
+		InventoryManager inventory = StoreScene.Inventory<InventoryManager>(InventoryManager.SaveSlot.Singleplayer);
+		InfectedThreatPanelManager threat = inventory.m_infectedThreatPanelManager = StoreScene.ThreatPanel(inventory.transform);
+		PlayerUser.Instance.SetCurrency(1000, 0);
+		EngineHost.Run(0.6f);
+
+		Assert.Equal("Spewer", threat.m_infectecdNameText.Text);          // the mission's new enemy, once
+		Assert.Equal("300", threat.m_humanCostText.Text);
+		Assert.True(threat.m_buyAreaCanPurchase.active && Extra["_threat_Spewer"].AsBool());
+		StoreScene.Tap(threat.m_humanBuyButton);
+		Frames(2);
+		Assert.Equal(700, Zollars);
+		Assert.Null(threat.GetComponent<UIPanelManager>().CurrentPanel);
+		Assert.NotNull(ListButton(inventory.m_unitsList, "Shotgun"));
+
+		foreach (string name in names)
+		{
+			StoreScene.Tap(ListButton(inventory.m_unitsList, name));
+			StoreScene.Tap(inventory.m_addButton);
+		}
+		for (int i = 0; i < 6; i++) Assert.Equal(names[i], Extra["invSlot_" + i + "_Singleplayer"].AsString());
+		Assert.False(Extra.ContainsKey("invSlot_0_Multiplayer"));
+		StoreScene.Tap(inventory.m_inventoryIconDrop.m_disableButtonWhenNoUnits);
+		Assert.Equal(names[..6], Level_UnitSelection.Instance.m_unitNames);
+		Level_UnitSelection.Instance.ClearUnits();
+		InventoryManager.SetUnitSelectionFromSaved(InventoryManager.SaveSlot.Singleplayer);   // as the results screen does
+		Assert.Equal(names[..6], Level_UnitSelection.Instance.m_unitNames);
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void CustomisationIsBoughtAppliedSavedAndSentAndTheBuyAllUnlocksEveryItem()
+	{
+		const MktItemCatalogue.eCategory virus = MktItemCatalogue.eCategory.VIRUS;
+		Resources.Register("virusGreen", EngineHost.BuildPrefab(() => new GameObject("virusGreen").AddComponent<MktItemBase>().gameObject));
+		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		items.m_items = new[] { StoreScene.Item(virus, "virusGreen", 1, 0, 0), StoreScene.Item(virus, "virusRed", 1, 200, 0),
+			StoreScene.Item(virus, "virusGold", 5, 0, 10, 12), StoreScene.Item(MktItemCatalogue.eCategory.OUTFIT, "outfitCape", 1, 100, 0) };
+		StoreScene.Zollars();
+		StoreCustomizationManager store = StoreScene.Customisation(virus);
+		MktItemApply applier = store.m_itemApplier;
+		PlayerUser.Instance.SetCurrency(1000, 200);
+		RunUntil(() => GameConfig.Instance.m_viralCosts.Count > 0);    // the backend's offers are in (buy-all at 150)
+		store.gameObject.SendMessage("OnPanelEnable");
+		Frames(2);
+		Assert.Equal(4, store.m_scrollList.Count);                      // three viruses and the buy-all
+
+		StoreScene.Tap(store.m_scrollList.GetItem(1).gameObject.GetComponentInChildren<UIListButton>());
+		Assert.True(applier.m_buyButton.gameObject.active && !applier.m_applyButton.gameObject.active);
+		StoreScene.Tap(applier.m_buyButton);
+		Assert.Equal(800, Zollars);
+		Assert.True(Extra["OwndCust_virusRed"].AsBool());
+		Assert.Equal("virusRed", Extra["Items_VIRUS"].AsString());
+		StoreScene.Tap(store.m_scrollList.GetItem(0).gameObject.GetComponentInChildren<UIListButton>());
+		StoreScene.Tap(applier.m_applyButton);
+		Assert.Equal("virusGreen", Extra["Items_VIRUS"].AsString());
+		Assert.Equal("virusGreen", applier.m_mktZombie.GetComponentInChildren<MktItemBase>().m_mktItemInternalName);
+
+		string sent = MktZombieSave.GetMktZombieNetworkString();
+		Assert.Equal("bodySportsFan|virusGreen", sent);
+		MktZombie other = StoreScene.Add<MktZombie>("opponent");
+		Frames(1);
+		other.ApplyNetworkString(sent);
+		Assert.Equal("virusGreen", other.GetComponentInChildren<MktItemBase>().m_mktItemInternalName);
+
+		StoreScene.Tap(store.m_scrollList.GetItem(3).gameObject.GetComponentInChildren<UIButton>());
+		StoreScene.Tap(UIZollarManager.Instance.m_buyConfirmManager.m_buyButton);
+		EngineHost.Run(0.6f);
+		Assert.Equal(50, Ziomonds);
+		Assert.True(Extra["OwndCust_virusGold"].AsBool() && Extra["OwndCust_outfitCape"].AsBool());
+		Assert.Equal(3, store.m_scrollList.Count);                      // no buy-all once bought
+		Assert.False(Logged("Exception"));
+	}
+
+	static UIButton MethodButton(string name, MonoBehaviour script, string method)
+	{
+		UIButton button = StoreScene.Button<UIButton>(name, script.transform);
+		button.scriptWithMethodToInvoke = script;
+		button.methodToInvoke = method;
+		return button;
+	}
+
+	[Fact]
+	public void CurrencyPacksComeFromTheBackendAndAnUnpaidPurchaseShowsTheFailure()
+	{
+		typeof(UIZollarManager).GetField("m_lastExchangeList", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		UIZollarManager shop = StoreScene.Zollars();
+		UIButton open = MethodButton("more", StoreScene.Add<UIZollarPanelRequester>("topBar"), "OnRequestZollarPanel");
+		UIButton video = MethodButton("video", shop, "OnAdColony");
+		UIButton offers = MethodButton("offers", StoreScene.Add<TapjoyOfferwallMgr>("offerWall"), "OnOpenOfferWall");
+		PlayerUser.Instance.SetCurrency(100, 1);
+		RunUntil(() => shop.m_scrollList.Count > 0);
+
+		Assert.Equal(2, shop.m_scrollList.Count);                       // two columns: zollar packs and ziomond packs by size
+		Transform column = shop.m_scrollList.GetItem(1).transform;
+		UIButton sack = column.Find("Buy Ziomonds").GetComponent<UIButton>();
+		Assert.Equal("Sack of Ziomonds", sack.Text);
+		Assert.Equal("$4.99", sack.transform.Find("Cost_text").GetComponent<SpriteText>().Text);
+		Assert.Equal("Vault of Zollars", column.Find("Buy Zollars").GetComponent<UIButton>().Text);
+
+		StoreScene.Tap(open);
+		UIPanelManager panels = shop.GetComponent<UIPanelManager>();
+		Assert.Equal("ZollarsPanel", panels.CurrentPanel.name);
+		StoreScene.Tap(sack);
+		Assert.Equal("ProcessingPanel", panels.CurrentPanel.name);
+		Frames(3);                                                      // billing answers: not paid
+		Assert.Equal("In-App Billing Failed.  Please try again later.", EtceteraAndroid.OpenAlert.Title);
+		Assert.Equal("ZollarsPanel", panels.CurrentPanel.name);
+		EtceteraAndroid.PressAlertButton("OK");
+
+		StoreScene.Tap(video);
+		Assert.Equal("You've already watched all the videos for today, come back tomorrow", EtceteraAndroid.OpenAlert.Message);
+		StoreScene.Tap(offers);
+		Frames(2);
+		Assert.True(Logged("no offers"));
+		Assert.Equal(100, Zollars);
+		Assert.Equal(1, Ziomonds);
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void BackendSaleIsOfferedAndBoughtAndNewItemsGetTheirBadges()
+	{
+		typeof(ItemSalePanel).GetField("ms_lastOfferedMap", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, System.DateTime>());
+		HumanBase sniper = StoreScene.Unit<HumanBase>("Sniper"), tank = StoreScene.Unit<HumanBase>("Tank");
+		sniper.m_unitName = new LocalizedString("Sniper");
+		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(sniper, 1, 0, 10), StoreScene.Unit(tank, 3, 500, 0),
+			StoreScene.Unit(StoreScene.Unit<HumanBlockade>("Bus"), 3, 400, 0) });
+		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		items.m_items = new[] { StoreScene.Item(MktItemCatalogue.eCategory.VIRUS, "virusRed", 2, 200, 0) };
+		PlayerUser.Instance.SetCurrency(0, 10);
+		PlayerUser.Instance.PlayerData["level"].SetValue(3);
+		Extra["MPTut"].SetValue(4);
+		Extra[NewItemNotifyMgr.m_oldLevelkey].SetValue(1);            // the results screen's level-up, as it leaves it
+		Extra[NewItemNotifyMgr.m_newLevelkey].SetValue(3);
+		catalogue.m_units[1].TryUnlock(1, 3, "", null);
+		StoreScene.Zollars();
+		ItemSalePanel sale = StoreScene.SalePanel();
+		System.Text.Json.Nodes.JsonArray offers = (System.Text.Json.Nodes.JsonArray)TestBackend.Server.State.Data["offers"];
+		System.Text.Json.Nodes.JsonObject offer = new System.Text.Json.Nodes.JsonObject { ["id"] = "SALE|0|12|0|Sniper", ["zollars"] = 0, ["specials"] = 8 };
+		lock (offers) offers.Add(offer);
+		try
+		{
+			RunUntil(() => sale.m_panelMgr.CurrentPanel != null);       // the offers come in with the config
+		}
+		finally
+		{
+			lock (offers) offers.Remove(offer);
+		}
+		Assert.Equal("On Sale today!", sale.m_titleText.Text);
+		Assert.Equal("12", sale.m_oldAmountText.Text);
+		Assert.Equal("8", sale.m_newAmountText.Text);
+		Assert.Equal("SAVE 33%", sale.m_salePercText.Text);
+		Assert.Equal("Sniper", sale.m_buyItem.m_itemNameSpriteText.Text);
+		StoreScene.Tap(sale.m_buyItem.m_buyButton);
+		EngineHost.Run(0.5f);
+		Assert.Equal(2, Ziomonds);
+		Assert.True(catalogue.m_units[0].HasPurchased());
+		Assert.Null(sale.m_panelMgr.CurrentPanel);
+
+		NewItemNotifyMgr notify = StoreScene.Add<NewItemNotifyMgr>("storeFront");
+		GameObject[] badges = new GameObject[7];
+		for (int i = 0; i < badges.Length; i++) badges[i] = StoreScene.Go("badge" + i, notify.transform);
+		notify.m_customizeNotify = badges[0];
+		notify.m_fightingNotify = badges[1];
+		notify.m_vehicleNotify = badges[2];
+		notify.m_mpattackNotify = badges[3];
+		notify.m_mainVirusStoreButton = badges[4];
+		notify.m_mainMpAttackStoreButton = badges[5];
+		Frames(1);
+		Assert.True(badges[0].active && badges[1].active && badges[4].active);   // the new virus and the new fighting unit
+		Assert.False(badges[2].active || badges[3].active);
+		Assert.True(Extra["itm_virusRed"].AsBool());
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void DlcCatalogueNamedAtLoginIsFetchedThroughTheBundleLoaderAndCached()
+	{
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		string url = "http://127.0.0.1:" + port + "/dlc/catalogue.unity3d";
+		int served = 0;
+		System.Net.HttpListener listener = new System.Net.HttpListener();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			while (listener.IsListening)
+			{
+				try
+				{
+					System.Net.HttpListenerContext c = listener.GetContext();
+					System.Threading.Interlocked.Increment(ref served);
+					byte[] body = System.Text.Encoding.ASCII.GetBytes("UnityFS bundle");
+					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.Close();
+				}
+				catch (System.Exception) { }
+			}
+		});
+		System.Text.Json.Nodes.JsonArray dlc = (System.Text.Json.Nodes.JsonArray)TestBackend.Server.State.Data["dlc"];
+		System.Text.Json.Nodes.JsonObject entry = new System.Text.Json.Nodes.JsonObject { ["url"] = url, ["version"] = 2 };
+		lock (dlc) dlc.Add(entry);
+		try
+		{
+			PlayerUser.Instance.AuthTransaction("facebook", "5550020", "Dlc Tester");
+			RunUntil(() => Logged("DLC download complete") && GameObject.Find("_MktDLC") == null);
+			Assert.Equal(1, served);
+			Assert.Equal(2, MktCatalogueDLC.GetURLVersion(url));
+			Assert.True(Logged("From Cache? False"));
+			MktCatalogueDLC.StartDLCDownload(url, 2);                   // the same version again: from the disk cache
+			RunUntil(() => Logged("From Cache? True"));
+			MktCatalogueDLC.StartDLCDownload(url, 3);                   // a new version is fetched again
+			RunUntil(() => served == 2 && GameObject.Find("_MktDLC") == null);
+			Assert.False(Logged("DLC: error"));
+			Assert.False(Logged("Exception"));
+		}
+		finally
+		{
+			lock (dlc) dlc.Remove(entry);
+			listener.Stop();
+		}
+	}
+}
