@@ -53,6 +53,7 @@ namespace UnityEngine
 				{
 					m_stack.Pop();
 					m_done = m_stack.Count == 0;
+					if (m_done) ResumeWaiters();
 					continue;
 				}
 				object yielded = top.Current;
@@ -62,6 +63,13 @@ namespace UnityEngine
 				if (yielded is WaitForSeconds) m_resumeAt = Time.time + ((WaitForSeconds)yielded).m_seconds;
 				return;
 			}
+		}
+
+		// A routine waiting on this one goes on at once, in the same frame, as the engine does.
+		void ResumeWaiters()
+		{
+			foreach (Coroutine c in EngineHost.s_coroutines.ToArray())
+				if (!c.m_done && c.m_wait == this && c.m_owner && c.m_owner.m_go.m_active) c.Step();
 		}
 
 		// Anything but end-of-frame waits at least until the next frame; null or any other value, one frame.
