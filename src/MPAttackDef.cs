@@ -140,7 +140,7 @@ public abstract class MPAttackDef : MonoBehaviour, IHumanPlacementItem, IPurchas
     {
         InfectedObjectCatalogue.MPAttackInfo info = SingletonResource<InfectedObjectCatalogue>.Instance.GetAttackInfo(this);
 
-        return info.costSpecials;
+        return info.costSpecialsForceUnlock;
     }
 
     public bool MakePurchase()

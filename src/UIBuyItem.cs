@@ -113,7 +113,7 @@ public class UIBuyItem : MonoBehaviour {
 		
 		if(m_bIsNewItem)
 		{
-			m_saveSpriteText.Text = "SAVE " + m_salePercentValue + "%";
+			m_saveSpriteText.Text = "SAVE " + m_salePercentValue.ToString("G7") + "%";
 
 			if(m_itemOldCostSpriteText != null && m_itemOldCostSpriteText.Text.Length <= 2)
 			{

@@ -1,6 +1,8 @@
 // The store and economy (J13 to J20): buying, unlocking, upgrades, loadouts, customisation, currency packs, offers and
 // DLC, through the game's store classes with the panels built as the scenes hold them; then the rules they rest on.
 using System.Collections.Generic;
+using System.Net;
+using System.Text.Json.Nodes;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -32,6 +34,20 @@ public class StoreTests : GameTest
 			if (((MonoBehaviour)button.Data).name == itemName) return button;
 		}
 		return null;
+	}
+
+	/// An entry added to a list of the backend's data until the game has read it.
+	static void WhileServed(string list, JsonObject entry, System.Func<bool> read)
+	{
+		JsonArray data = (JsonArray)TestBackend.Server.State.Data[list];
+		lock (data) data.Add(entry);
+		try { RunUntil(read); }
+		finally { lock (data) data.Remove(entry); }
+	}
+
+	static JsonObject Offer(string id, int zollars, int ziomonds, int unlock)
+	{
+		return new JsonObject { ["id"] = id, ["zollars"] = zollars, ["specials"] = ziomonds, ["unlockcost"] = unlock };
 	}
 
 	static EvvolorNode Extra { get { return PlayerUser.Instance.PlayerData["extra"]; } }
@@ -88,34 +104,40 @@ public class StoreTests : GameTest
 		Assert.Equal("Not enough ziomonds!", offer.Find("data_title").GetComponent<SpriteText>().Text);
 		Assert.Equal("5", offer.Find("data_currencyAmt2").GetComponent<SpriteText>().Text);
 		Assert.Equal("Handful of Ziomonds", offer.Find("data_IAPButton").GetComponent<UIButton>().Text);
+		Assert.False(Logged("Exception"));
 	}
 
 	[Fact]
 	public void UnitsUnlockByLevelMissionAndGoalAreMaskedByBetterOnesAndTheUnlockAllPurchaseForcesTheRest()
 	{
-		HumanBase medic = StoreScene.Unit<HumanBase>("Medic"), heavy = StoreScene.Unit<HumanBase>("Heavy");
-		HumanBase hero = StoreScene.Unit<HumanBase>("Hero"), rookie = StoreScene.Unit<HumanBase>("Rookie");
-		HumanBase elite = StoreScene.Unit<HumanBase>("Elite"), tank = StoreScene.Unit<HumanBase>("Tank");
-		HumanBase all = StoreScene.Unit<HumanSpecialPurchases>("UnlockAll").gameObject.AddComponent<HumanBase>();
-		Cat.UnitInfo heavyInfo = StoreScene.Unit(heavy, 0, 0, 0), heroInfo = StoreScene.Unit(hero, 0, 0, 0);
-		Cat.UnitInfo rookieInfo = StoreScene.Unit(rookie, 1, 0, 0), allInfo = StoreScene.Unit(all, 1, 0, 50);
-		heavyInfo.unlockedByMission = "Mission2";
-		heroInfo.unlockedByGoal = "_Headshot";
-		rookieInfo.maskedByUnit = elite;
-		allInfo.specialPurchaseHack = "UnlockAllAttackers";
-		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(medic, 3, 0, 0), heavyInfo, heroInfo, rookieInfo,
-			StoreScene.Unit(elite, 2, 0, 0), StoreScene.Unit(tank, 10, 500, 0, 20), allInfo });
-		Cat.UnitInfo[] u = catalogue.m_units;
+		string[] names = { "Medic", "Heavy", "Scout", "Hero", "Rookie", "Veteran", "Elite", "Tank" };
+		Cat.UnitInfo[] u = new Cat.UnitInfo[names.Length + 1];
+		for (int i = 0; i < names.Length; i++) u[i] = StoreScene.Unit(StoreScene.Unit<HumanBase>(names[i]), i < 4 ? 0 : 1, 0, 0);
+		u[0].unlockedAtLevel = 3;
+		u[1].unlockedByMission = u[2].unlockedByMission = "Mission2";
+		u[2].unlockedByGoal = "_Gravedigger";
+		u[3].unlockedByGoal = "_Headshot";
+		u[4].maskedByUnit = u[5].unit;
+		u[5].maskedByUnit = u[6].unit;
+		u[6].unlockedAtLevel = 2;
+		StoreScene.Info(u[7], 10, 500, 0, 20);
+		u[8] = StoreScene.Unit(StoreScene.Unit<HumanSpecialPurchases>("UnlockAll").gameObject.AddComponent<HumanBase>(), 1, 0, 50);
+		u[8].specialPurchaseHack = "UnlockAllAttackers";
+		u = StoreScene.Catalogue(u).m_units;
 
-		Assert.False(u[0].IsUnlocked() || u[1].IsUnlocked() || u[2].IsUnlocked() || u[3].IsMasked());
+		Assert.False(u[0].IsUnlocked() || u[1].IsUnlocked() || u[2].IsUnlocked() || u[3].IsUnlocked() || u[5].IsMasked());
 		Assert.False(u[0].TryUnlock(1, 2, "", null));                 // level 2 is not yet the medic's
 		Assert.True(u[0].TryUnlock(2, 3, "", null) && u[0].IsUnlocked() && u[0].IsRecentlyUnlocked);
+		Assert.False(u[0].TryUnlock(3, 4, "", null));                 // once available it is not unlocked again
 		Assert.False(u[1].TryUnlock(1, 1, "Mission1", null));
 		Assert.True(u[1].TryUnlock(1, 1, "Mission2", null) && u[1].IsUnlocked());
+		Assert.False(u[2].TryUnlock(1, 1, "Mission1", new[] { "_TombRaider" }));
+		Assert.True(u[2].TryUnlock(1, 1, "Mission1", new[] { "_Gravedigger" }));
 		GoalsManager.Headshot.Add(1);
-		Assert.True(u[2].IsUnlocked());
-		PlayerUser.Instance.PlayerData["level"].SetValue(2);        // the elite comes in and hides the rookie
-		Assert.True(u[3].IsMasked() && u[3].IsMaskedBy(elite) && !u[4].IsMasked());
+		Assert.True(u[3].IsUnlocked());
+		Assert.True(u[4].IsMasked() && !u[5].IsMasked());             // the veteran hides the rookie
+		PlayerUser.Instance.PlayerData["level"].SetValue(2);        // the elite comes in and hides both
+		Assert.True(u[5].IsMasked() && u[4].IsMaskedBy(u[6].unit) && !u[6].IsMasked());
 
 		StoreScene.Zollars();
 		StoreUnitsManager humans = StoreScene.UnitsStore(StoreUnitsManager.eUnitType.HUMAN);
@@ -126,7 +148,7 @@ public class StoreTests : GameTest
 		StoreScene.Tap(humans.m_buyButton);
 		Frames(3);
 		Assert.Equal(0, Ziomonds);
-		Assert.True(u[5].IsUnlocked() && u[5].HasPurchased());         // level 10 tank bought with the rest
+		Assert.True(u[7].IsUnlocked() && u[7].HasPurchased());         // level 10 tank bought with the rest
 		Assert.Null(ListButton(humans.m_unitsList, "UnlockAll"));      // a special purchase leaves the list once bought
 		Assert.False(Logged("Exception"));
 	}
@@ -330,17 +352,7 @@ public class StoreTests : GameTest
 		catalogue.m_units[1].TryUnlock(1, 3, "", null);
 		StoreScene.Zollars();
 		ItemSalePanel sale = StoreScene.SalePanel();
-		System.Text.Json.Nodes.JsonArray offers = (System.Text.Json.Nodes.JsonArray)TestBackend.Server.State.Data["offers"];
-		System.Text.Json.Nodes.JsonObject offer = new System.Text.Json.Nodes.JsonObject { ["id"] = "SALE|0|12|0|Sniper", ["zollars"] = 0, ["specials"] = 8 };
-		lock (offers) offers.Add(offer);
-		try
-		{
-			RunUntil(() => sale.m_panelMgr.CurrentPanel != null);       // the offers come in with the config
-		}
-		finally
-		{
-			lock (offers) offers.Remove(offer);
-		}
+		WhileServed("offers", Offer("SALE|0|12|0|Sniper", 0, 8, 0), () => sale.m_panelMgr.CurrentPanel != null);   // with the config
 		Assert.Equal("On Sale today!", sale.m_titleText.Text);
 		Assert.Equal("12", sale.m_oldAmountText.Text);
 		Assert.Equal("8", sale.m_newAmountText.Text);
@@ -371,37 +383,31 @@ public class StoreTests : GameTest
 	[Fact]
 	public void DlcCatalogueNamedAtLoginIsFetchedThroughTheBundleLoaderAndCached()
 	{
-		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
-		int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+		string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
 		probe.Stop();
-		string url = "http://127.0.0.1:" + port + "/dlc/catalogue.unity3d";
+		string url = host + "dlc/catalogue.unity3d";
 		int served = 0;
-		System.Net.HttpListener listener = new System.Net.HttpListener();
-		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		HttpListener listener = new HttpListener();                     // the DLC host, here on this machine
+		listener.Prefixes.Add(host);
 		listener.Start();
 		System.Threading.Tasks.Task.Run(() =>
 		{
 			while (listener.IsListening)
-			{
 				try
 				{
-					System.Net.HttpListenerContext c = listener.GetContext();
+					HttpListenerContext c = listener.GetContext();
 					System.Threading.Interlocked.Increment(ref served);
-					byte[] body = System.Text.Encoding.ASCII.GetBytes("UnityFS bundle");
-					c.Response.OutputStream.Write(body, 0, body.Length);
+					c.Response.OutputStream.Write(new byte[] { 85, 110, 105, 116, 121 }, 0, 5);
 					c.Response.Close();
 				}
 				catch (System.Exception) { }
-			}
 		});
-		System.Text.Json.Nodes.JsonArray dlc = (System.Text.Json.Nodes.JsonArray)TestBackend.Server.State.Data["dlc"];
-		System.Text.Json.Nodes.JsonObject entry = new System.Text.Json.Nodes.JsonObject { ["url"] = url, ["version"] = 2 };
-		lock (dlc) dlc.Add(entry);
 		try
 		{
-			PlayerUser.Instance.AuthTransaction("facebook", "5550020", "Dlc Tester");
-			RunUntil(() => Logged("DLC download complete") && GameObject.Find("_MktDLC") == null);
+			PlayerUser.Instance.AuthTransaction("facebook", "5550020", "Dlc Tester");     // the login's reply names the DLC
+			WhileServed("dlc", new JsonObject { ["url"] = url, ["version"] = 2 }, () => Logged("DLC download complete") && GameObject.Find("_MktDLC") == null);
 			Assert.Equal(1, served);
 			Assert.Equal(2, MktCatalogueDLC.GetURLVersion(url));
 			Assert.True(Logged("From Cache? False"));
@@ -409,13 +415,144 @@ public class StoreTests : GameTest
 			RunUntil(() => Logged("From Cache? True"));
 			MktCatalogueDLC.StartDLCDownload(url, 3);                   // a new version is fetched again
 			RunUntil(() => served == 2 && GameObject.Find("_MktDLC") == null);
-			Assert.False(Logged("DLC: error"));
-			Assert.False(Logged("Exception"));
+			Assert.False(Logged("DLC: error") || Logged("Exception"));
 		}
 		finally
 		{
-			lock (dlc) dlc.Remove(entry);
 			listener.Stop();
 		}
+	}
+
+	// ---- the rules the jobs rest on ----
+
+	[Fact]
+	public void OffersSetPricesAndTheNewItemDiscountAndEveryOfferChargesWhatItShows()
+	{
+		HumanBase tank = StoreScene.Unit<HumanBase>("Tank");
+		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
+		StoreScene.Catalogue(new[] { StoreScene.Unit(tank, 1, 300, 0) }, StoreScene.Info(new Cat.MPAttackInfo(rage), 9, 0, 5, 9));
+		WhileServed("offers", Offer("Tank", 250, 0, 20), () => GameConfig.Instance.m_offerData.ContainsKey("Tank"));
+		Cat.UnitInfo tankInfo = Cat.Instance.GetUnitInfo(tank);
+		Assert.Equal(250, tankInfo.costZollars);
+		Assert.Equal(20, tankInfo.costSpecialsForceUnlock);
+
+		int[,] discounted = { { 250, 225 }, { 10, 9 }, { 5, 4 }, { 2, 1 }, { 1, 1 }, { 0, 0 } };   // 90%, rounded, never the full price above 1
+		for (int i = 0; i < discounted.GetLength(0); i++)
+		{
+			int zollars = discounted[i, 0], ziomonds = discounted[i, 0];
+			GameConfig.Instance.DiscountValues(ref zollars, ref ziomonds);
+			Assert.Equal(discounted[i, 1], zollars);
+			Assert.Equal(discounted[i, 1], ziomonds);
+		}
+
+		StoreScene.Zollars();
+		UIBuyItem unlocked = StoreScene.BuyItem(null);                 // a unit just unlocked, offered at the new-item discount
+		unlocked.m_bIsNewItem = true;
+		UIBuyItem locked = StoreScene.BuyItem(null);
+		PlayerUser.Instance.SetCurrency(1000, 20);
+		Frames(1);
+		unlocked.SetPurchasableItem(tank, "SPMissionOver");
+		Assert.Equal("250", unlocked.m_itemOldCostSpriteText.Text);
+		Assert.Equal("225", unlocked.m_itemNewCostSpriteText.Text);
+		Assert.Equal("SAVE 10%", unlocked.m_saveSpriteText.Text);
+		Assert.True(unlocked.m_oldCostStrikethroughText2.active && !unlocked.m_oldCostStrikethroughText1.active);
+		StoreScene.Tap(unlocked.m_buyButton);
+		Assert.Equal(775, Zollars);
+		Assert.False(BuyConfirmManager.m_bNewItemDiscounted);
+		locked.SetPurchasableItem(rage, "saleNotifyPanel");            // an attack still locked: unlock and buy
+		Assert.True(locked.m_unlockNBuyButton.gameObject.active);
+		int shown = int.Parse(locked.m_itemOldCostSpriteText.Text);
+		StoreScene.Tap(locked.m_unlockNBuyButton);
+		Assert.Equal(shown, 20 - Ziomonds);
+	}
+
+	[Fact]
+	public void ConsumableCountsAddUpPerPurchaseNeverGoNegativeAndGateAvailability()
+	{
+		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
+		rage.m_name = "Rage";
+		HumanBase gunner = StoreScene.Unit<HumanBase>("Gunner"), medic = StoreScene.Unit<HumanBase>("Medic");
+		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(gunner, 1, 100, 0), StoreScene.Unit(medic, 1, 0, 0) },
+			StoreScene.Info(new Cat.MPAttackInfo(rage), 1, 0, 5, 0, 3));
+		Cat.MPAttackInfo info = catalogue.m_mpAttacks[0];
+		UIHudDroppableIcon icon = ((GameObject)Object.Instantiate(StoreScene.HudIcon())).GetComponent<UIHudDroppableIcon>();
+		icon.SetItem(rage.gameObject);
+		Assert.Equal("0", icon.m_consumableCountLabel.Text);
+		Assert.False(info.IsAvailable());
+		info.Bought();
+		info.Bought();
+		Assert.Equal("6", icon.m_consumableCountLabel.Text);          // the HUD count follows every change
+		Assert.True(info.IsAvailable() && info.HasPurchased());
+		info.CurrentConsumableCount -= 10;
+		Assert.Equal(0, Extra["_consCnt_Rage"].AsInt());
+		Assert.False(info.IsAvailable());
+		Assert.True(info.IsAvailable(true));
+
+		Cat.UnitInfo[] u = catalogue.m_units;
+		Assert.True(u[0].IsPurchasable() && !u[0].IsAvailable());    // priced: available once bought
+		Assert.True(!u[1].IsPurchasable() && u[1].IsAvailable());     // free: available once unlocked
+		StoreScene.Zollars();
+		Frames(1);
+		BuyConfirmManager confirm = UIZollarManager.Instance.m_buyConfirmManager;
+		confirm.SetItem(rage, "shop");
+		Assert.Equal("5", confirm.m_buyConfirmCostText.Text);
+		Assert.Equal("Rage (+3)", confirm.m_buyConfirmItemText.Text);
+	}
+
+	[Fact]
+	public void ShortOfMoneyTheSmallestPackThatCoversItIsOfferedAndAPaidPackFinishesTheBuy()
+	{
+		HumanBase sniper = StoreScene.Unit<HumanBase>("Sniper");
+		StoreScene.Catalogue(new[] { StoreScene.Unit(sniper, 1, 0, 15) });
+		UIZollarManager shop = StoreScene.Zollars();
+		PlayerUser.Instance.SetCurrency(1000, 0);
+		RunUntil(() => shop.m_scrollList.Count > 0);
+		Transform offer = shop.transform.Find("CurrencyOffer");
+		UIButton pack = offer.Find("data_IAPButton").GetComponent<UIButton>();
+		shop.BringInTargeted(4000, 0, "Tank");
+		Assert.Equal("Pile of Zollars", pack.Text);
+		Assert.Equal("$0.99", pack.transform.Find("Cost_text").GetComponent<SpriteText>().Text);
+		shop.BringInTargeted(8000, 0, "Tank");
+		Assert.Equal("Vault of Zollars", pack.Text);
+		shop.BringInTargeted(0, 5, "Rage");
+		Assert.Equal("Handful of Ziomonds", pack.Text);
+		Assert.Equal("5", offer.Find("data_currencyAmt2").GetComponent<SpriteText>().Text);
+
+		BuyConfirmManager confirm = shop.m_buyConfirmManager;
+		bool bought = false;
+		confirm.SetItem(sniper, "shop");
+		confirm.m_buyConfirmedDelegate = () => bought = true;
+		confirm.BuyImmediate();                                        // 15 short: the sack of 60 is offered
+		Assert.Equal("Sack of Ziomonds", pack.Text);
+		Assert.False(bought);
+		JALVANEXStoreKitManager.Instance.purchaseSucceeded("infected.ziomonds.large");   // as billing would answer a paid purchase
+		Assert.True(bought);
+		Assert.Equal(45, Ziomonds);
+		Assert.True(Cat.Instance.GetUnitInfo(sniper).HasPurchased());
+	}
+
+	[Fact]
+	public void HealthUpgradeRaisesTheConfiguredHealthAndTheLastLevelHidesTheButton()
+	{
+		StoreScene.Config("FightingUnits", "Unit\tCost\tHealth\tUnlocked\r\nGunner\t100\t20\tLevel:1");
+		HumanBase gunner = StoreScene.Unit<HumanBase>("Gunner");
+		Cat.UnitInfo info = StoreScene.Unit(gunner, 1, 0, 0);
+		info.upgradeNumMissions = 3;
+		info.upgradeCostMultPerLevel = 1f;
+		info.upgradeHealthPercIncr = 0.25f;
+		Cat catalogue = StoreScene.Catalogue(new[] { info });
+		catalogue.m_maxUpgrades = 1;
+		Assert.NotNull(GameConfig.Instance);                           // the config sets the units' values from its tables
+		Assert.Equal(20f, gunner.m_Health);
+		StoreScene.UpgradePanel();
+		UpgradePanelManager panel = UpgradePanelManager.Instance;
+		panel.BringIn(gunner);
+		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Health]);
+		catalogue.ForceUpgradeNow();
+		Assert.Equal(25f, gunner.m_Health);
+		panel.UpdateData();
+		Assert.Equal("1(max)", panel.m_upgradeButtons[0].Text);
+		Assert.False(panel.m_upgradeButtons[0].gameObject.active);
+		Assert.Equal(1f, panel.m_progressBars[0].Value);
 	}
 }
