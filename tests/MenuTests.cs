@@ -96,6 +96,14 @@ public class MenuTests : GameTest
 			string name = level;
 			if (!EngineHost.SceneBuilders.ContainsKey(name)) EngineHost.SceneBuilders[name] = () => loaded.Add(name);
 		}
+		EngineHost.SceneBuilders["FX_map_transition"] = () =>
+		{
+			PlayMakerFSM fsm = Ui.Add<PlayMakerFSM>("Transition");
+			fsm.gameObject.tag = "Loading";
+			fsm.FsmVariables.m_strings.Add(new HutongGames.PlayMaker.FsmString("levelName"));
+			fsm.gameObject.AddComponent<LoadingHelpers>();
+			Object.DontDestroyOnLoad(fsm.gameObject);
+		};
 		EngineHost.SceneBuilders["MainMenu"] = () =>
 		{
 			loaded.Add("MainMenu");
@@ -163,14 +171,6 @@ public class MenuTests : GameTest
 		Assert.Equal(new[] { "Town_1", "challengeEdit" }, loaded);
 
 		// the map's transition scene: its machine is told the level, then loads it through empty and is told it is done
-		EngineHost.SceneBuilders["FX_map_transition"] = () =>
-		{
-			PlayMakerFSM fsm = Ui.Add<PlayMakerFSM>("Transition");
-			fsm.gameObject.tag = "Loading";
-			fsm.FsmVariables.m_strings.Add(new HutongGames.PlayMaker.FsmString("levelName"));
-			fsm.gameObject.AddComponent<LoadingHelpers>();
-			Object.DontDestroyOnLoad(fsm.gameObject);
-		};
 		MainMenu menu = Ui.Add<MainMenu>("MainMenu");
 		Ui.Add<Camera>("MenuCamera", menu);
 		menu.m_music = menu.gameObject.AddComponent<AudioSource>();
@@ -196,5 +196,155 @@ public class MenuTests : GameTest
 		RunUntil(() => GameObject.Find("LabRoot") != null);
 		Assert.Equal("GenericLoading7", loaded[1]);
 		Assert.Equal(0, GlobalSettings.Instance.GetInt(MainMenu.kGlobalSettings_MenuToLab));
+	}
+
+	// The map's transition scene: its machine, told the level to load, is what a test reads.
+	static PlayMakerFSM Transition()
+	{
+		RunUntil(() => GameObject.Find("Transition") != null);
+		Frames(1);
+		return GameObject.Find("Transition").GetComponent<PlayMakerFSM>();
+	}
+
+	class Campaign
+	{
+		public UICampaignPanelSelector Selector;
+		public UISinglePlayerMap Map;
+		public UIPanelManager Main;
+		public DistrictInfo[] Infos = new DistrictInfo[5];
+		public UIButton Go, Start, Survival;
+		public UIButton[] DistrictButtons = new UIButton[5];
+		public SpriteText MissionName;
+		public Transform CampaignMap;
+	}
+
+	// The campaign as its scenes hold it: the catalogue's districts with two missions each (the first unlocks the second,
+	// the second the next district), the campaign panels, the district map with its markers, and the buttons.
+	static Campaign BuildCampaign()
+	{
+		Scenes();
+		Campaign c = new Campaign();
+		string[] names = { "Tutorials", "Bronx", "Queens", "Brooklyn", "Manhattan" };
+		UISinglePlayerMission survival = null;
+		EngineHost.BuildPrefab(() =>
+		{
+			for (int i = 4; i >= 0; i--)
+			{
+				c.Infos[i] = Ui.Add<DistrictInfo>(names[i]);
+				c.Infos[i].m_districtName = names[i];
+				c.Infos[i].m_initiallyLocked = i > 0;
+				c.Infos[i].m_unlocksGoal = i == 2 ? "ClearTheBronx" : "";
+				c.Infos[i].m_missions = new UISinglePlayerMission[2];
+				for (int j = 1; j >= 0; j--)
+				{
+					UISinglePlayerMission m = c.Infos[i].m_missions[j] = Ui.Add<UISinglePlayerMission>(names[i] + "_" + (j + 1));
+					m.m_levelName = m.name;
+					m.m_missionNumber = j + 1;
+					m.m_missionName = "Hold " + m.name;
+					m.m_unlocksMissions = j == 0 ? new[] { c.Infos[i].m_missions[1] } : new UISinglePlayerMission[0];
+					m.m_unlocksDistrict = j == 1 && i < 4 ? c.Infos[i + 1] : null;
+				}
+			}
+			survival = Ui.Add<UISinglePlayerMission>("Survival");
+			survival.m_levelName = "Survival_1";
+			survival.bNoEndlessVersion = true;
+			InfectedObjectCatalogue cat = Ui.Add<InfectedObjectCatalogue>("InfectedObjectCatalogue");
+			cat.m_missionDistricts = c.Infos;
+			Resources.Register("InfectedObjectCatalogue", cat.gameObject);
+			return null;
+		});
+
+		c.Main = Ui.Panels("CampaignPanels", 1, "_RootPanel", "CampaignPanel", "DistrictPanel", "Other", "UnitInventoryPanel");
+		UIPanelManager missions = Ui.Panels("MissionPanels", 1, "MissionInfoPanel");
+		UIPanelManager districtPanels = Ui.Panels("DistrictPanels", 0, names);
+		c.Map = Ui.Add<UISinglePlayerMap>("SPMap");
+		c.Map.m_camera = Ui.Add<SkyCam>("MapCamera");
+		c.Map.m_camera.enabled = false;
+		c.Map.campaign = new GameObject("campaign");
+		c.Map.campaignFocusHeight = 50f;
+		c.Map.CampaignPanel = new GameObject("CampaignMap");
+		c.CampaignMap = c.Map.CampaignPanel.transform;
+		c.Map.m_district = new UISinglePlayerDistrict[5];
+		Transform nyc = new GameObject("NYC_campaign").transform;
+		nyc.parent = c.Map.transform;
+		GameObject info = new GameObject("MissionInfo");
+		SpriteText desc = Ui.Label("MissionDesc", info.transform);
+		Ui.Label("MissionDistrictName", info.transform);
+		c.MissionName = Ui.Label("MissionName", info.transform);
+		GameObject startLock = new GameObject("StartLock"), lockBar = new GameObject("LockBar");
+		c.Selector = Ui.Add<UICampaignPanelSelector>("CampaignSelector");
+		for (int i = 0; i < 5; i++)
+		{
+			UISinglePlayerDistrict d = c.Map.m_district[i] = Ui.Add<UISinglePlayerDistrict>(names[i], nyc);
+			d.m_districtInfo = c.Infos[i];
+			d.m_levelDescLabel = desc;
+			d.m_levelNameLabel = c.MissionName;
+			d.StartLock = startLock;
+			d.lockBarObj = lockBar;
+			d.m_MissionMarkers = new GameObject[2];
+			for (int j = 0; j < 2; j++)
+			{
+				UIRadioBtn marker = Ui.Add<UIRadioBtn>("marker" + j, d);
+				marker.m_buttonId = j;
+				marker.m_clickResponder = c.Selector;
+				new GameObject("lockIcon1").transform.parent = marker.transform;
+				d.m_MissionMarkers[j] = marker.gameObject;
+			}
+			Transform area = new GameObject(names[i]).transform;
+			area.parent = c.CampaignMap;
+			foreach (string part in new[] { "districtMesh", "districtText", "Lock", "target_Completed", "target_Current", "target_D" }) Ui.Add<MeshRenderer>(part, area);
+			area.Find("districtText").gameObject.AddComponent<SpriteText>();
+		}
+		string[] switches = { "SwitchToTutorialPanel", "SwitchToBronxPanel", "SwitchToQueensPanel", "SwitchToBrooklynPanel", "SwitchToManhattanPanel" };
+		for (int i = 0; i < 5; i++) c.DistrictButtons[i] = Ui.Button(names[i] + "Button", c.Selector, switches[i]);
+		c.Selector.mainPanelManager = c.Main;
+		c.Selector.missionPanelManager = missions.gameObject;
+		c.Selector.districtPanelManager = districtPanels.gameObject;
+		c.Selector.districts = c.Map.m_district;
+		c.Selector.gameSPMap = c.Map.gameObject;
+		c.Selector.backButton = new GameObject("Back");
+		c.Selector.m_campaignButton = new GameObject("CampaignButton");
+		c.Selector.m_mapControl = Ui.Instance(() => { UIMapManager m = Ui.Add<UIMapManager>("MapManager"); m.enabled = false; return m; });   // the world map's, idle here
+		c.Selector.m_survivalModeMission = survival;
+		c.Go = Ui.Button("Go", c.Selector, "GoButtonPressed");
+		c.Start = Ui.Button("Start", c.Map, "MissionStartPressed");
+		c.Survival = Ui.Button("SurvivalButton", c.Selector, "OnSurvival");
+		c.Main.BringIn("_RootPanel");
+		Frames(2);
+		return c;
+	}
+
+	[Fact]
+	public void CampaignStartsAChosenMissionOfAnOpenDistrictAndRefusesALockedOne()
+	{
+		Campaign c = BuildCampaign();
+		c.Infos[1].SetLocked(false);
+		foreach (UISinglePlayerMission m in c.Infos[1].m_missions) m.SetLocked(false);
+
+		Ui.Tap(c.Go);                                    // to the campaign map
+		Frames(2);
+		Assert.Equal("CampaignPanel", c.Main.CurrentPanel.name);
+		Assert.True(c.CampaignMap.Find("Queens/Lock").gameObject.active);
+		Assert.True(c.CampaignMap.Find("Bronx/target_Current").gameObject.active);
+
+		Ui.Tap(c.DistrictButtons[2]);                    // Queens is locked: the lock flashes, nothing opens
+		EngineHost.Run(1f);
+		Assert.Equal("CampaignPanel", c.Main.CurrentPanel.name);
+
+		Ui.Tap(c.DistrictButtons[1]);
+		EngineHost.Run(1.5f);
+		Assert.Equal("DistrictPanel", c.Main.CurrentPanel.name);
+		Assert.Equal("Mission 2: Hold Bronx_2", c.MissionName.Text);   // the latest open mission is chosen
+		Ui.Tap(c.Map.m_district[1].m_MissionMarkers[0].GetComponent<UIRadioBtn>());
+		EngineHost.Run(1f);
+		Assert.Equal("Mission 1: Hold Bronx_1", c.MissionName.Text);
+		Assert.Equal("Bronx", GlobalSettings.Instance.GetValue(UISinglePlayerMission.SETTING_CURRENT_DISTRICT));
+		Assert.Equal(0, GlobalSettings.Instance.GetInt(UISinglePlayerMission.SETTING_CURRENT_MISSION));
+
+		Ui.Tap(c.Go);                                    // to the unit inventory, then start
+		Frames(2);
+		Assert.Equal("UnitInventoryPanel", c.Main.CurrentPanel.name);
+		Ui.Tap(c.Start);
+		Assert.Equal("Bronx_1", Transition().Fsm.GetFsmString("levelName").Value);
 	}
 }

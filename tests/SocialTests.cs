@@ -221,8 +221,8 @@ public class SocialTests : GameTest
 		extra["civilianPool_0_level"].SetValue(1);
 
 		// the level: its LevelSetup (clock not running), the civilians manager and three VIPs
-		Instance(() => { LevelSetup l = Ui.Add<LevelSetup>("LevelSetup"); l.m_bDoNotLoadPlayerSystem = true; l.enabled = false; return l; });
-		CiviliansManager civilians = Instance(() =>
+		Ui.Instance(() => { LevelSetup l = Ui.Add<LevelSetup>("LevelSetup"); l.m_bDoNotLoadPlayerSystem = true; l.enabled = false; return l; });
+		CiviliansManager civilians = Ui.Instance(() =>
 		{
 			CiviliansManager civ = Ui.Add<CiviliansManager>("CiviliansManager");
 			civ.m_levelStats = new[] { 10f, 20f, 30f }.Select(h => new CivilianIdentity.LevelStats { m_health = h }).ToArray();
@@ -231,7 +231,7 @@ public class SocialTests : GameTest
 			civ.m_friendFacePrefab = Ui.Add<SimpleSprite>("face");
 			return civ;
 		});
-		HumanVIP[] vips = Enumerable.Range(0, 3).Select(i => Instance(() =>
+		HumanVIP[] vips = Enumerable.Range(0, 3).Select(i => Ui.Instance(() =>
 		{
 			HumanVIP vip = Ui.Add<HumanVIP>("VIP");
 			vip.m_moveWidgetPrefab = new GameObject("widget");
@@ -248,11 +248,6 @@ public class SocialTests : GameTest
 		vips[1].Die(null);
 		Assert.Equal(2, extra["civilianPoolSize4"].AsInt());
 		Assert.Equal(0, extra["civilianPool_1_bRealFriend"].AsInt());
-	}
-
-	static T Instance<T>(System.Func<T> build) where T : Component
-	{
-		return ((GameObject)Object.Instantiate(EngineHost.BuildPrefab(() => build().gameObject))).GetComponent<T>();
 	}
 
 	static string Civ(CivilianIdentity.SaveData data)

@@ -10,6 +10,12 @@ public static class Ui
 		return go.AddComponent<T>();
 	}
 
+	/// An object built as a prefab and instantiated, so its Awake sees the inspector values (a disabled script wakes, but doesn't start).
+	public static T Instance<T>(System.Func<T> build) where T : Component
+	{
+		return ((GameObject)Object.Instantiate(EngineHost.BuildPrefab(() => build().gameObject))).GetComponent<T>();
+	}
+
 	public static SpriteText Label(string name, Component parent = null)
 	{
 		return Add<SpriteText>(name, parent);
