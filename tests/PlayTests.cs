@@ -1,0 +1,209 @@
+// Playing a level (J26 to J31): powers, HUD, pause, results, survival and tutorials through the game's own classes.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class PlayTests : GameTest
+{
+	static readonly POINTER_INFO Tap = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
+
+	static PlayScene Level(params Power_Base[] powers)
+	{
+		PlayScene play = new PlayScene();
+		play.Scene.TimeToSurvive = 600f;
+		play.Instabuys(powers);
+		return play;
+	}
+
+	[Fact]
+	public void LevelOffersAPowerFreeThreeTimesThenItCosts()
+	{
+		Power_HealAll heal = PlayScene.Power<Power_HealAll>("Heal All", 2, p => { p.m_offersPerLevel = 9; p.m_healFX = LevelScene.Prefab("heal fx", go => { }); });
+		PlayScene play = Level(heal);
+		play.Scene.Load();
+		PlayerUser.Instance.SetCurrency(1000, 0);
+		HumanVIP vip = play.Scene.Vips[0];
+		vip.m_currHealth = 20f;
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+
+		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
+		for (int use = 1; use <= 4; use++)
+		{
+			RunUntil(() => msgs.CurrentPanel == play.Offer.m_myPanel, 5f, 0.25f);
+			play.Offer.gameObject.SendMessage("OnPanelEnable");      // as the panel does when it comes in
+			Assert.Equal(use <= 3 ? "FREE!" : "100", play.Offer.m_instabuyCost.Text);
+			play.BuyButton.OnInput(Tap);
+			Assert.Null(play.Scene.Level.m_currInstabuy);
+			Assert.Equal(use <= 3 ? 1000 : 900, PlayerUser.Instance.PlayerData["zollars"].AsInt());
+			if (use == 1) Assert.Equal(30f, vip.m_currHealth);    // healed by half its health
+			Frames(2);
+			Assert.Null(msgs.CurrentPanel);
+		}
+	}
+
+	// Waits for the level's offer of its power and buys it on the offer panel.
+	static void BuyOffered(PlayScene play)
+	{
+		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
+		RunUntil(() => msgs.CurrentPanel == play.Offer.m_myPanel, 5f, 0.25f);
+		play.BuyButton.OnInput(Tap);
+		Frames(2);
+	}
+
+	// A finger down, dragging and up at a point of the ground, as the touch screen gives it.
+	static void Place(PlayScene play, Vector3 world)
+	{
+		Vector2 at = play.Scene.ScreenOf(world);
+		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended })
+		{
+			Input.SetTouches(new Touch { position = at, phase = phase });
+			Frames(1);
+		}
+	}
+
+	[Fact]
+	public void ArtilleryExplodesWherePlaced()
+	{
+		Power_Artillery artillery = PlayScene.Power<Power_Artillery>("Artillery", 0, p =>
+		{
+			p.gameObject.AddComponent<LineRenderer>();
+			p.m_bombardmentDelay = 1f; p.m_damage = 100f; p.m_radius = 5f;
+			p.m_shellFX = LevelScene.Prefab("shell", go => { });
+		});
+		PlayScene play = Level(artillery);
+		play.Scene.Load();
+		InfectedBase near = ((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 10), Quaternion.identity)).GetComponent<InfectedBase>();
+		InfectedBase far = ((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 20), Quaternion.identity)).GetComponent<InfectedBase>();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Place(play, new Vector3(10, 0, 7));                   // the marker sits a little ahead of the finger
+		Power_PlacementProxy proxy = (Power_PlacementProxy)Object.FindObjectOfType(typeof(Power_PlacementProxy));
+		Assert.True((proxy.transform.position - new Vector3(10, 0, 10)).magnitude < 0.01f);
+		Frames(20);
+		Assert.Equal(20f, near.m_currHealth);                  // the shell is still on its way
+		Frames(20);
+		Assert.True(near.m_currHealth <= 0f);
+		Assert.Equal(20f, far.m_currHealth);
+		Assert.True(proxy == null && Object.FindObjectOfType(typeof(Power_Artillery)) == null);
+	}
+
+	[Fact]
+	public void BaconBeaconLuresTheInfected()
+	{
+		Power_BaconBeacon beacon = PlayScene.Power<Power_BaconBeacon>("Beacon", 1, p => p.m_beaconTime = 6f);
+		PlayScene play = Level(beacon);
+		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(15, 0, 5), prefab = LevelScene.Zombie(speed: 2f), time = 14f });
+		play.Scene.Load();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Place(play, new Vector3(5, 0, 2));
+		Power_PlacementProxy proxy = (Power_PlacementProxy)Object.FindObjectOfType(typeof(Power_PlacementProxy));
+		Assert.Same(proxy.gameObject, play.Scene.Emitters[0].CurrTarget);
+		Frames(120);
+		GameObject zombie = GameObject.FindGameObjectsWithTag("Infected")[0];
+		Assert.True((zombie.transform.position - proxy.transform.position).magnitude < 5f);   // walked to the beacon, not the VIP
+		Frames(60);
+		Assert.True(proxy == null);
+	}
+
+	[Fact]
+	public void RallyPointMovesTheVIPs()
+	{
+		Power_Rallypoint rally = PlayScene.Power<Power_Rallypoint>("Rally", 3, p =>
+		{
+			p.m_speed = 6f; p.m_speedMod = 1f; p.m_nearness = 0.6f; p.m_completionDistance = 1f; p.m_averageDirFactor = 0.5f; p.m_maxFacingDelta = 10f;
+		});
+		PlayScene play = Level(rally);
+		play.Scene.Load();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Place(play, new Vector3(20, 0, 12));
+		HumanVIP vip = play.Scene.Vips[0];
+		Assert.NotNull(vip.GetComponent<NavFollower>());
+		Frames(150);
+		Assert.True((vip.transform.position - new Vector3(20, 0, 15)).magnitude < 2f);
+		Assert.Null(vip.GetComponent<NavFollower>());
+		Assert.True(Object.FindObjectOfType(typeof(Power_PlacementProxy)) == null && Object.FindObjectOfType(typeof(Power_Rallypoint)) == null);
+	}
+
+	[Fact]
+	public void ChopperFliesAndKills()
+	{
+		Power_Chopper chopper = PlayScene.Power<Power_Chopper>("Chopper", 4, p => p.m_heliDeploymentTime = 20f);
+		PlayScene play = Level(chopper);
+		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(30, 0, 30), prefab = LevelScene.Zombie(), time = 999f });
+		HeliPad pad = null;
+		play.Scene.BuildMissionExtras += () =>
+		{
+			pad = new GameObject("Helipad").AddComponent<HeliPad>();
+			pad.transform.position = new Vector3(5, 0, 5);
+			pad.m_heliPrefab = play.Scene.Level.m_heliPrefab;
+			pad.m_heliPrefab.GetComponent<AttackHeli>().m_maxSpeed = 8f;    // turns within the small town
+		};
+		play.Scene.Load();
+		List<InfectedBase> infected = new List<InfectedBase>();
+		for (int i = 0; i < 3; i++)
+			infected.Add(((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f, dps: 0f), new Vector3(28 + i * 2, 0, 32), Quaternion.identity)).GetComponent<InfectedBase>());
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Assert.True(pad.IsHeliActive);
+		Frames(180);
+		Assert.All(infected, z => Assert.True(z == null || z.m_currHealth <= 0f));
+	}
+
+	[Fact]
+	public void ScorchedEarthBurnsTheInfected()
+	{
+		Power_ScorchedEarth scorch = PlayScene.Power<Power_ScorchedEarth>("Scorch", 5, p =>
+		{
+			p.m_numFires = 1; p.m_burnTime = 2f;
+			FireComponent fire = p.gameObject.AddComponent<FireComponent>();
+			fire.m_radius = 3f; fire.m_damagePerSecond = 5f;
+			fire.m_litUnitDefaultFX = LevelScene.Prefab("flames", go => { });
+			fire.m_burningFX = LevelScene.Prefab("burning", go => go.AddComponent<ParticleEmitter>());
+		});
+		PlayScene play = Level(scorch);
+		play.Scene.Load();
+		InfectedBase zombie = ((GameObject)Object.Instantiate(LevelScene.Zombie(health: 100f, speed: 0f), new Vector3(10, 0, 10), Quaternion.identity)).GetComponent<InfectedBase>();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Power_ScorchedEarth fireAt = (Power_ScorchedEarth)Object.FindObjectOfType(typeof(Power_ScorchedEarth));
+		Assert.Equal(zombie.transform.position, fireAt.transform.position);
+		Frames(30);
+		Assert.NotNull(zombie.IsOnFire);
+		Assert.True(zombie.m_currHealth < 100f);
+		Frames(60);
+		Assert.False(fireAt.enabled);                          // burnt out
+	}
+
+	[Fact]
+	public void SlowTimeSlowsAndRestores()
+	{
+		Power_SlowTime slow = PlayScene.Power<Power_SlowTime>("Slow", 6, p => { p.m_timeScale = 0.25f; p.m_duration = 1f; p.m_timeLerpFactor = 15f; });
+		PlayScene play = Level(slow);
+		play.Scene.Load();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Frames(10);
+		Assert.Equal(0.25f, Time.timeScale);
+		Frames(150);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(Object.FindObjectOfType(typeof(Power_SlowTime)) == null);
+	}
+
+	[Fact]
+	public void UpgradeBoostUpgradesAndReverts()
+	{
+		Power_UpgradeBoost boost = PlayScene.Power<Power_UpgradeBoost>("Boost", 7, p => { p.m_duration = 2f; p.m_upgradeFX = LevelScene.Prefab("fx", go => { }); });
+		PlayScene play = Level(boost);
+		play.Scene.Placed.Add(new KeyValuePair<GameObject, Vector3>(LevelScene.Human<HumanBase>("Guard", 50, 100f,
+			(go, h) => h.m_upgradeCostsTime = new[] { new HumanBase.UpgradeCostsTime(60, 1f) }), new Vector3(10, 0, 10)));
+		play.Scene.Load();
+		HumanBase guard = play.Scene.Units[0];
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Assert.Equal(1, guard.UpgradeLevel);
+		Frames(70);
+		Assert.Equal(0, guard.UpgradeLevel);
+	}
+}
