@@ -14,8 +14,10 @@ public class StoreTests : GameTest
 	{
 		Backend.BackendServer server = TestBackend.Server;
 		EtceteraAndroid.Alerts.Clear();
-		GoalsManager.Instance.LoadData();      // goal counters are static: back to this test's empty profile
+		GoalsManager.Instance.LoadData();      // static counters and offer times: back to this test's empty profile
 		BuyConfirmManager.m_bNewItemDiscounted = false;
+		typeof(ItemSalePanel).GetField("ms_lastOfferedMap", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, System.DateTime>());
+		typeof(ItemSalePanel).GetField("ms_lastOfferIdx", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 		StoreScene.Config("Missions", "Mission\tNew Zombies\tEndless Zombies\r\nbronx1\tZombie, Spewer\tGiant");
 	}
 
@@ -37,12 +39,12 @@ public class StoreTests : GameTest
 	}
 
 	/// An entry added to a list of the backend's data until the game has read it.
-	static void WhileServed(string list, JsonObject entry, System.Func<bool> read)
+	static void WhileServed(string list, System.Func<bool> read, params JsonObject[] entries)
 	{
 		JsonArray data = (JsonArray)TestBackend.Server.State.Data[list];
-		lock (data) data.Add(entry);
+		lock (data) foreach (JsonObject e in entries) data.Add(e);
 		try { RunUntil(read); }
-		finally { lock (data) data.Remove(entry); }
+		finally { lock (data) foreach (JsonObject e in entries) data.Remove(e); }
 	}
 
 	static JsonObject Offer(string id, int zollars, int ziomonds, int unlock)
@@ -84,6 +86,7 @@ public class StoreTests : GameTest
 		Assert.Equal(700, Zollars);
 		Assert.Equal(1, Extra["_btUnit_Gunner"].AsInt());
 		Assert.True(humans.m_notifyBought.active && !humans.m_buyButton.gameObject.active);
+		Assert.Equal("Unlock at Level 9", ListButton(humans.m_unitsList, "Tank").transform.Find("unavailable_text").GetComponent<SpriteText>().Text);
 		buy(humans, "Sniper", null);
 		Assert.Equal(30, Ziomonds);
 		buy(humans, "Tank", humans.m_unlocknbuyButton);          // level 9 unit at level 1: unlock and buy for ziomonds
@@ -267,6 +270,10 @@ public class StoreTests : GameTest
 		Assert.Equal(800, Zollars);
 		Assert.True(Extra["OwndCust_virusRed"].AsBool());
 		Assert.Equal("virusRed", Extra["Items_VIRUS"].AsString());
+		StoreScene.Tap(store.m_scrollList.GetItem(2).gameObject.GetComponentInChildren<UIListButton>());
+		Assert.Equal("12", applier.m_unlockNBuyButton.Text);             // level 5 virus at level 1: unlock and buy
+		StoreScene.Tap(applier.m_unlockNBuyButton);
+		Assert.Equal(188, Ziomonds);
 		StoreScene.Tap(store.m_scrollList.GetItem(0).gameObject.GetComponentInChildren<UIListButton>());
 		StoreScene.Tap(applier.m_applyButton);
 		Assert.Equal("virusGreen", Extra["Items_VIRUS"].AsString());
@@ -282,8 +289,8 @@ public class StoreTests : GameTest
 		StoreScene.Tap(store.m_scrollList.GetItem(3).gameObject.GetComponentInChildren<UIButton>());
 		StoreScene.Tap(UIZollarManager.Instance.m_buyConfirmManager.m_buyButton);
 		EngineHost.Run(0.6f);
-		Assert.Equal(50, Ziomonds);
-		Assert.True(Extra["OwndCust_virusGold"].AsBool() && Extra["OwndCust_outfitCape"].AsBool());
+		Assert.Equal(38, Ziomonds);
+		Assert.True(Extra["OwndCust_outfitCape"].AsBool());
 		Assert.Equal(3, store.m_scrollList.Count);                      // no buy-all once bought
 		Assert.False(Logged("Exception"));
 	}
@@ -337,7 +344,6 @@ public class StoreTests : GameTest
 	[Fact]
 	public void BackendSaleIsOfferedAndBoughtAndNewItemsGetTheirBadges()
 	{
-		typeof(ItemSalePanel).GetField("ms_lastOfferedMap", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, System.DateTime>());
 		HumanBase sniper = StoreScene.Unit<HumanBase>("Sniper"), tank = StoreScene.Unit<HumanBase>("Tank");
 		sniper.m_unitName = new LocalizedString("Sniper");
 		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(sniper, 1, 0, 10), StoreScene.Unit(tank, 3, 500, 0),
@@ -352,7 +358,7 @@ public class StoreTests : GameTest
 		catalogue.m_units[1].TryUnlock(1, 3, "", null);
 		StoreScene.Zollars();
 		ItemSalePanel sale = StoreScene.SalePanel();
-		WhileServed("offers", Offer("SALE|0|12|0|Sniper", 0, 8, 0), () => sale.m_panelMgr.CurrentPanel != null);   // with the config
+		WhileServed("offers", () => sale.m_panelMgr.CurrentPanel != null, Offer("SALE|0|12|0|Sniper", 0, 8, 0));   // with the config
 		Assert.Equal("On Sale today!", sale.m_titleText.Text);
 		Assert.Equal("12", sale.m_oldAmountText.Text);
 		Assert.Equal("8", sale.m_newAmountText.Text);
@@ -407,7 +413,7 @@ public class StoreTests : GameTest
 		try
 		{
 			PlayerUser.Instance.AuthTransaction("facebook", "5550020", "Dlc Tester");     // the login's reply names the DLC
-			WhileServed("dlc", new JsonObject { ["url"] = url, ["version"] = 2 }, () => Logged("DLC download complete") && GameObject.Find("_MktDLC") == null);
+			WhileServed("dlc", () => Logged("DLC download complete") && GameObject.Find("_MktDLC") == null, new JsonObject { ["url"] = url, ["version"] = 2 });
 			Assert.Equal(1, served);
 			Assert.Equal(2, MktCatalogueDLC.GetURLVersion(url));
 			Assert.True(Logged("From Cache? False"));
@@ -416,6 +422,9 @@ public class StoreTests : GameTest
 			MktCatalogueDLC.StartDLCDownload(url, 3);                   // a new version is fetched again
 			RunUntil(() => served == 2 && GameObject.Find("_MktDLC") == null);
 			Assert.False(Logged("DLC: error") || Logged("Exception"));
+			listener.Stop();
+			MktCatalogueDLC.StartDLCDownload(url, 4);                   // the host is gone: the error is logged
+			RunUntil(() => Logged("DLC: error downloading"));
 		}
 		finally
 		{
@@ -431,7 +440,10 @@ public class StoreTests : GameTest
 		HumanBase tank = StoreScene.Unit<HumanBase>("Tank");
 		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
 		StoreScene.Catalogue(new[] { StoreScene.Unit(tank, 1, 300, 0) }, StoreScene.Info(new Cat.MPAttackInfo(rage), 9, 0, 5, 9));
-		WhileServed("offers", Offer("Tank", 250, 0, 20), () => GameConfig.Instance.m_offerData.ContainsKey("Tank"));
+		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		items.m_items = new[] { StoreScene.Item(MktItemCatalogue.eCategory.VIRUS, "virusRed", 1, 200, 0) };
+		WhileServed("offers", () => GameConfig.Instance.m_offerData.ContainsKey("Tank"), Offer("Tank", 250, 0, 20), Offer("virusRed", 150, 0, 0));
+		Assert.Equal(150, items.m_items[0].price);
 		Cat.UnitInfo tankInfo = Cat.Instance.GetUnitInfo(tank);
 		Assert.Equal(250, tankInfo.costZollars);
 		Assert.Equal(20, tankInfo.costSpecialsForceUnlock);
@@ -529,6 +541,30 @@ public class StoreTests : GameTest
 		Assert.True(bought);
 		Assert.Equal(45, Ziomonds);
 		Assert.True(Cat.Instance.GetUnitInfo(sniper).HasPurchased());
+	}
+
+	[Fact]
+	public void SalesSkipWhatIsOwnedOnceAndRestTwentyMinutesBetweenOffers()
+	{
+		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
+		rage.m_name = "Rage";
+		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(StoreScene.Unit<HumanBase>("Tank"), 1, 500, 0) },
+			StoreScene.Info(new Cat.MPAttackInfo(rage), 1, 0, 5, 0, 3));
+		catalogue.m_units[0].Bought();
+		catalogue.m_mpAttacks[0].Bought();
+		StoreScene.Zollars();
+		ItemSalePanel sale = StoreScene.SalePanel();
+		RunUntil(() => GameConfig.Instance.m_viralCosts.Count > 0);    // the backend's own offers are in, with no sale
+		ItemSalePanel.AddSaleItem("Tank", 600, 0, 0, true);          // owned for good: not offered
+		ItemSalePanel.AddSaleItem("Rage", 0, 6, 0, true);            // owned, but more can be bought
+		sale.Show();
+		Assert.Equal("New Items now available!", sale.m_titleText.Text);
+		Assert.Equal("Rage", sale.m_buyItem.m_itemNameSpriteText.Text);
+		Assert.Equal("SAVE 17%", sale.m_salePercText.Text);
+		sale.m_panelMgr.Dismiss();
+		Frames(2);
+		sale.Show();
+		Assert.Null(sale.m_panelMgr.CurrentPanel);
 	}
 
 	[Fact]
