@@ -129,11 +129,11 @@ public class OverlapDatabase<T> where T : OverlapDatabase<T>.OverlapDBQuery {
 							if(r != theReg) {
 								ODToken b = r.m_item;
 								Dictionary<T,T> bOverlaps = b.Overlaps;
-								// This check ensures that each pair is recorded once, on both
-								// sides. A second Add of the same key would throw.
-								if(!bOverlaps.ContainsKey(a.m_item) && r.m_bounds.Overlaps(theReg.m_bounds)) {
-									aOverlaps.Add(b.m_item, b.m_item);
-									bOverlaps.Add(a.m_item, a.m_item);
+								// Each pair is recorded on both sides, even when b's list, refreshed in
+								// another frame, already holds a while a's was just cleared.
+								if(r.m_bounds.Overlaps(theReg.m_bounds)) {
+									aOverlaps[b.m_item] = b.m_item;
+									bOverlaps[a.m_item] = a.m_item;
 								}
 							}
 						}
