@@ -9,6 +9,7 @@ public class MenuTests : GameTest
 	public MenuTests()
 	{
 		AudioManager.Instance.m_tempMuted = new bool[3];
+		GoalsManager.Instance.LoadData();
 	}
 
 	static AudioSource Source(string name, AudioSourceExtras.eType type, float volume)
@@ -346,5 +347,195 @@ public class MenuTests : GameTest
 		Assert.Equal("UnitInventoryPanel", c.Main.CurrentPanel.name);
 		Ui.Tap(c.Start);
 		Assert.Equal("Bronx_1", Transition().Fsm.GetFsmString("levelName").Value);
+	}
+
+	[Fact]
+	public void ReplaysStartTheEndlessLevelSurvivalItsOwnAndMissionsUnlockOnIntoTheNextDistrict()
+	{
+		Campaign c = BuildCampaign();
+		UISinglePlayerMission[] bronx = c.Infos[1].m_missions;
+		c.Infos[1].SetLocked(false);
+		bronx[0].SetLocked(false);
+		PlayerUser.Instance.PlayerData["extra"]["campaignPlaythrough"].SetValue(1);
+		Ui.Tap(c.Go);
+		Frames(2);
+		Ui.Tap(c.Go);                                    // the campaign button opens the furthest open district
+		EngineHost.Run(1.5f);
+		Assert.Equal("Mission 1: Hold Bronx_1", c.MissionName.Text);
+		Ui.Tap(c.Map.m_district[1].m_MissionMarkers[1].GetComponent<UIRadioBtn>());
+		EngineHost.Run(1f);
+		Assert.True(c.Map.m_district[1].lockBarObj.active);
+		Ui.Tap(c.Go);                                    // a locked mission doesn't go on to the inventory
+		Frames(2);
+		Assert.Equal("DistrictPanel", c.Main.CurrentPanel.name);
+
+		Ui.Tap(c.Map.m_district[1].m_MissionMarkers[0].GetComponent<UIRadioBtn>());
+		EngineHost.Run(1f);
+		Ui.Tap(c.Go);
+		Ui.Tap(c.Start);
+		Assert.Equal("Bronx_1Endless", Transition().Fsm.GetFsmString("levelName").Value);
+		Object.Destroy(GameObject.Find("Transition"));
+		Ui.Tap(c.Survival);
+		Frames(2);
+		Assert.Equal("UnitInventoryPanel", c.Main.CurrentPanel.name);
+		Ui.Tap(c.Start);
+		Assert.Equal("Survival_1", Transition().Fsm.GetFsmString("levelName").Value);
+
+		// won missions unlock the next one, the district's last the next district (and its goal)
+		bronx[0].SetCompleted(true);
+		Assert.False(bronx[1].IsLocked);
+		Assert.True(c.Infos[2].IsLocked());
+		bronx[1].SetCompleted(true);
+		Assert.False(c.Infos[2].IsLocked() || c.Infos[2].m_missions[0].IsLocked);
+		Assert.True(c.Infos[2].m_missions[1].IsLocked);
+		Assert.True(GoalsManager.ClearTheBronx.IsUnlocked);
+		UISinglePlayerMission.AdvancePlaythroughNum();   // a new playthrough locks all but the tutorials and the Bronx's first
+		Assert.Equal(2, UISinglePlayerMission.GetPlaythroughNum());
+		Assert.True(c.Infos[2].IsLocked() && bronx[1].IsLocked && !bronx[0].IsLocked && !bronx[0].IsMissionCompleted());
+		Assert.True(c.Infos[0].m_missions.All(m => m.IsMissionCompleted()));
+	}
+
+	class WorldMap
+	{
+		public UIMapManager Map;
+		public UIPanelManager Panels;
+		public UITop10 Top10;
+		public UIButton Strengthen, Disinfect;
+		public UIMapContinentSelect Europe;
+		public Camera Cam;
+		public Transform Dots { get { return GameObject.Find("dots").transform; } }
+	}
+
+	// The world map as its scene holds it: the map level's LevelSetup (its clock not running) with the camera's range,
+	// the map camera, the manager with its panels, icons, quick-match parts and buttons, the top-10 panel and Europe.
+	static WorldMap BuildWorldMap(System.Action<UIPanelManager> addToPanels = null)
+	{
+		Config();
+		WorldMap w = new WorldMap();
+		Screen.width = 960;
+		Screen.height = 640;
+		Ui.Instance(() =>
+		{
+			LevelSetup l = Ui.Add<LevelSetup>("MapLevel");
+			l.m_bDoNotLoadPlayerSystem = true;
+			l.enabled = false;
+			l.m_camMin = new Vector3(-200, 0, -100);
+			l.m_camMax = new Vector3(200, 0, 100);
+			l.m_CamMinHeight = 10f;
+			l.m_CamMaxHeight = 200f;
+			l.m_CamsnapFarHeight = 150f;
+			l.m_CamsnapCloseHeight = 30f;
+			return l;
+		});
+		w.Cam = Ui.Add<Camera>("MapCamera");
+		w.Cam.gameObject.tag = "MainCamera";
+		w.Cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+		SkyCam sky = w.Cam.gameObject.AddComponent<SkyCam>();
+		sky.m_ZoomLerpRatio = sky.m_PanLerpRatio = 30f;
+		w.Panels = Ui.Panels("MapPanels", 1, "MapPanel", "IntroPanel", "LostPanel", "DailyReturnBonus", "FriendInviteSuccessPanel", "LeaderboardPanel", "Spare", "ExitPanel");
+		Ui.Panel(w.Panels, "IntroPanel").gameObject.AddComponent<PlayMakerFSM>().FsmVariables.m_strings.Add(new HutongGames.PlayMaker.FsmString("playerCount"));
+		if (addToPanels != null) addToPanels(w.Panels);
+		w.Map = Ui.Instance(() =>
+		{
+			UIMapManager m = Ui.Add<UIMapManager>("MapManager");
+			m.m_camera = sky;
+			m.m_panelMgr = w.Panels;
+			m.m_quickMatcher = Ui.Add<ConnectQuickMatch>("QuickMatch", m);
+			m.m_QMControlFSM = m.m_quickMatcher.gameObject.AddComponent<PlayMakerFSM>();
+			m.m_QMControlFSM.FsmVariables.m_strings.Add(new HutongGames.PlayMaker.FsmString("QM_State"));
+			m.m_dateSlider = Ui.Add<UISlider>("DateSlider", m);
+			m.m_dateText = Ui.Label("DateText", m);
+			m.m_FBButton = Ui.Add<UIButton>("FBButton", m);
+			m.m_MPStartButton = Ui.Add<UIButton>("MPStart", m);
+			m.m_MPStartButton.gameObject.AddComponent<PulsateScale>();
+			m.m_unitSelectionText = Ui.Label("UnitSelection", m);
+			m.m_MPLocalReady = Ui.Label("LocalReady", m);
+			m.m_viralEnhanceCostText = Ui.Label("EnhanceCost", m);
+			m.m_viralClearCostText = Ui.Label("ClearCost", m);
+			m.m_RadarBlip = new GameObject("RadarBlip");
+			m.m_RadarBlip.transform.parent = m.transform;
+			m.m_playerIcon = new GameObject("PlayerIcon");
+			ScaleInOut dot = Ui.Add<ScaleInOut>("InfIcon");
+			dot.m_bControlActive = true;                  // a hidden dot is switched off
+			m.m_infIcon = dot.gameObject;
+			m.m_infIcon.AddComponent<MeshRenderer>();
+			return m;
+		});
+		w.Strengthen = Ui.Button("Strengthen", w.Map, "OnBuyMoreViral");
+		w.Disinfect = Ui.Button("Disinfect", w.Map, "OnBuyClearVirus");
+
+		w.Top10 = Ui.Add<UITop10>("Top10", Ui.Panel(w.Panels, "LeaderboardPanel"));
+		w.Top10.m_leaderBoardList = Ui.Add<UIScrollList>("List", w.Top10);
+		for (int i = 0; i < 10; i++)
+		{
+			UIListItem row = Ui.Button<UIListItem>("row" + i, null, "OnPlayerSelected");
+			foreach (string label in new[] { "playerName", "infCount", "carryCount" }) Ui.Label(label, row);
+			w.Top10.m_leaderBoardList.AddItem(row);
+		}
+		w.Top10.m_allRadioButton = Ui.Button<UIRadioBtn>("All", w.Top10, "OnAllTop10ButtonPress", w.Top10);
+		w.Top10.m_FriendRadioButton = Ui.Add<UIRadioBtn>("Friends", w.Top10);
+		w.Top10.m_youRadioButton = Ui.Add<UIRadioBtn>("You", w.Top10);
+		w.Top10.m_playerInfoArea = new GameObject("PlayerInfo");
+		w.Top10.m_leaderboardObjects = new GameObject("LeaderboardObjects");
+		w.Top10.m_timeSliderObj = new GameObject("TimeSlider");
+		w.Top10.m_nowViewingText = Ui.Label("NowViewing", w.Top10);
+		w.Top10.m_playerInfCount = Ui.Label("InfCount", w.Top10);
+		w.Top10.m_playerCarryCount = Ui.Label("CarryCount", w.Top10);
+
+		w.Europe = Ui.Instance(() =>
+		{
+			UIMapContinentSelect europe = Ui.Add<UIMapContinentSelect>("Europe");
+			europe.m_focusedY = 60f;
+			europe.transform.position = new Vector3(10, 0, 50);
+			europe.gameObject.AddComponent<BoxCollider>().size = new Vector3(40, 1, 30);
+			Mesh mesh = new Mesh();
+			mesh.vertices = new[] { new Vector3(-20, 0, -15), new Vector3(20, 0, 15) };
+			europe.gameObject.AddComponent<MeshFilter>().mesh = mesh;
+			europe.gameObject.AddComponent<MeshRenderer>();
+			return europe;
+		});
+		return w;
+	}
+
+	static Backend.Infection Infect(Backend.Player infector, Backend.Player victim, double lat, double lng, int count, string game = null)
+	{
+		Backend.BackendState state = TestBackend.Server.State;
+		Backend.Infection i = new Backend.Infection { Id = state.Infections.Count + 1, Infector = infector.Id, Victim = victim.Id, Latitude = lat, Longitude = lng, Count = count, Game = game };
+		state.Infections.Add(i);
+		return i;
+	}
+
+	[Fact]
+	public void WorldMapShowsTheInfectionsAndOwnCountsThenTheTopTenAndAnotherPlayersMap()
+	{
+		Backend.BackendState state = TestBackend.Server.State;
+		Backend.Player me = state.NewPlayer(0, "Wanda"), xena = state.NewPlayer(0, "Xena"), yuri = state.NewPlayer(0, "Yuri");
+		Infect(me, yuri, 40, -74, 3000);
+		Infect(me, xena, 51, 0, 1);
+		Infect(xena, yuri, -33, 151, 2000);
+		Infect(yuri, me, 0, 0, 12);
+		Online.Login("id", me.Id.ToString(), "Wanda");
+		me["latitude"] = "35";
+		me["longitude"] = "139";
+		xena["latitude"] = "-20";
+		xena["longitude"] = "30";
+		WorldMap w = BuildWorldMap();
+		RunUntil(() => GameObject.Find("dots") != null && w.Dots.GetComponentsInChildren<ScaleInOut>().Length == 2);
+		Assert.Equal(new[] { new Vector3(-74, 0.2f, 40), new Vector3(0, 0.2f, 51) }, w.Dots.GetComponentsInChildren<ScaleInOut>().Select(d => d.transform.localPosition));
+		Assert.Equal(3001, PlayerUser.Instance.PlayerData["infected"].AsInt());
+		Assert.Equal(12, PlayerUser.Instance.PlayerData["carrying"].AsInt());
+		Assert.True(w.Map.PlayerDotPosition == new Vector3(139 * w.Map.m_latScale, 0.6f, 35 * w.Map.m_lngScale));   // the map is scaled
+
+		w.Panels.BringIn("LeaderboardPanel");
+		Ui.Tap(w.Top10.m_allRadioButton);
+		RunUntil(() => w.Top10.m_leaderBoardList.GetItem(1).transform.Find("playerName").GetComponent<SpriteText>().Text == "Xena");
+		Transform first = w.Top10.m_leaderBoardList.GetItem(0).transform;
+		Assert.Equal("Wanda 3001 12", first.Find("playerName").GetComponent<SpriteText>().Text + " " + first.Find("infCount").GetComponent<SpriteText>().Text + " " + first.Find("carryCount").GetComponent<SpriteText>().Text);
+
+		Ui.Tap((UIListItem)w.Top10.m_leaderBoardList.GetItem(1));   // Xena's own map
+		Assert.Equal("VIEWING: Xena", w.Top10.m_nowViewingText.Text);
+		Vector3 onXena = new Vector3(30 * 1.1f - 10f, 150f, -20 * 1.1f);    // the camera goes to her, a little to the side
+		RunUntil(() => w.Dots.GetComponentsInChildren<ScaleInOut>().Length == 1 && w.Map.m_camera.TargetPosition == onXena, 4f);
+		Assert.Equal(new Vector3(151, 0.2f, -33), w.Dots.GetComponentInChildren<ScaleInOut>().transform.localPosition);
 	}
 }
