@@ -7,6 +7,12 @@ public class PlayTests : GameTest
 {
 	static readonly POINTER_INFO Tap = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
 
+	public override void Dispose()
+	{
+		while (PauseHandler.bIsPaused) PauseHandler.UnpauseGameNoMenu();   // the pause count is the game's static
+		base.Dispose();
+	}
+
 	static PlayScene Level(params Power_Base[] powers)
 	{
 		PlayScene play = new PlayScene();
@@ -205,5 +211,100 @@ public class PlayTests : GameTest
 		Assert.Equal(1, guard.UpgradeLevel);
 		Frames(70);
 		Assert.Equal(0, guard.UpgradeLevel);
+	}
+
+	[Fact]
+	public void HudShowsTheLevelAndItsReadyButtonStartsTheInvasion()
+	{
+		PlayScene play = Level().VipPanel(2);
+		play.Scene.TimeToSurvive = 60f;
+		play.Scene.Placed.Add(new KeyValuePair<GameObject, Vector3>(LevelScene.Human<HumanBase>("Guard", 50, 100f,
+			(go, h) => h.m_healthBarPrefab = PlayScene.HealthBar()), new Vector3(10, 0, 10)));
+		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(5, 0, 5), prefab = LevelScene.Zombie(speed: 0f), time = 1f });
+		play.Scene.Load();
+		Frames(3);
+		HumanBase guard = play.Scene.Units[0];
+		HumanVIP vip = play.Scene.Vips[0];
+		int icons = 0;                                                                              // overhead icons, one a unit
+		for (int i = 0; i < play.Scene.Hud.transform.childCount; i++)
+			if (play.Scene.Hud.transform.GetChild(i).Find("overhead(Clone)") != null) icons++;
+		Assert.Equal(2, icons);
+		Assert.Same(play.VipButtons[0].transform, vip.m_civilianID.m_IconSprite.transform.parent); // the VIP's face on its button
+		Assert.False(play.VipButtons[1].gameObject.active);                                         // no second VIP
+		Assert.Equal("0:04", play.Scene.Hud.m_HUDCountdownTime.Text);
+
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Frames(40);
+		Assert.True(play.Scene.Level.InvasionStarted);
+		Assert.False(play.Scene.Hud.m_HUDCountdownButton.gameObject.active);
+		Assert.Equal("0:58", play.Scene.Hud.m_HUDCountdownTime.Text);
+		Assert.NotNull(play.Scene.Hud.transform.Find("radar blip(Clone)"));                       // the first creep of a wave
+
+		vip.TakeDamage(10f, null);
+		Frames(1);
+		Assert.True(play.VipButtons[0].transform.Find("VIPStatusIcon").GetComponent<PackedSprite>().IsPlayingAnim("attacked"));
+		guard.TakeDamage(50f, null);
+		Frames(3);
+		HUDHealthBar bar = (HUDHealthBar)Object.FindObjectOfType(typeof(HUDHealthBar));
+		Assert.Same(guard, bar.m_unit);
+		Assert.Equal(0.5f, bar.m_healthBar.Value);
+
+		play.VipButtons[0].GetComponent<UIButton>().OnInput(Tap);                                  // the camera goes to the VIP
+		Assert.Equal(new Vector3(vip.transform.position.x, 30f, vip.transform.position.z), play.Scene.Cam.GetComponent<SkyCam>().TargetPosition);
+
+		play.Scene.Hud.DisplayMessage("Hold on", 1f);
+		Assert.Equal("Hold on", play.Scene.Hud.m_HUDMPDisconnected.Text);
+		Assert.True(play.Scene.Hud.m_HUDMPDisconnected.gameObject.active);
+		Frames(40);
+		Assert.False(play.Scene.Hud.m_HUDMPDisconnected.gameObject.active);
+	}
+
+	[Fact]
+	public void PauseStopsTheLevelAndResumeGoesOn()
+	{
+		PlayScene play = Level().PauseMenu();
+		play.Scene.Load();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Frames(2);
+		play.PauseButton.OnInput(Tap);
+		float timer = play.Scene.Level.m_LevelTimer;
+		Frames(10);
+		Assert.True(PauseHandler.bIsPaused);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Same(play.Pause.m_pausePanel, play.Pause.m_panelMgr.CurrentPanel);
+		Assert.Equal(timer, play.Scene.Level.m_LevelTimer);
+
+		play.PauseButtons[0].OnInput(Tap);                       // resume
+		Frames(10);
+		Assert.False(PauseHandler.bIsPaused);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(play.Pause.m_panelMgr.CurrentPanel);
+		Assert.True(play.Scene.Level.m_LevelTimer < timer);
+
+		Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1);   // the back key pauses
+		Assert.True(PauseHandler.bIsPaused);
+		play.PauseButtons[3].OnInput(Tap);                       // quit
+		Assert.False(PauseHandler.bIsPaused);
+		Assert.True(EngineHost.QuitRequested);
+	}
+
+	[Fact]
+	public void PauseMenuRestartsTheMissionOrGoesBackToTheMenu()
+	{
+		PlayScene play = Level().PauseMenu().Campaign();
+		play.Scene.Load();
+		LevelSetup first = play.Scene.Level;
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		play.PauseButton.OnInput(Tap);
+		play.PauseButtons[1].OnInput(Tap);                       // restart
+		RunUntil(() => first == null && LevelSetup.theLevel != null && Application.loadedLevelName == LevelScene.Mission);
+		Frames(2);
+		Assert.False(LevelSetup.theLevel.InvasionStarted);
+		Assert.Equal(1f, Time.timeScale);
+
+		play.PauseButton.OnInput(Tap);
+		play.PauseButtons[2].OnInput(Tap);                       // back to the menu
+		RunUntil(() => Application.loadedLevelName == "MainMenu");
+		Assert.False(PauseHandler.bIsPaused);
 	}
 }
