@@ -38,6 +38,9 @@ public static class Program
 			if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
 		}
 		Console.WriteLine("[host] stopped after " + frames + " frames" + (EngineHost.QuitRequested ? " (Application.Quit)" : ""));
+		EvvolorNode player = PlayerUser.Instance.PlayerData;
+		Console.WriteLine("[host] player id " + player["id"].AsString() + ", level " + player["level"].AsString()
+			+ (PlayerUser.Instance.Token.Length > 0 ? ", logged in" : ", not logged in"));
 		if (backend != null) backend.Stop();
 		return 0;
 	}
