@@ -10,6 +10,9 @@ public class MenuTests : GameTest
 	{
 		AudioManager.Instance.m_tempMuted = new bool[3];
 		GoalsManager.Instance.LoadData();
+		GlobalSettings.Instance.ClearValue("FriendInviteSuccessZollarsReceived");
+		GlobalSettings.Instance.ClearValue("FriendInviteSuccessSpecialsReceived");
+		EtceteraAndroid.Alerts.Clear();
 	}
 
 	static AudioSource Source(string name, AudioSourceExtras.eType type, float volume)
@@ -537,5 +540,101 @@ public class MenuTests : GameTest
 		Vector3 onXena = new Vector3(30 * 1.1f - 10f, 150f, -20 * 1.1f);    // the camera goes to her, a little to the side
 		RunUntil(() => w.Dots.GetComponentsInChildren<ScaleInOut>().Length == 1 && w.Map.m_camera.TargetPosition == onXena, 4f);
 		Assert.Equal(new Vector3(151, 0.2f, -33), w.Dots.GetComponentInChildren<ScaleInOut>().transform.localPosition);
+	}
+
+	[Fact]
+	public void AfterAWonMatchTheInfectionIsStrengthenedAfterALostOneCleared()
+	{
+		Backend.BackendState state = TestBackend.Server.State;
+		Backend.Player me = state.NewPlayer(0, "Vera"), zed = state.NewPlayer(0, "Zed");
+		me["specials"] = "10";
+		me.LastWonGame = "g" + me.Id;
+		Backend.Infection won = Infect(me, zed, 10, 20, 1, me.LastWonGame);
+		Infect(zed, me, 0, 0, 12);
+		Online.Login("id", me.Id.ToString(), "Vera");
+		PlayerUser.Instance.RecentGame = new PlayerUser.RecentGameRec { bWon = true, otherPIDs = new[] { zed.Id }, otherCoords = new[] { new Vector2(10, 20) } };
+		WorldMap w = BuildWorldMap();
+		RunUntil(() => w.Panels.CurrentPanel != null && w.Panels.CurrentPanel.name == "IntroPanel");
+		Assert.Equal("5", w.Map.m_viralEnhanceCostText.Text);
+		Assert.Equal("1", w.Panels.CurrentPanel.GetComponent<PlayMakerFSM>().Fsm.GetFsmString("playerCount").Value);
+
+		Ui.Tap(w.Strengthen);
+		RunUntil(() => PlayerUser.Instance.RecentGame == null);
+		Assert.Equal(2, won.Count);
+		Assert.Equal(5, PlayerUser.Instance.PlayerData["specials"].AsInt());
+		Ui.Tap(w.Strengthen);                            // once a match: the server refuses, the player is told
+		RunUntil(() => EtceteraAndroid.OpenAlert != null);
+		Assert.Equal("An error occurred while trying to fulfill your request.", EtceteraAndroid.OpenAlert.Title);
+
+		// back on the map after a lost match, carrying more than ten: the cure is offered
+		PlayerUser.Instance.RecentGame = new PlayerUser.RecentGameRec { bWon = false };
+		w.Map.gameObject.active = false;
+		w.Map.gameObject.active = true;
+		RunUntil(() => w.Panels.CurrentPanel.name == "LostPanel");
+		Assert.Equal("3", w.Map.m_viralClearCostText.Text);
+		Ui.Tap(w.Disinfect);
+		RunUntil(() => PlayerUser.Instance.RecentGame == null);
+		Assert.Equal(0, state.Carrying(me));
+		Assert.Equal(2, PlayerUser.Instance.PlayerData["specials"].AsInt());
+	}
+
+	[Fact]
+	public void TappingAContinentZoomsTheMapOntoIt()
+	{
+		WorldMap w = BuildWorldMap();
+		Frames(2);
+		Vector2 at = w.Cam.WorldToScreenPoint(w.Europe.transform.position);
+		Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
+		Frames(1);
+		Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended });
+		Frames(1);
+		Input.SetTouches();
+		Assert.True(w.Map.m_camera.TargetPosition == new Vector3(10, 60, 50));
+		Assert.True(w.Europe.renderer.enabled);          // the continent lights up a moment
+		EngineHost.Run(1f);
+		Assert.False(w.Europe.renderer.enabled);
+		Assert.Equal(60f, w.Cam.transform.position.y, 0);
+	}
+
+	[Fact]
+	public void DailyBonusThenInviteRewardPanelsGreetTheMap()
+	{
+		Backend.Player me = TestBackend.Server.State.NewPlayer(0, "Uma");
+		me.LastBonusDay = Backend.BackendState.Now / 86400 - 1;   // came back the next day: the third in a row
+		me.BonusStreak = 2;
+		me.Notifications.Add(new System.Text.Json.Nodes.JsonObject { ["messageid"] = "2", ["tokens"] = "500,5" });   // an invited friend joined
+		Online.Login("id", me.Id.ToString(), "Uma");
+		DailyReturnController daily = null;
+		FriendInviteAcceptedController invite = null;
+		WorldMap w = BuildWorldMap(panels =>
+		{
+			daily = panels.gameObject.AddComponent<DailyReturnController>();
+			daily.m_dayObjects = Enumerable.Range(1, 5).Select(day =>
+			{
+				PackedSprite icon = Ui.Add<PackedSprite>("day" + day, Ui.Panel(panels, "DailyReturnBonus"));
+				new GameObject("overlay").transform.parent = icon.transform;
+				Ui.Label("amountText", icon);
+				return icon.gameObject;
+			}).ToArray();
+			invite = panels.gameObject.AddComponent<FriendInviteAcceptedController>();
+			invite.m_zollarsRewardText = Ui.Label("zollars", panels);
+			invite.m_specialsRewardText = Ui.Label("specials", panels);
+		});
+		Frames(2);
+		Assert.Equal("DailyReturnBonus", w.Panels.CurrentPanel.name);
+		Assert.Equal(new[] { "100", "200", "300", "2", "5" }, daily.m_dayObjects.Select(d => d.transform.Find("amountText").GetComponent<SpriteText>().Text));
+		Assert.Equal(new[] { false, false, true, false, false }, daily.m_dayObjects.Select(d => d.transform.Find("overlay").gameObject.active));
+		Assert.True(daily.m_dayObjects[2].transform.localScale.x > daily.m_dayObjects[1].transform.localScale.x);   // today stands out
+		Assert.Equal(300, PlayerUser.Instance.PlayerData["zollars"].AsInt());      // the third day's bonus
+
+		Ui.Tap(Ui.Button("Collect", daily, "OnPanelDismissedButtonPress"));
+		Frames(2);
+		Assert.Equal("FriendInviteSuccessPanel", w.Panels.CurrentPanel.name);
+		Assert.Equal("500 Zollars Rewarded!", invite.m_zollarsRewardText.Text);
+		Assert.Equal("5 Ziomonds Rewarded!", invite.m_specialsRewardText.Text);
+		Ui.Tap(Ui.Button("Close", invite, "OnPanelDismissedButtonPress"));
+		Frames(2);
+		Assert.Equal("MapPanel", w.Panels.CurrentPanel.name);
+		Assert.Equal(0, PlayerUser.Instance.PlayerData["bonus"].AsInt());   // shown once
 	}
 }
