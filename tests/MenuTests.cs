@@ -74,6 +74,30 @@ public class MenuTests : GameTest
 		Assert.Equal(played[0], played[3]);
 	}
 
+	[Fact]
+	public void SoundTypesMuteForAWhileFollowTheirSettingAndPauseTogether()
+	{
+		AudioSource music = Source("music", AudioSourceExtras.eType.MUSIC, 0.8f);
+		AudioSource sfx = Source("sfx", AudioSourceExtras.eType.SFX, 0.5f);
+		music.clip = sfx.clip = new AudioClip { length = 100 };
+		music.Play();
+		sfx.Play();
+		AudioManager.Instance.SetTypeTempMuted(AudioSourceExtras.eType.SFX, true);      // as the results screen does
+		Assert.Equal(0f, sfx.volume);
+		Assert.Equal(0f, AudioManager.Instance.GetSfxVolume());
+		Assert.False(AudioManager.Instance.GetTypeSavedMuted(AudioSourceExtras.eType.SFX));
+		AudioManager.Instance.SetTypeTempMuted(AudioSourceExtras.eType.SFX, false);
+		Assert.Equal(0.5f, sfx.volume);
+		AudioManager.Instance.SetTypeMuted(AudioSourceExtras.eType.SFX, true);          // the results' sounds follow the sound setting
+		Assert.True(AudioManager.Instance.GetTypeMuted(AudioSourceExtras.eType.SFX_RESULTS));
+
+		AudioManager.Instance.PauseType(AudioSourceExtras.eType.MUSIC);
+		Assert.False(music.isPlaying);
+		Assert.True(sfx.isPlaying);
+		AudioManager.Instance.ResumeType(AudioSourceExtras.eType.MUSIC);
+		Assert.True(music.isPlaying);
+	}
+
 	// The config's Resources prefab: the instabuy table with the map's viral costs.
 	static void Config()
 	{
@@ -392,6 +416,10 @@ public class MenuTests : GameTest
 		Assert.False(c.Infos[2].IsLocked() || c.Infos[2].m_missions[0].IsLocked);
 		Assert.True(c.Infos[2].m_missions[1].IsLocked);
 		Assert.True(GoalsManager.ClearTheBronx.IsUnlocked);
+		UIDistrictPanelRefeshLocks refresh = Ui.Add<UIDistrictPanelRefeshLocks>("DistrictRefresh");
+		refresh.m_GameSPMap = c.Map;
+		refresh.gameObject.SendMessage("OnPanelEnable");            // as the district panel does when it comes in: won missions green, no locks
+		Assert.True(c.Map.m_district[1].m_MissionMarkers.All(m => m.GetComponent<UIRadioBtn>().Color == Color.green && !m.transform.Find("lockIcon1").gameObject.active));
 		UISinglePlayerMission.AdvancePlaythroughNum();   // a new playthrough locks all but the tutorials and the Bronx's first
 		Assert.Equal(2, UISinglePlayerMission.GetPlaythroughNum());
 		Assert.True(c.Infos[2].IsLocked() && bronx[1].IsLocked && !bronx[0].IsLocked && !bronx[0].IsMissionCompleted());

@@ -46,6 +46,30 @@ public class SocialTests : GameTest
 	}
 
 	[Fact]
+	public void LoginBringsBackSavedGoalsAndUnlockedOnesAreReportedAgain()
+	{
+		Backend.Player me = TestBackend.Server.State.NewPlayer(0, "Gus");
+		me.Extra["golFirstBlood"] = "1";
+		me.Extra["golInfection"] = "4";
+		GoalsManager.Infection.Add(3);                          // not saved: the login's counters replace it
+		PlayerUser.Instance.OFLogin();
+		EvvolorNode extra = PlayerUser.Instance.PlayerData["extra"];
+		extra["GCARefresh"].SetValue(1);
+		GoalsManager.Instance.ReReportOFGC();                   // none unlocked: the refresh flag clears
+		Assert.Equal(0, extra["GCARefresh"].AsInt());
+
+		Online.Login("id", me.Id.ToString(), "Gus");
+		Assert.True(GoalsManager.FirstBlood.IsUnlocked);
+		Assert.Equal(4, GoalsManager.Infection.GetValue());
+		extra = PlayerUser.Instance.PlayerData["extra"];
+		extra["GCARefresh"].SetValue(1);
+		Log.Clear();
+		GoalsManager.Instance.ReReportOFGC();
+		Assert.True(Logged("achievement 1324252 not sent"));
+		Assert.Equal(1, extra["GCARefresh"].AsInt());
+	}
+
+	[Fact]
 	public void ScoresGoToOpenFeintAndTheLeaderboardProbeReadsTheBackend()
 	{
 		Backend.Player best = TestBackend.Server.State.NewPlayer(0, "Prober");
@@ -99,6 +123,9 @@ public class SocialTests : GameTest
 		WWW redeem = new WWW(body.Substring(body.IndexOf("http")));
 		RunUntil(() => redeem.isDone);
 		Assert.Equal("Invitation accepted.", redeem.text);
+		Ui.Tap(email);
+		EtceteraAndroid.FinishMail("Sent");                  // the same mail result again: told it was sent before
+		Assert.Equal("You have already invited this set of friends.", EtceteraAndroid.OpenAlert.Message);
 
 		OnlineFriends.ReceiveFBFriends(FacebookFriends("7002", "Finn"));
 		invites.m_facebookInviteList.AddItem(Ui.Add<UIListItem>("Finn"));
@@ -176,6 +203,16 @@ public class SocialTests : GameTest
 		Assert.Equal("4001|4002|", PlayerPrefs.GetString("friends_" + me.Id));
 		Assert.Equal(pia.Id, OnlineFriends.GetFriend(0).m_PID);
 		Assert.Equal(0, OnlineFriends.GetFriend(1).m_PID);
+	}
+
+	[Fact]
+	public void ManyNewFriendsGoToTheBackendAThousandACall()
+	{
+		OnlineFriends.ReceiveFBFriends(FacebookFriends(Enumerable.Range(0, 2500).SelectMany(i => new[] { (20000 + i).ToString(), "N" + i }).ToArray()));
+		Online.Login("facebook", "19999", "Many");
+		RunUntil(() => Logged("Got friends data"));
+		Assert.Equal(3, Log.Count(l => l.Contains("method=infected.player.addFriends")));
+		Assert.Equal(2500, Online.Me.Friends.Count);
 	}
 
 	[Fact]
