@@ -307,4 +307,75 @@ public class PlayTests : GameTest
 		RunUntil(() => Application.loadedLevelName == "MainMenu");
 		Assert.False(PauseHandler.bIsPaused);
 	}
+
+	// A short mission with its results scene; the one unit type costs zollars and unlocks at level 2.
+	static PlayScene Mission()
+	{
+		PlayScene play = Level().Campaign().ResultsScene();
+		play.Scene.TimeToSurvive = 2f;
+		play.Scene.TimeToSummary = 0.5f;
+		play.Scene.HumanTypes.Add(LevelScene.Gunner());
+		play.Scene.BuildMissionExtras += () =>
+		{
+			InfectedObjectCatalogue.UnitInfo gunner = SingletonResource<InfectedObjectCatalogue>.Instance.m_units[0];
+			gunner.unlockedAtLevel = 2;
+			gunner.costZollars = 200;
+		};
+		return play;
+	}
+
+	[Fact]
+	public void WonMissionPaysExpLevelsUpAndOffersTheUnlockedUnit()
+	{
+		PlayScene play = Mission();
+		play.Scene.Load();
+		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
+		GlobalSettings.Instance.SetValue("NewGoalUnlocks", "FirstBlood");   // as the goal left it when it unlocked
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		RunUntil(() => play.ResultsFsm != null && play.ResultsFsm.Fsm.m_sentEvents.Contains("POST_VIPS_NEXT"));
+		Frames(2);
+		EvvolorNode pd = PlayerUser.Instance.PlayerData;
+		Assert.Equal("Winner", play.Results.m_panels.CurrentPanel.name);
+		Assert.Equal(zollars + 50 + 500, pd["zollars"].AsInt());    // a tenth of the funds left, and the saved VIP's worth
+		Assert.Equal(2, pd["level"].AsInt());
+		Assert.Equal(250, pd["exp"].AsInt());
+		Assert.Equal("+250", play.Results.m_gainedExp.Text);
+		Assert.True(UISinglePlayerMission.GetCurrentMission().IsMissionCompleted());
+		Assert.True(play.ResultsFsm.Fsm.GetFsmBool("bUnlockedStuff").Value);
+		UIBuyItem offer = System.Array.Find((UIBuyItem[])Object.FindObjectsOfType(typeof(UIBuyItem)), b => b.transform.parent == null);
+		Assert.Same(play.Scene.HumanTypes[0].GetComponent<HumanBase>(), offer.GetItem());
+
+		play.Results.StartExpBarUpdate();                        // as the results' state machine goes on
+		Frames(60);
+		Assert.Equal("2", play.Results.m_currLevel.Text);
+		play.Results.EnableGoalsStuff();
+		Assert.Equal(1, play.Results.m_goalList.Count);
+		play.Results.OnShowButtons();
+		Assert.True(play.Results.m_missionButtons.active);
+		play.Results.OnNextLevel();                              // the next mission, through its inventory
+		Assert.Equal("Town_2", UISinglePlayerMission.GetCurrentMission().name);
+		Assert.Equal("Town_2", NextMissionInventory.ms_nextMissionId.m_sceneName);
+		RunUntil(() => Application.loadedLevelName == "NextMissionInventory");
+	}
+
+	[Fact]
+	public void LostMissionSuggestsTheUnitThatBeatsItsInfected()
+	{
+		PlayScene play = Mission();
+		play.Scene.TimeToSurvive = 60f;
+		GameObject zombie = LevelScene.Zombie(dps: 100f);
+		zombie.GetComponent<InfectedBase>().m_recommendedDefense = play.Scene.HumanTypes[0].GetComponent<HumanBase>();
+		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(30, 0, 30), prefab = zombie, time = 0.5f });
+		play.Scene.Load();
+		PlayerUser.Instance.PlayerData["level"].SetValue(5);
+		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		RunUntil(() => play.Results != null && play.Results.m_panels.CurrentPanel != null);
+		Frames(2);
+		Assert.False(play.Scene.Level.GameWon);
+		Assert.Equal("Loser", play.Results.m_panels.CurrentPanel.name);
+		Assert.Same(play.Scene.HumanTypes[0].GetComponent<HumanBase>(), play.Results.m_failOffers.GetComponent<UIBuyItem>().GetItem());
+		Assert.Equal(zollars, PlayerUser.Instance.PlayerData["zollars"].AsInt());
+		Assert.False(UISinglePlayerMission.GetCurrentMission().IsMissionCompleted());
+	}
 }

@@ -111,19 +111,62 @@ public class PlayScene
 		{
 			DistrictInfo district = Ui.Add<DistrictInfo>("Tutorials");
 			district.m_districtName = "Tutorials";
-			UISinglePlayerMission mission = Ui.Add<UISinglePlayerMission>(LevelScene.Mission, district);
-			mission.m_levelName = LevelScene.Mission;
-			mission.m_missionNumber = 1;
-			mission.bNoEndlessVersion = true;
-			district.m_missions = new[] { mission };
+			district.m_missions = new UISinglePlayerMission[2];
+			for (int i = 0; i < 2; i++)
+			{
+				UISinglePlayerMission m = district.m_missions[i] = Ui.Add<UISinglePlayerMission>("Town_" + (i + 1), district);
+				m.m_levelName = m.name;
+				m.m_missionNumber = i + 1;
+				m.bNoEndlessVersion = true;
+			}
+			district.m_missions[0].m_unlocksMissions = new[] { district.m_missions[1] };
 			SingletonResource<InfectedObjectCatalogue>.Instance.m_missionDistricts = new[] { district };
+			UISinglePlayerMission.SetCurrentMission(district.m_missions[0]);
 			for (int i = 0; i < 11; i++)
 			{
 				EngineHost.Levels.Add("GenericLoading" + i);
 				EngineHost.SceneBuilders["GenericLoading" + i] = () => Ui.Add<LoadScreen>("LoadScreen").gameObject.tag = "Loading";
 			}
-			EngineHost.Levels.Add("MainMenu");
+			EngineHost.Levels.AddRange(new[] { "MainMenu", "NextMissionInventory" });
 		};
+		return this;
+	}
+
+	// The results scene loaded over the level: its panels, labels, exp bar, saved-VIP list, unlock and goal items and the fail offer.
+	public SPResults Results;
+	public PlayMakerFSM ResultsFsm;
+
+	public PlayScene ResultsScene()
+	{
+		Scene.BuildMissionExtras += () => SingletonResource<GameConfig>.Instance.m_csvData.LoadCSV("PlayerLevels",
+			new TextAsset("Level\t1\t2\t3\t4\r\nexp\t0\t100\t300\t600\r\n"));   // the exp each player level starts at
+		Scene.BuildResults = () => ResultsFsm = (Results = Ui.Instance(() =>
+		{
+			SPResults r = Ui.Add<SPResults>("GameOverSP");
+			PlayMakerFSM fsm = r.gameObject.AddComponent<PlayMakerFSM>();
+			foreach (string b in new[] { "bHideButtons", "bGoalsUnlocked", "bUnlockedStuff" }) fsm.FsmVariables.m_bools.Add(new HutongGames.PlayMaker.FsmBool(b));
+			r.m_GameOverCam = Ui.Add<Camera>("cam", r);
+			r.m_panels = Ui.Panels("GameOverSP_PanelMgr", 0, "Winner", "Loser");
+			r.m_panels.transform.parent = r.transform;
+			r.m_unlockPanelMgr = Ui.Panels("unlock", 0, "Unlocked");
+			r.m_rewardSounds = new[] { Ui.Add<AudioSource>("reward", r).gameObject };
+			r.m_failedToSavedSound = Ui.Add<AudioSource>("failed", r).gameObject;
+			r.expSound = Ui.Add<AudioSource>("exp", r);
+			r.m_listItemPrefab = LevelScene.Prefab("vip item", go => { go.AddComponent<UIListItemContainer>(); Ui.Add<PackedSprite>("RedX", go.transform); Ui.Label("Text", go.transform); });
+			r.m_unlockListItemPrefab = EngineHost.BuildPrefab(() => StoreScene.BuyItem(null).gameObject);
+			r.m_goalListItemPrefab = LevelScene.Prefab("goal item", go => { go.AddComponent<UIListItemContainer>(); Ui.Label("Label_goal_title1", go.transform); Ui.Label("Label_goal_desc1", go.transform); });
+			r.m_savedVIPs = Ui.Add<UINonscrollingList>("saved", r);
+			r.m_goalList = Ui.Add<UIScrollList>("goals", r);
+			r.m_expBar = Ui.Add<UIProgressBar>("expBar", r);
+			r.m_currExpLabel = Ui.Label("exp", r); r.m_gainedExp = Ui.Label("gained", r); r.m_nextLvlExp = Ui.Label("next", r); r.m_currLevel = Ui.Label("level", r);
+			r.m_totalZ = Ui.Label("total", r); r.m_unspentZ = Ui.Label("unspent", r); r.m_civ_gainTotal = Ui.Label("civ", r);
+			r.m_missionNameText = Ui.Label("mission", r); r.m_newItemPercentOffText = Ui.Label("percent", r); r.m_loseHintText = Ui.Label("hint", r);
+			r.m_failOffers = StoreScene.BuyItem(r.transform).transform;
+			r.m_takeMeToFanfareButton = Ui.Add<UIButton>("fanfare", r);
+			r.m_missionButtons = new GameObject("mission buttons");
+			r.m_missionButtons.transform.parent = r.transform;
+			return r;
+		})).GetComponent<PlayMakerFSM>();
 		return this;
 	}
 }
