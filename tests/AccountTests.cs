@@ -10,12 +10,17 @@ public class AccountTests : GameTest
 {
 	public AccountTests()
 	{
-		// statics that outlive an engine reset: the app-start flag and the listeners of alert buttons
+		ResetStatics();
+		EtceteraAndroid.Alerts.Clear();
+		Backend.BackendServer server = TestBackend.Server;
+	}
+
+	/// Statics that outlive an engine reset: the app-start flag, the listeners of alert buttons, the dirty mark.
+	static void ResetStatics()
+	{
 		typeof(Login_Object).GetField("m_bAppStarted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(JALVANEXEtceteraManager).GetField("alertButtonClickedEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		EtceteraAndroid.Alerts.Clear();
 		EvvolorNode.bIsEvvolorDirty = false;
-		Backend.BackendServer server = TestBackend.Server;
 	}
 
 	static EvvolorNode PD { get { return PlayerUser.Instance.PlayerData; } }
@@ -24,18 +29,17 @@ public class AccountTests : GameTest
 	/// The first scene as the host loads it: one object, Login_Object.
 	static void Boot()
 	{
-		EngineHost.Levels.Add("intro_login");
+		if (!EngineHost.Levels.Contains("intro_login")) EngineHost.Levels.Add("intro_login");
 		EngineHost.SceneBuilders["intro_login"] = () => new GameObject("Login_Object").AddComponent<Login_Object>();
 		Application.LoadLevel("intro_login");
 		Frames(2);
 	}
 
-	/// An app restart: every object gone, prefs read again from their file, the app-start flag down.
+	/// An app restart: every object gone, prefs read again from their file.
 	static void Restart()
 	{
 		EngineHost.Reset();
-		typeof(Login_Object).GetField("m_bAppStarted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		EvvolorNode.bIsEvvolorDirty = false;
+		ResetStatics();
 	}
 
 	static string ProfileFile(long pid) { return Application.persistentDataPath + "/Progress/" + pid + ".data"; }
@@ -82,6 +86,24 @@ public class AccountTests : GameTest
 		RunUntil(() => PlayerUser.Instance.Token.Length > 0);
 		Assert.NotEqual(firstToken, PlayerUser.Instance.Token);
 		Assert.Equal(pid, State.Tokens[PlayerUser.Instance.Token]);
+		float lat, lng;
+		PlayerUser.GetLocation(out lat, out lng);                      // the login carries the location
+		Assert.Equal(lat.ToString(), State.Players[pid]["latitude"]);
+	}
+
+	[Fact]
+	public void AChangeNotYetSentSurvivesARestartAndGoesUpAfterTheNextLogin()
+	{
+		Online.Login("facebook", "7100011", "Dirty Dee");
+		Backend.Player me = Online.Me;
+		Restart();
+		Boot();
+		PD["exp"].SetValue(77);
+		Frames(2);                                                     // saved, not sent: not logged in yet
+		Restart();
+		Boot();
+		Assert.True(PD["exp"].Dirty);
+		RunUntil(() => me["exp"] == "77");
 	}
 
 	// ---- J02 the local profile ----
@@ -89,8 +111,10 @@ public class AccountTests : GameTest
 	[Fact]
 	public void ProfileIsSavedReadBackAndACutFileFallsBackToItsBackupWhileAnEditedOneIsRefused()
 	{
-		PlayerUser user = Online.Login("facebook", "7100002", "Profile Pat");
+		PlayerUser user = PlayerUser.Instance;
+		user.SetLocalPlayer();                                         // the offline player: nothing goes online
 		long pid = user.PID;
+		PD["name"].SetValue("Profile Pat");
 		PD["exp"].SetValue(120);
 		PD["extra"]["golFirstBlood"].SetValue(1);
 		Frames(1);                                                     // what changed is saved
@@ -148,6 +172,22 @@ public class AccountTests : GameTest
 		Assert.True(File.Exists(ProfileFile(known.Id)));
 		Frames(1);
 		Assert.Equal(700, heard);
+	}
+
+	[Fact]
+	public void ANewerServerSaveWithTheSameExtrasIsTakenSilentlyOtherwiseOffered()
+	{
+		PlayerUser user = Online.Login("facebook", "7100012", "Stamp Stu");
+		Backend.Player me = Online.Me;
+		PD["extra"]["golInfection"].SetValue(3);
+		RunUntil(() => me.Extra.ContainsKey("golInfection") && !PD["extra"]["golInfection"].Dirty);
+		lock (State) me.Updated += 100;                                // saved elsewhere, nothing new in it
+		Online.Login("facebook", "7100012", "Stamp Stu");
+		Assert.Null(EtceteraAndroid.OpenAlert);
+		Assert.Equal(me.Updated, PD["updated"].AsLong());
+		lock (State) { me.Updated += 100; me.Extra["golInfection"] = "4"; }
+		Online.Login("facebook", "7100012", "Stamp Stu");
+		Assert.Equal("Online player profile appears newer.", EtceteraAndroid.OpenAlert.Title);
 	}
 
 	[Fact]
