@@ -198,7 +198,7 @@ public class MenuTests : GameTest
 		Frames(1);
 		Assert.Equal(new[] { "Town_1", "challengeEdit" }, loaded);
 
-		// the map's transition scene: its machine is told the level, then loads it through empty and is told it is done
+		// the fancy transition from the menu: the music fades, the transition scene's machine is told the level, loads it through empty and is told it is done
 		MainMenu menu = Ui.Add<MainMenu>("MainMenu");
 		Ui.Add<Camera>("MenuCamera", menu);
 		menu.m_music = menu.gameObject.AddComponent<AudioSource>();
