@@ -378,4 +378,94 @@ public class PlayTests : GameTest
 		Assert.Equal(zollars, PlayerUser.Instance.PlayerData["zollars"].AsInt());
 		Assert.False(UISinglePlayerMission.GetCurrentMission().IsMissionCompleted());
 	}
+
+	[Fact]
+	public void MissionTutorialStepsThroughItsStepsAsThePlayerDoesThem()
+	{
+		PlayScene play = Level();
+		play.Scene.HumanTypes.Add(LevelScene.Human<HumanBase>("Guard", 50, 100f, null));
+		MissionTutorial tut = null;
+		play.Scene.BuildMissionExtras += () => tut = PlayScene.Tutorial("Tutorial", "Drag a guard out", "Press Ready when you are set");
+		play.Scene.Load();
+		PlayMakerFSM fsm = tut.GetComponent<PlayMakerFSM>();
+		UIPanelManager panels = tut.GetComponent<UIPanelManager>();
+		Frames(2);
+		Assert.Same(play.Scene.Cam.gameObject, fsm.Fsm.GetFsmGameObject("GameCamera").Value);   // the graph gets the camera, then runs
+
+		// step 0, as the graph calls it: point at the unit button, show the text, hold the clock
+		tut.PointAtObject(play.Scene.UnitButtons[0].gameObject);
+		tut.SetTutorialText(0);
+		tut.PauseGameTimer();
+		Frames(2);
+		Assert.Equal("Drag a guard out", tut.m_tutorialTextObjects[0].Text);
+		Assert.Equal("Short", panels.CurrentPanel.name);
+		Assert.True(tut.GetComponentInChildren<LineRenderer>().enabled);
+		tut.CheckPlacedAttacker();
+		Assert.Empty(fsm.Fsm.m_sentEvents);
+		Input.SetTouches(new Touch { phase = TouchPhase.Began, position = play.Scene.ButtonScreen }); Frames(1);
+		play.Scene.UnitButtons[0].OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+		foreach (TouchPhase phase in new[] { TouchPhase.Moved, TouchPhase.Ended })
+		{
+			Input.SetTouches(new Touch { phase = phase, position = play.Scene.ScreenOf(new Vector3(25, 0, 12)) });
+			Frames(2);
+		}
+		tut.CheckPlacedAttacker();
+		Assert.Equal(new[] { "NEXT_TUTORIAL" }, fsm.Fsm.m_sentEvents);
+		Assert.Equal(1, PlayerUser.Instance.PlayerData["extra"]["sawIntro"].AsInt());
+		Frames(2);
+		Assert.Null(panels.CurrentPanel);
+
+		// step 1: the clock runs again and Ready ends the setup
+		tut.SetTutorialText(1);
+		Assert.Equal("Press Ready when you are set", tut.m_tutorialTextObjects[0].Text);
+		tut.UpauseGameTimer();
+		tut.CheckForSetupDone();
+		Assert.Single(fsm.Fsm.m_sentEvents);
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		tut.CheckForSetupDone();
+		Assert.Equal(2, fsm.Fsm.m_sentEvents.Count);
+	}
+
+	[Fact]
+	public void MenuTutorialTakesItsRequestAndStepsOnButtonsAndChecks()
+	{
+		PlayerUser.Instance.PlayerData["extra"]["MPTut"].SetValue(2);      // the multiplayer tutorial is due
+		MissionTutorial tut = PlayScene.Tutorial("MenuTutorial", "Tap the map", "Slide to zoom");
+		tut.m_bIgnoreSkycam = true;
+		tut.gameObject.tag = "MenuTutorial";
+		MenuTutorialManager menu = tut.gameObject.AddComponent<MenuTutorialManager>();
+		menu.m_tutorial = tut;
+		menu.m_tutorialFSM = tut.GetComponent<PlayMakerFSM>();
+		menu.m_slider = Ui.Add<UISlider>("zoom");
+		UIButton next = Ui.Add<UIButton>("next", tut);
+		next.m_clickResponder = menu;
+		next.m_buttonId = 1;
+		Frames(2);
+		HutongGames.PlayMaker.Fsm fsm = menu.m_tutorialFSM.Fsm;
+		Assert.Equal("TUTORIAL_MP", fsm.GetFsmString("RequestedTutorialEvent").Value);
+
+		tut.SetTutorialText(0);
+		Frames(2);
+		Ui.Tap(next);
+		Assert.Equal(new[] { "OnButton1" }, fsm.m_sentEvents);
+		Frames(2);
+		Assert.Null(tut.GetComponent<UIPanelManager>().CurrentPanel);
+
+		tut.SetTutorialText(1);
+		menu.CheckSliderChanged();
+		menu.m_slider.Value = 0.1f;
+		menu.CheckSliderChanged();
+		Assert.Single(fsm.m_sentEvents);
+		menu.m_slider.Value = 0.6f;
+		menu.CheckSliderChanged();
+		Assert.Equal("NEXT_TUTORIAL", fsm.m_sentEvents[1]);
+		menu.SetMPTutorialDone();
+		Assert.Equal(3, PlayerUser.Instance.PlayerData["extra"]["MPTut"].AsInt());
+
+		MenuTutorialManager.RequestTutorial("TUTORIAL_TAXI");             // another screen asks for a tutorial
+		Assert.Equal("TUTORIAL_TAXI", fsm.GetFsmString("RequestedTutorialEvent").Value);
+		Assert.Equal("NEW_TUTORIAL", fsm.m_sentEvents[2]);
+		MenuTutorialManager.ClearRequestedTutorial();
+		Assert.False(PlayerPrefs.HasKey("Debug_reqMenuTut"));
+	}
 }

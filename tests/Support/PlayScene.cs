@@ -169,4 +169,21 @@ public class PlayScene
 		})).GetComponent<PlayMakerFSM>();
 		return this;
 	}
+
+	// A tutorial window: its state machine's variables, the five panels (with and without the OK button, long, enormous),
+	// the text, the pointing line and the steps' texts.
+	public static MissionTutorial Tutorial(string name, params string[] texts)
+	{
+		MissionTutorial tut = Ui.Add<MissionTutorial>(name);
+		PlayMakerFSM fsm = tut.gameObject.AddComponent<PlayMakerFSM>();
+		fsm.FsmVariables.m_gameObjects.Add(new HutongGames.PlayMaker.FsmGameObject("GameCamera"));
+		fsm.FsmVariables.m_strings.Add(new HutongGames.PlayMaker.FsmString("RequestedTutorialEvent"));
+		UIPanelManager panels = tut.gameObject.AddComponent<UIPanelManager>();
+		foreach (string panel in new[] { "OK", "OKLong", "Long", "Short", "Enormous" }) Ui.Add<UIPanel>(panel, tut).index = panels.transform.childCount - 1;
+		Ui.Add<GameInputUIBlocker>("TutorialPanel", tut);
+		Ui.Add<LineRenderer>("line", tut);
+		tut.m_tutorialTextObjects = new[] { Ui.Label("text", tut) };
+		tut.m_tutorials = Array.ConvertAll(texts, t => new MissionTutorial.TutorialInfo { m_tutorialString = new LocalizedString(t) });
+		return tut;
+	}
 }
