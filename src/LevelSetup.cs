@@ -351,7 +351,7 @@ public class LevelSetup : Photon.MonoBehaviour {
 		JALVANEXFlurry.EndTimedEvent("PlayLevel");
 	}
 
-	private void OnPhotonPlayerDisconneced(PhotonPlayer player) {
+	private void OnPhotonPlayerDisconnected(PhotonPlayer player) {
 		Debug.Log("Server destroying player " + player.ToString());
 		PhotonNetwork.DestroyPlayerObjects(player);
 	}
