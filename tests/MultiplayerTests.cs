@@ -27,6 +27,7 @@ public class MultiplayerTests : GameTest
 		foreach (Peer peer in m_peers) peer.Dispose();
 		base.Dispose();
 		m_relay.Stop();
+		EngineHost.HostMap.Remove(MultiplayerScene.PhotonHost);
 	}
 
 	bool RelayLogged(string text)
