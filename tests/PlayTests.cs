@@ -468,4 +468,145 @@ public class PlayTests : GameTest
 		MenuTutorialManager.ClearRequestedTutorial();
 		Assert.False(PlayerPrefs.HasKey("Debug_reqMenuTut"));
 	}
+
+	// ---- the rules these rest on ----
+
+	[Fact]
+	public void PowerIsOfferedOnlyWhenItsTriggersPass()
+	{
+		Power_HealAll heal = PlayScene.Power<Power_HealAll>("Heal All", 2, null);
+		PlayScene play = Level(heal);
+		play.Scene.Load();
+		LevelSetup level = play.Scene.Level;
+		System.Func<Power_Base.TriggerType, float, float, bool> offers = (type, min, max) =>
+		{
+			heal.m_triggers = new[] { new Power_Base.Trigger { m_type = type, min = min, max = max } };
+			return heal.OfferPower;
+		};
+		level.m_TotalInfected = 3;
+		Assert.False(offers(Power_Base.TriggerType.ZOMBIE_COUNT, 5, 10));
+		level.m_TotalInfected = 7;
+		Assert.True(offers(Power_Base.TriggerType.ZOMBIE_COUNT, 5, 10));
+		level.DebugSetLevelTimer(level.m_timeToSurvive * 0.25f);
+		Assert.False(offers(Power_Base.TriggerType.TIME_LEFT, 0.5f, 1f));
+		level.DebugSetLevelTimer(level.m_timeToSurvive * 0.75f);
+		Assert.True(offers(Power_Base.TriggerType.TIME_LEFT, 0.5f, 1f));
+		Assert.False(offers(Power_Base.TriggerType.UPGRADED_PERCENT, 0f, 1f));   // no humans placed
+		Assert.False(offers(Power_Base.TriggerType.RAGE_MODE, 0f, 0f));
+		level.m_infectedCap = 1;
+		level.IncrInfected();
+		Assert.True(offers(Power_Base.TriggerType.RAGE_MODE, 0f, 0f));
+		heal.m_likelihood = 0f;
+		Assert.False(heal.OfferPower);
+	}
+
+	[Fact]
+	public void PowerShortOfMoneyOpensTheZollarShopPausedAndIsNotUsed()
+	{
+		Power_HealAll heal = PlayScene.Power<Power_HealAll>("Heal All", 2, null);
+		PlayScene play = Level(heal);
+		play.Scene.Load();
+		UIZollarManager shop = StoreScene.Zollars();
+		PlayerUser.Instance.PlayerData["extra"]["power2"].SetValue(3);       // the free uses are gone
+		PlayerUser.Instance.SetCurrency(99, 0);
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		BuyOffered(play);
+		Assert.True(PauseHandler.bIsPaused);
+		Assert.Equal("ZollarsPanel", shop.GetComponent<UIPanelManager>().CurrentPanel.name);
+		Assert.Same(heal, play.Scene.Level.m_currInstabuy);
+		Assert.Equal(99, PlayerUser.Instance.PlayerData["zollars"].AsInt());
+		shop.AnnounceCloseZollars();                                          // the shop closes
+		Assert.False(PauseHandler.bIsPaused);
+	}
+
+	[Fact]
+	public void UnboughtOfferGoesAfterItsTimeAndComesOnlySoManyTimesALevel()
+	{
+		Power_HealAll heal = PlayScene.Power<Power_HealAll>("Heal All", 2, p => { p.m_offerTime = 2f; p.m_offersPerLevel = 1; });
+		PlayScene play = Level(heal);
+		play.Scene.Load();
+		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		RunUntil(() => msgs.CurrentPanel != null, 5f, 0.25f);
+		play.Offer.gameObject.SendMessage("OnPanelEnable");
+		Assert.Equal("2.00", play.Offer.m_instabuyTime.Text);
+		Frames(70);
+		Assert.Null(play.Scene.Level.m_currInstabuy);
+		Assert.Null(msgs.CurrentPanel);
+		Frames(120, 0.5f);
+		Assert.Null(play.Scene.Level.m_currInstabuy);                         // offered once this level
+	}
+
+	[Fact]
+	public void PausesNestAndTheLastResumeRestoresTheTimeScale()
+	{
+		Time.timeScale = 0.5f;                                   // slowed by a power
+		PauseHandler.PauseGameNoMenu();
+		PauseHandler.PauseGameNoMenu();                          // the zollar shop over the pause menu
+		PauseHandler.UnpauseGameNoMenu();
+		Assert.True(PauseHandler.bIsPaused);
+		Assert.Equal(0f, Time.timeScale);
+		PauseHandler.UnpauseGameNoMenu();
+		Assert.False(PauseHandler.bIsPaused);
+		Assert.Equal(0.5f, Time.timeScale);
+		Time.timeScale = 1f;
+		PauseHandler.UnpauseGameNoMenu();                        // one resume too many changes nothing
+		Assert.False(PauseHandler.bIsPaused);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void DeadVipsButtonShowsItDeadAndTurnsOff()
+	{
+		PlayScene play = Level().VipPanel(2);
+		play.Scene.VipSpots.Add(new Vector3(25, 0, 35));
+		play.Scene.Load();
+		Frames(2);
+		play.Scene.Vips[1].TakeDamage(1000f, null);
+		Frames(3);
+		HUDVIPSelector button = play.VipButtons[1];
+		Assert.False(button.enabled);
+		Assert.False(button.GetComponent<UIButton>().controlIsEnabled);
+		Assert.False(button.transform.Find("VIPStatusIcon").GetComponent<PackedSprite>().IsHidden());
+		Assert.True(play.VipButtons[0].enabled);
+		Assert.False(play.Scene.Level.GameOver);                 // one VIP still stands
+	}
+
+	[Fact]
+	public void ReplayedMissionPaysLessExpAndADeadVipCostsItsReward()
+	{
+		PlayScene play = Mission();
+		play.Scene.VipSpots.Add(new Vector3(25, 0, 35));
+		play.Scene.Load();
+		UISinglePlayerMission.GetCurrentMission().SetCompleted(true);
+		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
+		Frames(2);
+		play.Scene.Vips[1].TakeDamage(1000f, null);
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		RunUntil(() => play.ResultsFsm != null && play.ResultsFsm.Fsm.m_sentEvents.Contains("POST_VIPS_NEXT"));
+		Frames(2);
+		Assert.Equal("+87", play.Results.m_gainedExp.Text);     // a third of the mission's 250
+		Assert.Equal(1, PlayerUser.Instance.PlayerData["level"].AsInt());
+		Assert.Equal(zollars, PlayerUser.Instance.PlayerData["zollars"].AsInt());   // the dead VIP's 5000 outweighs the rest
+		Assert.Equal(2, play.Results.m_savedVIPs.transform.childCount);
+	}
+
+	[Fact]
+	public void TutorialWindowFitsItsTextAndWaitsForTheLastToGo()
+	{
+		MissionTutorial tut = PlayScene.Tutorial("Tutorial", "Short", new string('x', 90), "Short", "Short");
+		tut.m_bIgnoreSkycam = true;
+		tut.m_tutorials[2].m_bOKButton = true;
+		tut.m_tutorials[3].m_bEnormous = true;
+		UIPanelManager panels = tut.GetComponent<UIPanelManager>();
+		Frames(1);
+		string[] expected = { "Short", "Long", "OK", "Enormous" };
+		for (int i = 0; i < expected.Length; i++)
+		{
+			tut.SetTutorialText(i);                              // over the one showing: that one goes first
+			Frames(2);
+			Assert.Equal(expected[i], panels.CurrentPanel.name);
+			Assert.Equal(tut.m_tutorials[i].m_tutorialString.ToString(), tut.m_tutorialTextObjects[0].Text);
+		}
+	}
 }
