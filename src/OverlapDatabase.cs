@@ -128,10 +128,10 @@ public class OverlapDatabase<T> where T : OverlapDatabase<T>.OverlapDBQuery {
 							Region<ODToken> r = _m_gridReturn[i];
 							if(r != theReg) {
 								ODToken b = r.m_item;
-								Dictionary<T,T> bOverlaps = b.Overlaps;
-								// Each pair is recorded on both sides, even when b's list, refreshed in
-								// another frame, already holds a while a's was just cleared.
+								// Each pair is recorded on both sides. b's list is added to as it stands:
+								// only b's own pass clears it, so no pass loses a pair another one found.
 								if(r.m_bounds.Overlaps(theReg.m_bounds)) {
+									Dictionary<T,T> bOverlaps = ((Token)b).Overlaps ?? b.Overlaps;
 									aOverlaps[b.m_item] = b.m_item;
 									bOverlaps[a.m_item] = a.m_item;
 								}

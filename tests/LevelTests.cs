@@ -14,6 +14,7 @@ public class LevelTests : GameTest
 		Random.seed = 8;                                          // the same wandering and spots each run
 	}
 
+
 	static List<T> All<T>() where T : Object
 	{
 		return new List<T>((T[])Object.FindObjectsOfType(typeof(T)));
@@ -276,7 +277,7 @@ public class LevelTests : GameTest
 		scene.Load();
 		GameObject goal = new GameObject("goal");
 		goal.transform.position = new Vector3(30, 0, 35);
-		GameObject walkerType = LevelScene.Infected<InfectedZombie>("walker", 1f, 6f, 10, (go, z) => Object.DestroyImmediate(z));
+		GameObject walkerType = LevelScene.Walker("walker", 6f, 10, null);
 		List<NavFollower> walkers = new List<NavFollower>();
 		foreach (Vector3 start in new[] { new Vector3(5, 0, 5), new Vector3(5, 0, 6) })
 		{

@@ -10,6 +10,7 @@ using UnityEngine;
 public class LevelScene
 {
 	public const string Mission = "Town_1", Base = "Town", Results = "GameOverSP";
+	public const string Sprite = "Units/Sprite";   // the units' visual in the asset registry: a sprite with their animations
 
 	// The nav mesh: an L of three 20 x 20 squares on the ground, walls all round. Each poly lists its corners clockwise
 	// seen from above (x right, z up): P0 x 0..20 z 0..20, P1 x 20..40 z 0..20, P2 x 20..40 z 20..40.
@@ -30,6 +31,7 @@ public class LevelScene
 	public float VipHealth = 50f;
 	public string MissionsTable = "Mission\tzombie multiplier\texp\r\nTown\t1\t250\r\n";
 	public Action BuildMissionExtras, BuildResults;
+	public Action<LevelSetup> Configure;                          // more of LevelSetup's inspector values
 
 	// what was built
 	public LevelSetup Level;
@@ -53,6 +55,8 @@ public class LevelScene
 		EngineHost.Levels.AddRange(new[] { "empty", Mission, Base, Results });
 		Resources.Register("GameConfig", GameConfigPrefab());
 		Resources.Register("InfectedObjectCatalogue", CataloguePrefab());
+		Resources.Register(Sprite, Prefab("sprite", go => go.AddComponent<PackedSprite>().animations = new[] {
+			Anim("idle", -1), Anim("walk", -1), Anim("run", -1), Anim("fire_i", 0), Anim("attack_i", 0), Anim("hurt_i", 0), Anim("melee", 0), Anim("explode", 0) }));
 		Resources.Register("IconManager", Prefab("IconManager", go => go.AddComponent<IconManager>().m_HUDIconPrefab = Icon()));
 		EngineHost.SceneBuilders[Mission] = BuildMission;
 		EngineHost.SceneBuilders[Base] = BuildBase;
@@ -91,6 +95,11 @@ public class LevelScene
 		return c;
 	}
 
+	static UVAnimation Anim(string name, int loops)
+	{
+		return new UVAnimation { name = name, frameCount = 4, framerate = 10f, loopCycles = loops };
+	}
+
 	static GameObject Icon()
 	{
 		return Prefab("icon", go => { go.AddComponent<PackedSprite>(); go.AddComponent<UIHudDroppableIcon>(); });
@@ -104,6 +113,7 @@ public class LevelScene
 			go.layer = HumanBase.HUMAN_LAYER_IDX;
 			Trigger<SphereCollider>(go, 1f, true);
 			T unit = go.AddComponent<T>();
+			unit.m_assetRegistryID = Sprite;
 			unit.m_cost = cost;
 			unit.m_Health = health;
 			unit.m_TurnSpeed = 50f;
@@ -122,7 +132,6 @@ public class LevelScene
 			gun.m_attackRadius = range;
 			gun.m_damageDealt = damage;
 			gun.m_shotCooldown = 0.25f;
-			gun.m_attackAngleDot = -1f;
 			gun.m_upgradedDamageHealthRange = new[] { new HumanFirearm.UpgradeInfo(damage * 2, 150f, range + 2), new HumanFirearm.UpgradeInfo(damage * 3, 200f, range + 4) };
 			h.m_upgradeCostsTime = new[] { new HumanBase.UpgradeCostsTime(60, 1f), new HumanBase.UpgradeCostsTime(120, 1f) };
 		});
@@ -163,16 +172,13 @@ public class LevelScene
 		});
 	}
 
-	// An infected walker on the infected layer: trigger sphere without a body, a nav follower and a circle blocker.
-	public static GameObject Infected<T>(string name, float health, float speed, int layer, Action<GameObject, T> fill) where T : InfectedBase
+	// A walker on the nav mesh: a trigger sphere without a body, a nav follower and a circle blocker in the overlap database.
+	public static GameObject Walker(string name, float speed, int layer, Action<GameObject> fill)
 	{
 		return Prefab(name, go =>
 		{
 			go.layer = layer;
 			Trigger<SphereCollider>(go, 0.5f, false);
-			T unit = go.AddComponent<T>();
-			unit.m_Health = health;
-			unit.m_CashValue = 10;
 			NavFollower follower = go.AddComponent<NavFollower>();
 			follower.m_speed = speed;
 			follower.m_nearness = 0.6f;
@@ -180,8 +186,21 @@ public class LevelScene
 			blocker.m_blockerType = NavBlocker.BlockerType.CIRCLE;
 			blocker.m_blocking = 1;
 			blocker.m_override = true;
-			blocker.m_overrideMin = new Vector3(-0.5f, -0.5f, -0.5f);
-			blocker.m_overrideMax = new Vector3(0.5f, 0.5f, 0.5f);
+			blocker.m_overrideMin = -0.5f * Vector3.one;
+			blocker.m_overrideMax = 0.5f * Vector3.one;
+			if (fill != null) fill(go);
+		});
+	}
+
+	// An infected unit walking (10 the infected layer, 15 the giants'), worth 10 when killed.
+	public static GameObject Infected<T>(string name, float health, float speed, int layer, Action<GameObject, T> fill) where T : InfectedBase
+	{
+		return Walker(name, speed, layer, go =>
+		{
+			T unit = go.AddComponent<T>();
+			unit.m_assetRegistryID = Sprite;
+			unit.m_Health = health;
+			unit.m_CashValue = 10;
 			if (fill != null) fill(go, unit);
 		});
 	}
@@ -348,6 +367,7 @@ public class LevelScene
 			level.m_timeToSurvive = TimeToSurvive;
 			level.m_timeToSummary = TimeToSummary;
 			level.m_humanStartingCash = StartingCash;
+			if (Configure != null) Configure(level);
 			level.m_humanTypes = HumanTypes.ToArray();
 			level.m_camMin = level.m_camMax = new Vector3(20, 0, 20);
 			level.m_CamsnapFarHeight = level.m_CamMaxHeight = 60f;
