@@ -105,6 +105,7 @@ public class Login_Object : MonoBehaviour
 	        string version = GlobalSettings.GetApplicationVersion();
 	        //in case we need any special actions for new versions, this is how we'd do it
 	        PlayerUser User = PlayerUser.Instance;
+	        if (User.PID < 0) User.SetLocalPlayer(); // no saved player: play as the local one until a login
 
 	        JALVANEXFlurry.StartSession("YOUR_FLURRY_API_KEY");
 

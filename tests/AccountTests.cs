@@ -52,7 +52,7 @@ public class AccountTests : GameTest
 		Boot();
 		PlayerUser user = PlayerUser.Instance;
 		Assert.Equal("__Login", user.gameObject.name);
-		Assert.Equal(-1, user.PID);                                    // no saved player yet
+		Assert.Equal(0, user.PID);                                     // no saved player yet: the local one
 		Assert.Equal(1, PD["level"].AsInt());
 		Assert.True(Logged("Flurry: session started") && Logged("Facebook: init") && Logged("Tapjoy: video cache count 2"));
 		float lat, lng;
