@@ -32,6 +32,7 @@ public class LevelScene
 	public string MissionsTable = "Mission\tzombie multiplier\texp\r\nTown\t1\t250\r\n";
 	public Action BuildMissionExtras, BuildResults;
 	public Action<LevelSetup> Configure;                          // more of LevelSetup's inspector values
+	public Type LevelType = typeof(LevelSetup);                   // or LevelSetup_Survival
 
 	// what was built
 	public LevelSetup Level;
@@ -51,6 +52,8 @@ public class LevelScene
 	public LevelScene Load()
 	{
 		Backend.BackendServer server = TestBackend.Server;  // the config asks the store for offers
+		Screen.width = 480;                                 // the device the positions below are worked out for
+		Screen.height = 320;
 		EngineHost.Levels.Clear();
 		EngineHost.Levels.AddRange(new[] { "empty", Mission, Base, Results });
 		Resources.Register("GameConfig", GameConfigPrefab());
@@ -362,7 +365,7 @@ public class LevelScene
 		return Prefab("LevelSetup", go =>
 		{
 			go.AddComponent<AudioSource>();
-			LevelSetup level = go.AddComponent<LevelSetup>();
+			LevelSetup level = (LevelSetup)go.AddComponent(LevelType);
 			level.m_timeToInvasion = TimeToInvasion;
 			level.m_timeToSurvive = TimeToSurvive;
 			level.m_timeToSummary = TimeToSummary;
