@@ -469,6 +469,37 @@ public class PlayTests : GameTest
 		Assert.False(PlayerPrefs.HasKey("Debug_reqMenuTut"));
 	}
 
+	[Fact]
+	public void SurvivalWavesComeAgainTougherAndTheBestWaveIsKept()
+	{
+		PlayScene play = Mission();
+		play.Scene.LevelType = typeof(LevelSetup_Survival);
+		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(5, 0, 5), prefab = LevelScene.Zombie(speed: 0f), time = 0.5f, delay = 0.5f, count = 2 });
+		play.Scene.Load();
+		PlayerUser.Instance.PlayerData["extra"]["maxwave"].SetValue(2);
+		LevelSetup_Survival level = (LevelSetup_Survival)play.Scene.Level;
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		float health = 0f;
+		for (int wave = 1; wave <= 3; wave++)
+		{
+			RunUntil(() => GameObject.FindGameObjectsWithTag("Infected").Length == 2);
+			Assert.Equal(wave, level.m_wave);
+			float h = GameObject.FindGameObjectsWithTag("Infected")[0].GetComponent<InfectedBase>().m_Health;
+			if (wave == 1) health = h;
+			Assert.Equal(health * (1f + 0.15f * (wave - 1)), h, 3);     // tougher each wave
+			foreach (GameObject z in GameObject.FindGameObjectsWithTag("Infected")) z.GetComponent<InfectedBase>().TakeDamage(1000f, null);   // as the defenders do
+			Frames(20);
+		}
+		Assert.False(play.Scene.Hud.m_HUDCountdownTime.transform.parent.gameObject.active);   // no clock to outlast
+		Frames(60, 0.1f);
+		Assert.False(level.GameOver);                            // the level's time runs out, the game goes on
+
+		play.Scene.Vips[0].TakeDamage(1000f, null);
+		RunUntil(() => play.Results != null && play.Results.m_panels.CurrentPanel != null);
+		Assert.Equal("Wave 4", play.Results.m_missionNameText.Text);
+		Assert.Equal(4, PlayerUser.Instance.PlayerData["extra"]["maxwave"].AsInt());
+	}
+
 	// ---- the rules these rest on ----
 
 	[Fact]
