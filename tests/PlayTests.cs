@@ -498,6 +498,10 @@ public class PlayTests : GameTest
 		RunUntil(() => play.Results != null && play.Results.m_panels.CurrentPanel != null);
 		Assert.Equal("Wave 4", play.Results.m_missionNameText.Text);
 		Assert.Equal(4, PlayerUser.Instance.PlayerData["extra"]["maxwave"].AsInt());
+		PlayerUser.Instance.PlayerData["extra"]["maxwave"].SetValue(9);
+		play.Results.ReportScore(false);                         // a better run before stays the best
+		Frames(3);
+		Assert.Equal(9, PlayerUser.Instance.PlayerData["extra"]["maxwave"].AsInt());
 	}
 
 	// ---- the rules these rest on ----
