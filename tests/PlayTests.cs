@@ -477,6 +477,7 @@ public class PlayTests : GameTest
 		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(5, 0, 5), prefab = LevelScene.Zombie(speed: 0f), time = 0.5f, delay = 0.5f, count = 2 });
 		play.Scene.Load();
 		PlayerUser.Instance.PlayerData["extra"]["maxwave"].SetValue(2);
+		PlayerUser.Instance.PlayerData["level"].SetValue(5);
 		LevelSetup_Survival level = (LevelSetup_Survival)play.Scene.Level;
 		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
 		float health = 0f;

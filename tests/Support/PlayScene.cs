@@ -162,6 +162,7 @@ public class PlayScene
 			r.m_totalZ = Ui.Label("total", r); r.m_unspentZ = Ui.Label("unspent", r); r.m_civ_gainTotal = Ui.Label("civ", r);
 			r.m_missionNameText = Ui.Label("mission", r); r.m_newItemPercentOffText = Ui.Label("percent", r); r.m_loseHintText = Ui.Label("hint", r);
 			r.m_failOffers = StoreScene.BuyItem(r.transform).transform;
+			r.m_fallbackFailOffers = Scene.HumanTypes.ConvertAll(t => t.GetComponent<HumanBase>()).ToArray();
 			r.m_takeMeToFanfareButton = Ui.Add<UIButton>("fanfare", r);
 			r.m_missionButtons = new GameObject("mission buttons");
 			r.m_missionButtons.transform.parent = r.transform;
