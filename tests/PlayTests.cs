@@ -645,4 +645,40 @@ public class PlayTests : GameTest
 			Assert.Equal(tut.m_tutorials[i].m_tutorialString.ToString(), tut.m_tutorialTextObjects[0].Text);
 		}
 	}
+
+	[Fact]
+	public void TutorialTakesOverTheVipAndReadyButtonsAndGivesThemBack()
+	{
+		PlayScene play = Level().VipPanel(1);
+		MissionTutorial tut = null;
+		play.Scene.BuildMissionExtras += () => tut = PlayScene.Tutorial("Tutorial", "Tap your VIP");
+		play.Scene.Load();
+		Frames(2);
+		UIButton vipButton = play.VipButtons[0].GetComponent<UIButton>();
+		tut.HijaackVIPPanel();
+		tut.DisableReadyButton();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Assert.False(play.Scene.Level.InvasionStarted);
+		Assert.NotEqual(30f, play.Scene.Cam.GetComponent<SkyCam>().TargetPosition.y);
+		vipButton.OnInput(Tap);
+		Assert.Equal(new[] { "NEXT_TUTORIAL" }, tut.GetComponent<PlayMakerFSM>().Fsm.m_sentEvents);
+		Assert.Equal(30f, play.Scene.Cam.GetComponent<SkyCam>().TargetPosition.y);   // and the press did what it does
+		Assert.Same(play.VipButtons[0], vipButton.scriptWithMethodToInvoke);
+		tut.EnableReadyButton();
+		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Assert.True(play.Scene.Level.InvasionStarted);
+	}
+
+	[Fact]
+	public void QueuedMessageReplacesTheOneShowing()
+	{
+		UIQueuedMessagePanelMgr alerts = Ui.Add<UIQueuedMessagePanelMgr>("Alerts");
+		Ui.Add<UIPanel>("Alert", alerts);
+		alerts.m_textLabel = Ui.Label("text", alerts);
+		alerts.QueueMessage("You got 100 zollars");
+		Frames(2);
+		alerts.QueueMessage("You got 200 zollars");
+		Assert.Equal("You got 200 zollars", alerts.m_textLabel.Text);
+		Assert.Equal("Alert", alerts.CurrentPanel.name);
+	}
 }
