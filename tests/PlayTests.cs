@@ -41,7 +41,7 @@ public class PlayTests : GameTest
 			play.BuyButton.OnInput(Tap);
 			Assert.Null(play.Scene.Level.m_currInstabuy);
 			Assert.Equal(use <= 3 ? 1000 : 900, PlayerUser.Instance.PlayerData["zollars"].AsInt());
-			if (use == 1) Assert.Equal(30f, vip.m_currHealth);    // healed by half its health
+			if (use == 1) Assert.Equal(30f, vip.m_currHealth);    // healed by half its health now
 			Frames(2);
 			Assert.Null(msgs.CurrentPanel);
 		}

@@ -1,5 +1,6 @@
-// What a level's HUD, pause menu, results scene and tutorials would hold beyond LevelScene (scenes are not written): the
-// instabuy panels, the power prefabs of the catalogue, ... A test adds them to a LevelScene before Load().
+// What a level holds beyond LevelScene (scenes are not written): the catalogue's power prefabs and the HUD's instabuy
+// panels, VIP buttons, health bar prefab and pause menu, the campaign's district, the loading screens, the results scene
+// and a tutorial window. A test asks for them on a PlayScene, then calls Scene.Load().
 using System;
 using UnityEngine;
 
@@ -9,6 +10,7 @@ public class PlayScene
 	public HUDManager_Instabuy Offer;
 	public UIButton BuyButton;
 
+	// A power prefab offered whenever its (absent) triggers are checked, for 100 zollars once the free uses are gone.
 	public static T Power<T>(string name, int iconID, Action<T> fill) where T : Power_Base
 	{
 		return LevelScene.Prefab(name, go =>
