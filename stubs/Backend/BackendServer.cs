@@ -85,13 +85,16 @@ namespace Backend
 					NetworkStream stream = client.GetStream();
 					MemoryStream buffer = new MemoryStream();
 					byte[] chunk = new byte[16384];
-					int headerEnd;
-					while ((headerEnd = IndexOf(buffer.GetBuffer(), (int)buffer.Length, "\r\n\r\n", 0)) < 0)
+					// reads more of the request; false where the client closed first
+					async Task<bool> More()
 					{
 						int n = await stream.ReadAsync(chunk, 0, chunk.Length);
-						if (n == 0) return;
 						buffer.Write(chunk, 0, n);
+						return n > 0;
 					}
+					int headerEnd;
+					while ((headerEnd = IndexOf(buffer.GetBuffer(), (int)buffer.Length, "\r\n\r\n", 0)) < 0)
+						if (!await More()) return;
 					string[] head = Encoding.ASCII.GetString(buffer.GetBuffer(), 0, headerEnd).Split("\r\n");
 					string[] requestLine = head[0].Split(' ');
 					Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -108,39 +111,33 @@ namespace Backend
 					int bodyStart = headerEnd + 4;
 					byte[] body;
 					while ((body = Body(buffer, bodyStart, chunked, length)) == null)
-					{
-						int n = await stream.ReadAsync(chunk, 0, chunk.Length);
-						if (n == 0) return;
-						buffer.Write(chunk, 0, n);
-					}
+						if (!await More()) return;
 
 					string method = requestLine[0], target = requestLine.Length > 1 ? requestLine[1] : "/";
 					int q = target.IndexOf('?');
 					string path = q < 0 ? target : target.Substring(0, q);
 					Dictionary<string, string> fields = q < 0 ? new Dictionary<string, string>() : ParseUrlEncoded(target.Substring(q + 1));
 					int status = 200;
-					string contentType = "application/json; charset=utf-8", reply;
+					string contentType = "text/plain; charset=utf-8", reply;
 					if (path == "/api/call")
 					{
 						foreach (KeyValuePair<string, string> kv in ParseForm(body, headers.GetValueOrDefault("Content-Type", ""))) fields[kv.Key] = kv.Value;
+						contentType = "application/json; charset=utf-8";
 						reply = Handle(fields);
 					}
 					else if (path == "/redirect")
 					{
-						contentType = "text/plain; charset=utf-8";
 						reply = "Infected: get the current version of the game from your platform's store (platform " + fields.GetValueOrDefault("platform", "?") + ").";
 						Log("[backend] " + method + " " + target);
 					}
 					else if (path == "/redeem")
 					{
-						contentType = "text/plain; charset=utf-8";
 						lock (State) reply = m_players.Redeem(fields.GetValueOrDefault("code", ""));
 						Log("[backend] " + method + " " + target + " -> " + reply);
 					}
 					else
 					{
 						status = 404;
-						contentType = "text/plain; charset=utf-8";
 						reply = "Not found";
 						Log("[backend] " + method + " " + target + " -> 404");
 					}
@@ -182,15 +179,10 @@ namespace Backend
 			JsonObject meta = new JsonObject { ["status"] = status.ToString(), ["code"] = "0x" + code.ToString("X4"), ["msg"] = msg, ["environment"] = "dev" };
 			// ask for a round-trip timing after each successful call (the trip itself excepted)
 			if (code == 0 && method != "infected.track.trip") meta["track"] = "1";
-			JsonObject envelope = new JsonObject { ["meta"] = meta };
-			foreach (KeyValuePair<string, JsonNode> kv in reply.ToList())
-			{
-				reply.Remove(kv.Key);
-				envelope[kv.Key] = kv.Value;
-			}
+			reply.Insert(0, "meta", meta);
 			Log("[backend] " + method + " " + string.Join(" ", fields.Where(f => f.Key != "method" && f.Key != "format" && f.Key != "signature")
 				.Select(f => f.Key + "=" + (f.Value.Length > 60 ? f.Value.Substring(0, 60) + "..." : f.Value))) + " -> " + status + " 0x" + code.ToString("X4") + " " + msg);
-			return envelope.ToJsonString(ms_json);
+			return reply.ToJsonString(ms_json);
 		}
 
 		/// <summary>The client's signature: MD5 of "key=value;" for every parameter in SortedDictionary order, then the secret key.</summary>

@@ -36,7 +36,7 @@ namespace Backend
 			return Params.TryGetValue(name, out v) ? v : def;
 		}
 		public long Long(string name) { return BackendState.ToLong(Get(name)); }
-		public double Num(string name, double def) { double d; return double.TryParse(Opt(name), NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : def; }
+		public double Num(string name, double def) { return BackendState.ToDouble(Opt(name), def); }
 	}
 
 	public class Player
@@ -48,14 +48,14 @@ namespace Backend
 		public HashSet<string> Friends = new HashSet<string>();
 		public List<JsonObject> Notifications = new List<JsonObject>();
 		public long Created, Updated, LastBonusDay = -1;
-		public int BonusStreak;
 		public string LastWonGame;
 		public string this[string key] { get { string v; return Fields.TryGetValue(key, out v) ? v : ""; } set { Fields[key] = value; } }
 		public int Int(string key) { return (int)BackendState.ToLong(this[key]); }
+		public int BonusStreak { get { return Int("bonusstreak"); } set { this["bonusstreak"] = value.ToString(); } }
 	}
 
 	public class Infection { public long Id, Infector, Victim, Created; public string Game; public double Latitude, Longitude; public int Count; }
-	public class Game { public string Id; public long Host, Winner; public int Players, Reports; public bool Started, Complete; public List<long> Losers = new List<long>(), Disconnects = new List<long>(); public long Created; }
+	public class Game { public string Id; public long Host, Winner; public int Players, Reports; public bool Complete; public List<long> Losers = new List<long>(), Disconnects = new List<long>(); }
 	public class Challenge { public long Id, Challenger, Created; public string Level, Name, Payload, Latitude, Longitude; }
 	public class Clan { public long Id, Leader, Created; public string Name; public List<long> Members = new List<long>(); }
 	public class Invite { public long Inviter; public string Facebook, Code; public bool Accepted; }
@@ -80,7 +80,8 @@ namespace Backend
 		}
 
 		public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
-		public static long ToLong(string s) { double d; return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (long)d : 0; }
+		public static double ToDouble(string s, double def = 0) { double d; return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : def; }
+		public static long ToLong(string s) { return (long)ToDouble(s); }
 
 		/// <summary>The player field holding the id of a login type; null for "id".</summary>
 		public static string SocialKey(string type)

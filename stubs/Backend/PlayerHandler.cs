@@ -87,7 +87,6 @@ namespace Backend
 			JsonArray bonuses = m_state.Data["bonuses"] as JsonArray ?? new JsonArray();
 			p.BonusStreak = p.LastBonusDay == today - 1 ? Math.Min(p.BonusStreak + 1, Math.Max(bonuses.Count, 1)) : 1;
 			p.LastBonusDay = today;
-			p["bonusstreak"] = p.BonusStreak.ToString();
 			p["bonus"] = "1";
 			JsonNode bonus = bonuses.FirstOrDefault(b => BackendState.DataInt(b, "streak") == p.BonusStreak);
 			if (bonus != null) m_state.Credit(p, BackendState.DataInt(bonus, "zollars"), BackendState.DataInt(bonus, "specials"));

@@ -31,7 +31,7 @@ namespace Backend
 		JsonObject NewGame(Call call)
 		{
 			while (m_state.Games.ContainsKey(m_nextGame.ToString())) m_nextGame++;
-			Game game = new Game { Id = m_nextGame.ToString(), Created = BackendState.Now };
+			Game game = new Game { Id = m_nextGame.ToString() };
 			m_state.Games[game.Id] = game;
 			return new JsonObject { ["id"] = game.Id };
 		}
@@ -44,11 +44,10 @@ namespace Backend
 			string id = call.Get("gameId");
 			Game game;
 			if (!m_state.Games.TryGetValue(id, out game))
-				m_state.Games[id] = game = new Game { Id = id, Created = BackendState.Now };
+				m_state.Games[id] = game = new Game { Id = id };
 			game.Reports++;
 			game.Host = BackendState.ToLong(call.Opt("hostId"));
 			game.Players = (int)BackendState.ToLong(call.Opt("players"));
-			game.Started = true;
 			if (call.Opt("complete") == "1" && !game.Complete)
 			{
 				Dictionary<string, string> payload = call.Opt("payload").Split(';').Select(s => s.Split('=')).Where(s => s.Length == 2)
@@ -66,7 +65,7 @@ namespace Backend
 						Player loser = m_state.Players[loserId];
 						m_state.Infections.Add(new Infection {
 							Id = m_state.Infections.Count + 1, Infector = winner.Id, Victim = loserId, Game = game.Id, Count = 1, Created = BackendState.Now,
-							Latitude = Coord(loser["latitude"]), Longitude = Coord(loser["longitude"]) });
+							Latitude = BackendState.ToDouble(loser["latitude"]), Longitude = BackendState.ToDouble(loser["longitude"]) });
 					}
 				}
 			}
@@ -74,12 +73,6 @@ namespace Backend
 				["id"] = game.Id, ["hostId"] = game.Host.ToString(), ["players"] = game.Players.ToString(),
 				["complete"] = game.Complete ? "1" : "0", ["winner"] = game.Winner.ToString(),
 				["losers"] = string.Join(",", game.Losers), ["reports"] = game.Reports.ToString() } };
-		}
-
-		static double Coord(string s)
-		{
-			double d;
-			return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : 0;
 		}
 
 		JsonObject CreateChallenge(Call call)
@@ -149,9 +142,8 @@ namespace Backend
 				Player p = m_state.Authed(call);
 				players = players.Where(f => f == p || p.Friends.Contains(f["facebookid"]));
 			}
-			IEnumerable<JsonObject> top = players.Select(m_state.Public)
-				.OrderByDescending(o => BackendState.ToLong(o["infected"].ToString())).ThenBy(o => BackendState.ToLong(o["id"].ToString())).Take(count);
-			return new JsonObject { ["leaderboard"] = BackendState.List(top) };
+			IEnumerable<Player> top = players.OrderByDescending(m_state.Infected).ThenBy(f => f.Id).Take(count);
+			return new JsonObject { ["leaderboard"] = BackendState.List(top.Select(m_state.Public)) };
 		}
 
 		/// <summary>A board for a stat the players save ("level" names a saved field or extra value, e.g. maxwave, mpwins, exp).</summary>
