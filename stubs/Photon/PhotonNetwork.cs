@@ -29,7 +29,7 @@ public static class PhotonNetwork
 	// event codes carried by the relay
 	const byte EvRpc = 1, EvSerialize = 2, EvInstantiate = 3;
 
-	static readonly PhotonPlayer ms_player = new PhotonPlayer(-1, "", true);
+	static readonly PhotonPlayer ms_player = new PhotonPlayer(-1, "");
 	static readonly List<PhotonPlayer> ms_players = new List<PhotonPlayer>();
 	static readonly List<Room> ms_roomList = new List<Room>();
 	static readonly Dictionary<string, GameObject> ms_prefabs = new Dictionary<string, GameObject>();
@@ -97,10 +97,7 @@ public static class PhotonNetwork
 	public static void Disconnect()
 	{
 		if (connectionState == ConnectionState.Disconnected) return;
-		networkingPeer.Close();
-		ForgetRoom();
-		ms_roomList.Clear();
-		ms_state = global::PeerState.Disconnected;
+		Drop();
 		networkingPeer.Post(NetworkingPeer.Disconnected);
 	}
 
@@ -182,11 +179,10 @@ public static class PhotonNetwork
 			w.Write(go.name);
 			w.Write(position.x); w.Write(position.y); w.Write(position.z);
 			w.Write(rotation.x); w.Write(rotation.y); w.Write(rotation.z); w.Write(rotation.w);
-			w.Write(group);
 			w.Write(views.Length);
 			foreach (PhotonView view in views) w.Write(view.viewID);
 		});
-		made.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(ms_player, time, views.Length > 0 ? views[0] : null), SendMessageOptions.DontRequireReceiver);
+		made.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(ms_player, time), SendMessageOptions.DontRequireReceiver);
 		return made;
 	}
 
@@ -201,8 +197,6 @@ public static class PhotonNetwork
 	{
 		return ms_players.Find(p => p.ID == actor);
 	}
-
-	internal static int MasterId { get { return ms_master; } }
 
 	// Sends the room's open and visible flags when the game sets them on the room it is in.
 	internal static void RoomChanged(Room changed)
@@ -227,7 +221,7 @@ public static class PhotonNetwork
 			int to = targetPlayer != null ? targetPlayer.ID : target == PhotonTargets.MasterClient ? RelayProtocol.TargetMaster : RelayProtocol.TargetOthers;
 			SendEvent(to, EvRpc, w => { w.Write(view.viewID); w.Write(methodName); WriteValues(w, args); });
 		}
-		if (here) ExecuteRpc(view, methodName, args, new PhotonMessageInfo(ms_player, time, view));
+		if (here) ExecuteRpc(view, methodName, args, new PhotonMessageInfo(ms_player, time));
 	}
 
 	static void SendEvent(int target, byte code, System.Action<BinaryWriter> fields)
@@ -251,7 +245,7 @@ public static class PhotonNetwork
 		{
 			if (!view.isMine || !view.observed || !view.gameObject.active) continue;
 			PhotonStream stream = new PhotonStream(true, new List<object>());
-			if (!CallSerializeView(view, stream, new PhotonMessageInfo(ms_player, time, view)) || stream.m_values.Count == 0) continue;
+			if (!CallSerializeView(view, stream, new PhotonMessageInfo(ms_player, time)) || stream.m_values.Count == 0) continue;
 			SendEvent(RelayProtocol.TargetOthers, EvSerialize, w => { w.Write(view.viewID); WriteValues(w, stream.m_values.ToArray()); });
 		}
 	}
@@ -260,12 +254,9 @@ public static class PhotonNetwork
 	internal static void Shutdown(PhotonHandler handler)
 	{
 		if (handler != ms_handler) return;
-		networkingPeer.Close();
+		Drop();
 		networkingPeer.Clear();
-		ForgetRoom();
-		ms_roomList.Clear();
 		ms_prefabs.Clear();
-		ms_state = global::PeerState.Disconnected;
 		isMessageQueueRunning = true;
 	}
 
@@ -304,7 +295,7 @@ public static class PhotonNetwork
 				{
 					int actor = r.ReadInt32();
 					string playerName = r.ReadString();
-					ms_players.Add(actor == ms_player.ID ? ms_player : new PhotonPlayer(actor, playerName, false));
+					ms_players.Add(actor == ms_player.ID ? ms_player : new PhotonPlayer(actor, playerName));
 				}
 				ms_room = new Room(name, open, visible, 0, maxPlayers, true);
 				ms_roomList.Clear();
@@ -321,7 +312,7 @@ public static class PhotonNetwork
 				break;
 			case RelayProtocol.PlayerJoined:
 			{
-				PhotonPlayer joined = new PhotonPlayer(r.ReadInt32(), r.ReadString(), false);
+				PhotonPlayer joined = new PhotonPlayer(r.ReadInt32(), r.ReadString());
 				ms_players.Add(joined);
 				Callback("OnPhotonPlayerConnected", joined);
 				break;
@@ -354,10 +345,7 @@ public static class PhotonNetwork
 			case NetworkingPeer.Lost:
 			{
 				bool wasConnecting = connectionState == ConnectionState.Connecting;
-				networkingPeer.Close();
-				ForgetRoom();
-				ms_roomList.Clear();
-				ms_state = global::PeerState.Disconnected;
+				Drop();
 				Callback(wasConnecting ? "OnFailedToConnectToPhoton" : "OnDisconnectedFromPhoton");
 				break;
 			}
@@ -368,6 +356,15 @@ public static class PhotonNetwork
 				Callback("OnDisconnectedFromPhoton");
 				break;
 		}
+	}
+
+	// The connection closes: no room, no lobby.
+	static void Drop()
+	{
+		networkingPeer.Close();
+		ForgetRoom();
+		ms_roomList.Clear();
+		ms_state = global::PeerState.Disconnected;
 	}
 
 	static void ForgetRoom()
@@ -389,7 +386,7 @@ public static class PhotonNetwork
 				object[] args = ReadValues(r);
 				PhotonView view = PhotonView.Find(viewID);
 				if (view == null) UnityEngine.Debug.LogWarning("Photon: RPC " + methodName + " for view " + viewID + ", which is not here");
-				else ExecuteRpc(view, methodName, args, new PhotonMessageInfo(sender, timestamp, view));
+				else ExecuteRpc(view, methodName, args, new PhotonMessageInfo(sender, timestamp));
 				break;
 			}
 			case EvSerialize:
@@ -397,7 +394,7 @@ public static class PhotonNetwork
 				PhotonView view = PhotonView.Find(r.ReadInt32());
 				object[] values = ReadValues(r);
 				if (view != null && view.observed)
-					CallSerializeView(view, new PhotonStream(false, new List<object>(values)), new PhotonMessageInfo(sender, timestamp, view));
+					CallSerializeView(view, new PhotonStream(false, new List<object>(values)), new PhotonMessageInfo(sender, timestamp));
 				break;
 			}
 			case EvInstantiate:
@@ -405,7 +402,6 @@ public static class PhotonNetwork
 				string prefabName = r.ReadString();
 				Vector3 position = new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
 				Quaternion rotation = new Quaternion(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-				r.ReadInt32();   // group
 				int[] viewIDs = new int[r.ReadInt32()];
 				for (int i = 0; i < viewIDs.Length; i++) viewIDs[i] = r.ReadInt32();
 				GameObject prefab;
@@ -418,7 +414,7 @@ public static class PhotonNetwork
 				GameObject made = (GameObject)Object.Instantiate(prefab, position, rotation);
 				PhotonView[] views = made.GetComponentsInChildren<PhotonView>(true);
 				for (int i = 0; i < views.Length && i < viewIDs.Length; i++) views[i].viewID = viewIDs[i];
-				made.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(sender, timestamp, views.Length > 0 ? views[0] : null), SendMessageOptions.DontRequireReceiver);
+				made.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(sender, timestamp), SendMessageOptions.DontRequireReceiver);
 				break;
 			}
 		}

@@ -6,15 +6,11 @@ public class PhotonPlayer
 	// the actor id in the room; -1 outside one
 	public int ID { get; internal set; }
 	public string name { get; internal set; }
-	public readonly bool isLocal;
 
-	public bool isMasterClient { get { return PhotonNetwork.room != null && PhotonNetwork.MasterId == ID; } }
-
-	internal PhotonPlayer(int id, string name, bool isLocal)
+	internal PhotonPlayer(int id, string name)
 	{
 		ID = id;
 		this.name = name;
-		this.isLocal = isLocal;
 	}
 
 	public override string ToString() { return "#" + ID + " '" + name + "'"; }

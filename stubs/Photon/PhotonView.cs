@@ -12,9 +12,6 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	public int viewID;
 	public Component observed;
 
-	// null for a view of the scene
-	public PhotonPlayer owner { get { return PhotonNetwork.Player(viewID / 1000); } }
-
 	// This client's own view; a view of the scene belongs to the master client.
 	public bool isMine
 	{
@@ -54,18 +51,16 @@ namespace Photon
 	}
 }
 
-// Who sent an RPC, a stream or an instantiation, when (the relay's clock, in seconds), and through which view.
+// Who sent an RPC, a stream or an instantiation, and when (the relay's clock, in seconds).
 public class PhotonMessageInfo
 {
 	public readonly PhotonPlayer sender;
 	public readonly double timestamp;
-	public readonly PhotonView photonView;
 
-	internal PhotonMessageInfo(PhotonPlayer sender, double timestamp, PhotonView view)
+	internal PhotonMessageInfo(PhotonPlayer sender, double timestamp)
 	{
 		this.sender = sender;
 		this.timestamp = timestamp;
-		photonView = view;
 	}
 }
 
