@@ -153,9 +153,7 @@ namespace PhotonRelay
 					if (room == null) return;
 					room.m_open = open;
 					room.m_visible = visible;
-					byte[] changed = RelayProtocol.Frame(RelayProtocol.RoomChanged, w => { w.Write(open); w.Write(visible); });
-					foreach (Client other in room.m_players)
-						if (other != c) Send(other, changed);
+					SendToOthers(c, RelayProtocol.Frame(RelayProtocol.RoomChanged, w => { w.Write(open); w.Write(visible); }));
 					BroadcastRoomList();
 					return;
 				}
@@ -213,9 +211,7 @@ namespace PhotonRelay
 					w.Write(p.m_name);
 				}
 			}));
-			byte[] joined = RelayProtocol.Frame(RelayProtocol.PlayerJoined, w => { w.Write(c.m_actor); w.Write(c.m_name); });
-			foreach (Client other in room.m_players)
-				if (other != c) Send(other, joined);
+			SendToOthers(c, RelayProtocol.Frame(RelayProtocol.PlayerJoined, w => { w.Write(c.m_actor); w.Write(c.m_name); }));
 			BroadcastRoomList();
 		}
 
@@ -256,6 +252,13 @@ namespace PhotonRelay
 					w.Write(room.m_maxPlayers);
 				}
 			}));
+		}
+
+		// to everyone else in the client's room
+		static void SendToOthers(Client c, byte[] frame)
+		{
+			foreach (Client other in c.m_room.m_players)
+				if (other != c) Send(other, frame);
 		}
 
 		// A client that can't be written to is closed; its reader then takes it out.
