@@ -12,20 +12,16 @@ public class SingletonResource<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		get
 		{
-			if(ms_instance == null)
+			if(!Exists() && !ms_creating)
 			{
-				ms_instance = FindObjectOfType(typeof(T)) as T;
-				if(ms_instance == null && !ms_creating)
+				ms_creating = true;
+				try
 				{
-					ms_creating = true;
-					try
-					{
-						ms_instance = Create();
-					}
-					finally
-					{
-						ms_creating = false;
-					}
+					ms_instance = Create();
+				}
+				finally
+				{
+					ms_creating = false;
 				}
 			}
 			return ms_instance;
