@@ -138,20 +138,11 @@ public class JALVANEXFacebook : AutoCreatedSingleton<JALVANEXFacebook>
 		}
 	}
 
-	private void AnswerLogin(bool success)
+	// calls and forgets the callbacks waiting for a login or a dialog
+	private static void Answer(ref Action<bool> waiting, bool success)
 	{
-		Action<bool> done = m_loginDone;
-		m_loginDone = null;
-		if (done != null)
-		{
-			done(success);
-		}
-	}
-
-	private void AnswerDialog(bool success)
-	{
-		Action<bool> done = m_dialogDone;
-		m_dialogDone = null;
+		Action<bool> done = waiting;
+		waiting = null;
 		if (done != null)
 		{
 			done(success);
@@ -160,13 +151,13 @@ public class JALVANEXFacebook : AutoCreatedSingleton<JALVANEXFacebook>
 
 	private void loginSucceeded()
 	{
-		AnswerLogin(true);
+		Answer(ref m_loginDone, true);
 	}
 
 	private void loginFailed(string error)
 	{
 		Debug.Log("JALVANEXFacebook:loginFailed " + error);
-		AnswerLogin(false);
+		Answer(ref m_loginDone, false);
 	}
 
 	private void graphRequestCompleted(string graphPath, object result)
@@ -182,12 +173,12 @@ public class JALVANEXFacebook : AutoCreatedSingleton<JALVANEXFacebook>
 
 	private void dialogCompleted()
 	{
-		AnswerDialog(true);
+		Answer(ref m_dialogDone, true);
 	}
 
 	private void dialogFailed(string error)
 	{
 		Debug.Log("JALVANEXFacebook:dialogFailed " + error);
-		AnswerDialog(false);
+		Answer(ref m_dialogDone, false);
 	}
 }
