@@ -33,7 +33,6 @@ namespace PhotonRelay
 		}
 
 		public Action<string> Log = Console.WriteLine;
-		public int Port { get; private set; }
 
 		readonly object m_lock = new object();
 		readonly List<Client> m_clients = new List<Client>();
@@ -46,10 +45,9 @@ namespace PhotonRelay
 		{
 			m_listener = new TcpListener(IPAddress.Loopback, port);
 			m_listener.Start();
-			Port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
 			TcpListener listener = m_listener;
 			new Thread(() => Accept(listener)) { IsBackground = true, Name = "relay accept" }.Start();
-			return Port;
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
 		}
 
 		public void Stop()
