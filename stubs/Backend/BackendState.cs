@@ -73,6 +73,7 @@ namespace Backend
 		/// <summary>The data file: version, offers, exchanges, bonuses, referral reward, dlc.</summary>
 		public readonly JsonObject Data;
 		public long NextId = 1;
+		public long NextInfectionId = 1;
 
 		public BackendState(string dataPath)
 		{

@@ -64,7 +64,7 @@ namespace Backend
 					{
 						Player loser = m_state.Players[loserId];
 						m_state.Infections.Add(new Infection {
-							Id = m_state.Infections.Count + 1, Infector = winner.Id, Victim = loserId, Game = game.Id, Count = 1, Created = BackendState.Now,
+							Id = m_state.NextInfectionId++, Infector = winner.Id, Victim = loserId, Game = game.Id, Count = 1, Created = BackendState.Now,
 							Latitude = BackendState.ToDouble(loser["latitude"]), Longitude = BackendState.ToDouble(loser["longitude"]) });
 					}
 				}
