@@ -172,36 +172,49 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type ft = f.FieldType;
-					if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					if (!Serialized(f) || f.GetValue(o) != null) continue;
 					if (ft == typeof(string)) f.SetValue(o, "");
 					else if (ft.IsArray && ft.GetArrayRank() == 1) { if (Storable(ft.GetElementType())) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0)); }
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { if (Storable(ft.GetGenericArguments()[0])) f.SetValue(o, Activator.CreateInstance(ft)); }
-					else if (depth < 7 && ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft)
-						&& !typeof(Delegate).IsAssignableFrom(ft) && (ft.Namespace == null || !ft.Namespace.StartsWith("System")))
+					else if (depth < 7 && SerializableClass(ft))
 					{
-						object made = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-							? Activator.CreateInstance(ft, true) : RuntimeHelpers.GetUninitializedObject(ft);
+						object made = NewInstance(ft);
 						FillSerialized(made, ft, depth + 1);
 						f.SetValue(o, made);
 					}
 				}
 		}
 
+		// A field the inspector keeps: public or [SerializeField], neither readonly nor [NonSerialized].
+		static bool Serialized(FieldInfo f)
+		{
+			return !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+		}
+
+		// A script's own [Serializable] class, which the inspector keeps field by field.
+		static bool SerializableClass(Type t)
+		{
+			return t.IsClass && t.IsSerializable && !t.IsAbstract && !t.IsGenericType && !t.IsArray && !typeof(Object).IsAssignableFrom(t)
+				&& !typeof(Delegate).IsAssignableFrom(t) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
+		}
+
 		// An element type the inspector keeps in an array or list (a list of anything else is not serialized and stays null).
 		static bool Storable(Type e)
 		{
 			return e.IsPrimitive || e.IsEnum || e == typeof(string) || typeof(Object).IsAssignableFrom(e)
-				|| (e.IsValueType ? e.Namespace == "UnityEngine" || e.IsSerializable : e.IsSerializable && !e.IsAbstract && !e.IsGenericType && !e.IsArray);
+				|| (e.IsValueType ? e.Namespace == "UnityEngine" || e.IsSerializable : SerializableClass(e));
+		}
+
+		static object NewInstance(Type t)
+		{
+			return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 		}
 
 		static void CopyDeclared(Type t, object from, object to, Dictionary<Object, Object> map, bool all, int depth)
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (!all && (f.IsInitOnly || f.IsNotSerialized)) continue;
-				if (!all && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
-				if (CopyValue(f.GetValue(from), f.FieldType, map, all, depth, out object v)) f.SetValue(to, v);
-			}
+				if ((all || Serialized(f)) && CopyValue(f.GetValue(from), f.FieldType, map, all, depth, out object v)) f.SetValue(to, v);
 		}
 
 		static bool CopyValue(object v, Type t, Dictionary<Object, Object> map, bool all, int depth, out object result)
@@ -232,11 +245,9 @@ namespace UnityEngine
 				return true;
 			}
 			// A script's [Serializable] class; for an engine part, a class of the engine's own.
-			bool copied = !t.IsAbstract && !t.IsGenericType && (all ? t.Assembly == typeof(Object).Assembly
-				: t.IsSerializable && (t.Namespace == null || !t.Namespace.StartsWith("System")));
+			bool copied = all ? !t.IsAbstract && !t.IsGenericType && t.Assembly == typeof(Object).Assembly : SerializableClass(t);
 			if (!copied || v == null) return copied;
-			object clone = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-				? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+			object clone = NewInstance(t);
 			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 				CopyDeclared(bt, v, clone, map, all, depth + 1);
 			result = clone;
