@@ -19,7 +19,7 @@ namespace UnityEngine
 
 	// An instance of a stand-in class. Arguments that are AndroidJavaObjects are passed as what they wrap;
 	// a result asked for as AndroidJavaObject comes back wrapped.
-	public class AndroidJavaObject : IDisposable
+	public class AndroidJavaObject
 	{
 		static Dictionary<string, Type> ms_standIns;
 
@@ -103,52 +103,35 @@ namespace UnityEngine
 			return (T)System.Convert.ChangeType(value, typeof(T));
 		}
 
-		object Invoke(string methodName, object[] args, bool isStatic)
+		object Invoke(string methodName, object[] args)
 		{
 			object[] plain = Unwrap(args);
-			BindingFlags flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
-			foreach (MethodInfo m in m_type.GetMethods(flags))
+			foreach (MethodInfo m in m_type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
 			{
 				if (m.Name == methodName && Accepts(m.GetParameters(), plain))
-					return m.Invoke(isStatic ? null : m_instance, plain);
+					return m.Invoke(m_instance, plain);
 			}
 			throw new Exception("java.lang.NoSuchMethodError: " + m_type.Name + "." + methodName);
 		}
 
-		MemberInfo Member(string fieldName, bool isStatic)
+		object Read(string fieldName, bool isStatic)
 		{
 			BindingFlags flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
 			MemberInfo member = (MemberInfo)m_type.GetField(fieldName, flags) ?? m_type.GetProperty(fieldName, flags);
 			if (member == null)
 				throw new Exception("java.lang.NoSuchFieldError: " + m_type.Name + "." + fieldName);
-			return member;
-		}
-
-		object Read(string fieldName, bool isStatic)
-		{
-			MemberInfo member = Member(fieldName, isStatic);
 			object target = isStatic ? null : m_instance;
 			return member is FieldInfo ? ((FieldInfo)member).GetValue(target) : ((PropertyInfo)member).GetValue(target);
 		}
 
 		public void Call(string methodName, params object[] args)
 		{
-			Invoke(methodName, args, false);
+			Invoke(methodName, args);
 		}
 
 		public T Call<T>(string methodName, params object[] args)
 		{
-			return Convert<T>(Invoke(methodName, args, false));
-		}
-
-		public void CallStatic(string methodName, params object[] args)
-		{
-			Invoke(methodName, args, true);
-		}
-
-		public T CallStatic<T>(string methodName, params object[] args)
-		{
-			return Convert<T>(Invoke(methodName, args, true));
+			return Convert<T>(Invoke(methodName, args));
 		}
 
 		public T Get<T>(string fieldName)
@@ -159,20 +142,6 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName)
 		{
 			return Convert<T>(Read(fieldName, true));
-		}
-
-		public void Set<T>(string fieldName, T value)
-		{
-			MemberInfo member = Member(fieldName, false);
-			object v = value is AndroidJavaObject ? ((AndroidJavaObject)(object)value).m_instance : value;
-			if (member is FieldInfo)
-				((FieldInfo)member).SetValue(m_instance, v);
-			else
-				((PropertyInfo)member).SetValue(m_instance, v);
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 

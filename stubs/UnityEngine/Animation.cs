@@ -18,7 +18,6 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public WrapMode wrapMode;
 	}
 
 	public class AnimationEvent
@@ -37,7 +36,6 @@ namespace UnityEngine
 		public readonly AnimationClip clip;
 		public string name;
 		public float speed = 1f;
-		public float weight;
 		public WrapMode wrapMode;
 
 		internal AnimationState(Animation owner, AnimationClip clip, string name)
@@ -64,12 +62,6 @@ namespace UnityEngine
 			set { time = value * length; }
 		}
 
-		public bool enabled
-		{
-			get { m_owner.Sync(); return m_enabled; }
-			set { m_owner.Sync(); m_enabled = value; }
-		}
-
 		internal bool Playing
 		{
 			get { return m_enabled; }
@@ -78,26 +70,22 @@ namespace UnityEngine
 		internal void Start()
 		{
 			m_enabled = true;
-			weight = 1f;
 		}
 
 		internal void Halt()
 		{
 			m_enabled = false;
-			weight = 0f;
 			m_time = 0f;
 		}
 
 		// a clip that plays once ends when its time passes its length
-		internal void Advance(float dt, WrapMode fallback)
+		internal void Advance(float dt)
 		{
 			if (!m_enabled)
 				return;
 			float step = dt * speed;
 			m_time += step;
-			WrapMode mode = wrapMode != WrapMode.Default ? wrapMode
-				: (clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : fallback);
-			if ((mode == WrapMode.Default || mode == WrapMode.Once) && step > 0f && m_time >= length)
+			if ((wrapMode == WrapMode.Default || wrapMode == WrapMode.Once) && step > 0f && m_time >= length)
 				Halt();
 		}
 	}
@@ -109,9 +97,6 @@ namespace UnityEngine
 		readonly Queue<string> m_queued = new Queue<string>();
 		float m_lastSync = -1f;
 
-		public AnimationClip clip;
-		public WrapMode wrapMode;
-
 		// brings every state up to the current Time
 		internal void Sync()
 		{
@@ -121,7 +106,7 @@ namespace UnityEngine
 			if (dt <= 0f)
 				return;
 			foreach (AnimationState s in m_states)
-				s.Advance(dt, wrapMode);
+				s.Advance(dt);
 			if (m_queued.Count > 0 && !AnyPlaying())
 			{
 				AnimationState next = Find(m_queued.Dequeue());
@@ -163,14 +148,6 @@ namespace UnityEngine
 			Sync();
 			m_states.RemoveAll(s => s.name == newName);
 			m_states.Add(new AnimationState(this, clip, newName));
-			if (this.clip == null)
-				this.clip = clip;
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState s = this[name];
-			return s != null ? s.clip : null;
 		}
 
 		public bool isPlaying
@@ -182,18 +159,6 @@ namespace UnityEngine
 		{
 			AnimationState s = this[name];
 			return s != null && s.Playing;
-		}
-
-		// the default clip
-		public bool Play()
-		{
-			Sync();
-			foreach (AnimationState s in m_states)
-			{
-				if (clip != null && s.clip == clip)
-					return Play(s.name);
-			}
-			return false;
 		}
 
 		// an already playing clip goes on from where it is
@@ -220,12 +185,7 @@ namespace UnityEngine
 			Play(name);
 		}
 
-		public void CrossFade(string name, float fadeLength)
-		{
-			Play(name);
-		}
-
-		public AnimationState PlayQueued(string name)
+		public AnimationState CrossFadeQueued(string name, float fadeLength)
 		{
 			AnimationState state = this[name];
 			if (state == null)
@@ -237,28 +197,11 @@ namespace UnityEngine
 			return state;
 		}
 
-		public AnimationState CrossFadeQueued(string name)
-		{
-			return PlayQueued(name);
-		}
-
-		public AnimationState CrossFadeQueued(string name, float fadeLength)
-		{
-			return PlayQueued(name);
-		}
-
 		public void Stop()
 		{
 			Sync();
 			m_queued.Clear();
 			foreach (AnimationState s in m_states)
-				s.Halt();
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = this[name];
-			if (s != null)
 				s.Halt();
 		}
 

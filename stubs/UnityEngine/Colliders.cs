@@ -31,18 +31,6 @@ namespace UnityEngine
 			}
 		}
 
-		// world axis-aligned box around the shape
-		public Bounds bounds
-		{
-			get
-			{
-				Shape s;
-				if (!GetShape(out s))
-					return new Bounds(transform.position, Vector3.zero);
-				return s.Bounds();
-			}
-		}
-
 		// the collider's shape in world space; false when it has none (a mesh collider without a mesh)
 		internal virtual bool GetShape(out Shape shape)
 		{

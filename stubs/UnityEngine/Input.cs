@@ -1,4 +1,4 @@
-// Stands in for Unity's input: touches, mouse, buttons, keys and axes are set by the host or a test, and EndFrame ages them each frame.
+// Stands in for Unity's input: touches, mouse, buttons and keys are set by the host or a test (axes rest at zero), and EndFrame ages them each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,7 +14,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -35,7 +34,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> ms_keys = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> ms_keysDown = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> ms_keysUp = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> ms_axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition
 		{
@@ -72,10 +70,10 @@ namespace UnityEngine
 			return ms_keysUp.Contains(key);
 		}
 
+		// no keyboard or stick: every axis rests at zero
 		public static float GetAxis(string axisName)
 		{
-			float v;
-			return ms_axes.TryGetValue(axisName, out v) ? v : 0f;
+			return 0f;
 		}
 
 		// --- set by the host or a test, for the frames that follow ---
@@ -112,11 +110,6 @@ namespace UnityEngine
 				ms_keysUp.Add(key);
 		}
 
-		public static void SetAxis(string axisName, float value)
-		{
-			ms_axes[axisName] = value;
-		}
-
 		// the loop calls this at the end of each frame: downs and ups last one frame, touches age
 		internal static void EndFrame()
 		{
@@ -140,7 +133,6 @@ namespace UnityEngine
 			ms_mousePosition = Vector3.zero;
 			ms_buttons.Clear();
 			ms_keys.Clear();
-			ms_axes.Clear();
 			EndFrame();
 		}
 	}

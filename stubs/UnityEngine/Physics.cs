@@ -10,9 +10,6 @@ namespace UnityEngine
 		public Vector3 normal;
 		public float distance;
 		public Collider collider;
-
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
 	public static class Physics
@@ -77,11 +74,6 @@ namespace UnityEngine
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
 		{
 			return ms_ignoredLayers.Contains(LayerPair(layer1, layer2));
-		}
-
-		public static Collider[] OverlapSphere(Vector3 position, float radius)
-		{
-			return OverlapSphere(position, radius, DefaultRaycastLayers);
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)

@@ -112,17 +112,10 @@ namespace UnityEngine
 		}
 	}
 
-	// the line's points and widths (points in world space)
+	// the line's points (in world space)
 	public class LineRenderer : Renderer
 	{
 		Vector3[] m_positions = new Vector3[2];
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-
-		public int positionCount
-		{
-			get { return m_positions.Length; }
-		}
 
 		public void SetVertexCount(int count)
 		{
@@ -139,15 +132,9 @@ namespace UnityEngine
 			m_positions[index] = position;
 		}
 
-		public Vector3 GetPosition(int index)
-		{
-			return m_positions[index];
-		}
-
+		// nothing is drawn, so the widths go nowhere
 		public void SetWidth(float start, float end)
 		{
-			startWidth = start;
-			endWidth = end;
 		}
 
 		internal override bool LocalBounds(out Bounds local)
@@ -305,11 +292,9 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 	}
 
-	// a blank texture of the given size; LoadImage keeps the encoded bytes and takes a PNG's size from its header
+	// a blank texture of the given size; LoadImage takes a PNG's size from its header
 	public class Texture2D : Texture
 	{
-		byte[] m_encoded;
-
 		public Texture2D(int width, int height)
 		{
 			this.width = width;
@@ -320,7 +305,6 @@ namespace UnityEngine
 		{
 			if (data == null || data.Length == 0)
 				return false;
-			m_encoded = (byte[])data.Clone();
 			byte[] png = { 0x89, 0x50, 0x4E, 0x47 };
 			if (data.Length >= 24 && data[0] == png[0] && data[1] == png[1] && data[2] == png[2] && data[3] == png[3])
 			{
@@ -329,19 +313,12 @@ namespace UnityEngine
 			}
 			return true;
 		}
-
-		// the bytes last given to LoadImage
-		public byte[] EncodedBytes
-		{
-			get { return m_encoded; }
-		}
 	}
 
 	public class Mesh : Object
 	{
 		internal MeshFilter m_owner;  // the filter whose own copy this is
 		Vector3[] m_vertices = new Vector3[0];
-		int[] m_triangles = new int[0];
 
 		public Bounds bounds;
 
@@ -349,12 +326,6 @@ namespace UnityEngine
 		{
 			get { return (Vector3[])m_vertices.Clone(); }
 			set { m_vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); }
-		}
-
-		public int[] triangles
-		{
-			get { return (int[])m_triangles.Clone(); }
-			set { m_triangles = value != null ? (int[])value.Clone() : new int[0]; RecalculateBounds(); }
 		}
 
 		public void RecalculateBounds()
@@ -375,7 +346,6 @@ namespace UnityEngine
 			Mesh m = new Mesh();
 			m.name = name + " Instance";
 			m.m_vertices = m_vertices;
-			m.m_triangles = m_triangles;
 			m.bounds = bounds;
 			return m;
 		}

@@ -10,10 +10,6 @@ namespace UnityEngine
 	{
 		readonly byte[] m_bytes;
 
-		public TextAsset() : this(string.Empty)
-		{
-		}
-
 		public TextAsset(string text)
 		{
 			m_bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
@@ -27,11 +23,6 @@ namespace UnityEngine
 		public string text
 		{
 			get { return Encoding.UTF8.GetString(m_bytes); }
-		}
-
-		public byte[] bytes
-		{
-			get { return (byte[])m_bytes.Clone(); }
 		}
 	}
 

@@ -32,41 +32,27 @@ namespace UnityEngine
 				return Encoding.UTF8.GetBytes(sb.ToString());
 			}
 		}
-
-		public Dictionary<string, string> headers
-		{
-			get
-			{
-				Dictionary<string, string> h = new Dictionary<string, string>();
-				h["Content-Type"] = "application/x-www-form-urlencoded";
-				return h;
-			}
-		}
 	}
 
 	// A coroutine that yields a WWW waits until it is done: it enumerates as "not yet" until then.
-	public class WWW : IEnumerator, IDisposable
+	public class WWW : IEnumerator
 	{
 		static readonly HttpClient ms_client = new HttpClient();
 
-		readonly string m_url;
 		volatile bool m_done;
 		byte[] m_bytes = new byte[0];
 		string m_error;
 
 		public WWW(string url)
 		{
-			m_url = url;
 			Start(new HttpRequestMessage(HttpMethod.Get, MapUrl(url)));
 		}
 
 		public WWW(string url, WWWForm form)
 		{
-			m_url = url;
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, MapUrl(url));
 			request.Content = new ByteArrayContent(form.data);
-			foreach (KeyValuePair<string, string> h in form.headers)
-				request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+			request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			Start(request);
 		}
 
@@ -105,11 +91,6 @@ namespace UnityEngine
 			});
 		}
 
-		public string url
-		{
-			get { return m_url; }
-		}
-
 		public bool isDone
 		{
 			get { return m_done; }
@@ -141,10 +122,6 @@ namespace UnityEngine
 					tex.LoadImage(m_bytes);
 				return tex;
 			}
-		}
-
-		public void Dispose()
-		{
 		}
 
 		object IEnumerator.Current
