@@ -203,7 +203,6 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			ms_touching.Clear();
-			Collider.ms_all.RemoveAll(c => c == null);
 		}
 	}
 }

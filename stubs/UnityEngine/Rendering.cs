@@ -376,8 +376,6 @@ namespace UnityEngine
 	// Projects with a perspective (fieldOfView) or orthographic (orthographicSize) view over the whole Screen.
 	public class Camera : Behaviour
 	{
-		static readonly List<Camera> ms_all = new List<Camera>();
-
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
@@ -385,20 +383,15 @@ namespace UnityEngine
 		public float orthographicSize = 5f;
 		float m_aspect = -1f;
 
-		public Camera()
-		{
-			ms_all.Add(this);
-		}
-
 		// the first enabled camera on an active object tagged MainCamera
 		public static Camera main
 		{
 			get
 			{
-				ms_all.RemoveAll(c => c == null);
-				foreach (Camera c in ms_all)
+				foreach (GameObject go in GameObject.FindGameObjectsWithTag("MainCamera"))
 				{
-					if (c.enabled && c.gameObject != null && c.gameObject.active && !c.gameObject.m_asset && c.gameObject.tag == "MainCamera")
+					Camera c = go.camera;
+					if (c != null && c.enabled)
 						return c;
 				}
 				return null;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -95,12 +96,7 @@ namespace UnityEngine
 			List<Object> all = new List<Object>();
 			foreach (Object o in Object.FindObjectsOfTypeIncludingAssets(type))
 				all.Add(o);
-			foreach (Object o in ms_registered.Values)
-			{
-				if (o != null && type.IsInstanceOfType(o) && !all.Contains(o))
-					all.Add(o);
-			}
-			foreach (Object o in ms_loaded.Values)
+			foreach (Object o in ms_registered.Values.Concat(ms_loaded.Values))
 			{
 				if (o != null && type.IsInstanceOfType(o) && !all.Contains(o))
 					all.Add(o);
