@@ -60,7 +60,7 @@ public static class EtceteraAndroid
 			throw new InvalidOperationException("no open alert has the button '" + buttonText + "'");
 		Alerts.Remove(alert);
 		UnityEngine.Debug.Log("Etcetera alert button pressed: " + buttonText);
-		EtceteraAndroidManager.Send(m => m.alertButtonClicked(buttonText));
+		EtceteraAndroidManager.Send(m => m.alertButtonClicked(buttonText), nextFrame: false);
 	}
 
 	// The user backs out of the topmost alert.
@@ -71,7 +71,7 @@ public static class EtceteraAndroid
 			throw new InvalidOperationException("no open alert");
 		Alerts.Remove(alert);
 		UnityEngine.Debug.Log("Etcetera alert cancelled");
-		EtceteraAndroidManager.Send(m => m.alertCancelled(string.Empty));
+		EtceteraAndroidManager.Send(m => m.alertCancelled(string.Empty), nextFrame: false);
 	}
 
 	// The user leaves the mail composer: its result ("Sent", "Cancelled"...) comes back through EtceteraManager.
@@ -83,34 +83,15 @@ public static class EtceteraAndroid
 }
 
 // The plug-in's Android event half: the device's answers arrive on this object.
-public class EtceteraAndroidManager : MonoBehaviour
+public class EtceteraAndroidManager : PluginManager<EtceteraAndroidManager>
 {
 	public static event Action<string> alertButtonClickedEvent;
 	public static event Action alertCancelledEvent;
 
-	static EtceteraAndroidManager ms_live;
-
-	void Awake()
+	protected override void ClearEvents()
 	{
-		ms_live = this;
-	}
-
-	// the plug-in's listeners go with its manager (an engine reset)
-	void OnDestroy()
-	{
-		if (ms_live != this)
-			return;
-		ms_live = null;
 		alertButtonClickedEvent = null;
 		alertCancelledEvent = null;
-	}
-
-	internal static void Send(Action<EtceteraAndroidManager> message)
-	{
-		if (ms_live == null)
-			UnityEngine.Debug.Log("Etcetera: no EtceteraAndroidManager, the answer is lost");
-		else
-			message(ms_live);
 	}
 
 	public void alertButtonClicked(string buttonText)

@@ -1,8 +1,6 @@
 // Stands in for the Facebook plug-in for Android: no one is logged in, so a login, a graph request or a dialog is answered as failed, next frame, through its events.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using UnityEngine;
 
 public static class FacebookAndroid
 {
@@ -48,7 +46,7 @@ public static class FacebookAndroid
 
 // The plug-in's event half: Facebook's answers arrive on this object, a frame after the question.
 // A graph answer names the graph path it answers.
-public class FacebookAndroidManager : MonoBehaviour
+public class FacebookAndroidManager : PluginManager<FacebookAndroidManager>
 {
 	public static event Action loginSucceededEvent;
 	public static event Action<string> loginFailedEvent;
@@ -57,40 +55,14 @@ public class FacebookAndroidManager : MonoBehaviour
 	public static event Action dialogCompletedEvent;
 	public static event Action<string> dialogFailedEvent;
 
-	static FacebookAndroidManager ms_live;
-
-	void Awake()
+	protected override void ClearEvents()
 	{
-		ms_live = this;
-	}
-
-	// the plug-in's listeners go with its manager (an engine reset)
-	void OnDestroy()
-	{
-		if (ms_live != this)
-			return;
-		ms_live = null;
 		loginSucceededEvent = null;
 		loginFailedEvent = null;
 		graphRequestCompletedEvent = null;
 		graphRequestFailedEvent = null;
 		dialogCompletedEvent = null;
 		dialogFailedEvent = null;
-	}
-
-	internal static void Send(Action<FacebookAndroidManager> message)
-	{
-		if (ms_live == null)
-			UnityEngine.Debug.Log("Facebook: no FacebookAndroidManager, the answer is lost");
-		else
-			ms_live.StartCoroutine(NextFrame(message));
-	}
-
-	static IEnumerator NextFrame(Action<FacebookAndroidManager> message)
-	{
-		yield return null;
-		if (ms_live != null)
-			message(ms_live);
 	}
 
 	public void loginFailed(string error)

@@ -1,7 +1,5 @@
 // Stands in for the Android in-app billing plug-in: billing is there but never paid; each purchase is answered as failed, next frame, as the store would.
 using System;
-using System.Collections;
-using UnityEngine;
 
 public static class IABAndroid
 {
@@ -29,7 +27,7 @@ public static class IABAndroid
 }
 
 // The plug-in's event half: the store's answers arrive on this object, a frame after the question.
-public class IABAndroidManager : MonoBehaviour
+public class IABAndroidManager : PluginManager<IABAndroidManager>
 {
 	public static event Action<bool> billingSupportedEvent;
 	public static event Action<string> purchaseSucceededEvent;
@@ -40,19 +38,8 @@ public class IABAndroidManager : MonoBehaviour
 	public static event Action transactionsRestoredEvent;
 	public static event Action<string> transactionRestoreFailedEvent;
 
-	static IABAndroidManager ms_live;
-
-	void Awake()
+	protected override void ClearEvents()
 	{
-		ms_live = this;
-	}
-
-	// the plug-in's listeners go with its manager (an engine reset)
-	void OnDestroy()
-	{
-		if (ms_live != this)
-			return;
-		ms_live = null;
 		billingSupportedEvent = null;
 		purchaseSucceededEvent = null;
 		purchaseSignatureVerifiedEvent = null;
@@ -61,21 +48,6 @@ public class IABAndroidManager : MonoBehaviour
 		purchaseFailedEvent = null;
 		transactionsRestoredEvent = null;
 		transactionRestoreFailedEvent = null;
-	}
-
-	internal static void Send(Action<IABAndroidManager> message)
-	{
-		if (ms_live == null)
-			UnityEngine.Debug.Log("IAB: no IABAndroidManager, the answer is lost");
-		else
-			ms_live.StartCoroutine(NextFrame(message));
-	}
-
-	static IEnumerator NextFrame(Action<IABAndroidManager> message)
-	{
-		yield return null;
-		if (ms_live != null)
-			message(ms_live);
 	}
 
 	public void billingSupported(bool supported)

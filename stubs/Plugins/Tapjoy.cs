@@ -1,7 +1,5 @@
 // Stands in for the Tapjoy plug-in (offer wall and tap points): there are no offers, so the balance stays at zero; answers come through its events next frame.
 using System;
-using System.Collections;
-using UnityEngine;
 
 public static class TapjoyAndroid
 {
@@ -38,45 +36,19 @@ public static class TapjoyAndroid
 }
 
 // The plug-in's event half: Tapjoy's answers arrive on this object, a frame after the question.
-public class TapjoyAndroidManager : MonoBehaviour
+public class TapjoyAndroidManager : PluginManager<TapjoyAndroidManager>
 {
 	public static event Action<int> getUpdatePointsEvent;
 	public static event Action<string> getUpdatePointsFailedEvent;
 	public static event Action<string> getSpendPointsResponseEvent;
 	public static event Action<string> getSpendPointsResponseFailedEvent;
 
-	static TapjoyAndroidManager ms_live;
-
-	void Awake()
+	protected override void ClearEvents()
 	{
-		ms_live = this;
-	}
-
-	// the plug-in's listeners go with its manager (an engine reset)
-	void OnDestroy()
-	{
-		if (ms_live != this)
-			return;
-		ms_live = null;
 		getUpdatePointsEvent = null;
 		getUpdatePointsFailedEvent = null;
 		getSpendPointsResponseEvent = null;
 		getSpendPointsResponseFailedEvent = null;
-	}
-
-	internal static void Send(Action<TapjoyAndroidManager> message)
-	{
-		if (ms_live == null)
-			UnityEngine.Debug.Log("Tapjoy: no TapjoyAndroidManager, the answer is lost");
-		else
-			ms_live.StartCoroutine(NextFrame(message));
-	}
-
-	static IEnumerator NextFrame(Action<TapjoyAndroidManager> message)
-	{
-		yield return null;
-		if (ms_live != null)
-			message(ms_live);
 	}
 
 	public void getUpdatePoints(string totalPoints)
