@@ -18,13 +18,12 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	bool m_controlIsEnabled = true;
 	bool m_dragging;
 	Vector3 m_dragStart;
+	GameObject m_dropTarget;
 	EZValueChangedDelegate m_changeDelegate;
 	EZInputDelegate m_inputDelegate;
 	internal UIScrollList m_list;
 
 	public object Data { get { return data; } set { data = value; } }
-	public bool IsDraggable { get { return isDraggable; } set { isDraggable = value; } }
-	public GameObject DropTarget { get; set; }
 	public IUIContainer Container { get; set; }
 
 	public virtual bool controlIsEnabled
@@ -110,14 +109,14 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 			bool[] was = new bool[own.Length];
 			for (int i = 0; i < own.Length; i++) { was[i] = own[i].enabled; own[i].enabled = false; }
 			RaycastHit hit;
-			DropTarget = Physics.Raycast(ptr.ray, out hit) ? hit.collider.gameObject : null;
+			m_dropTarget = Physics.Raycast(ptr.ray, out hit) ? hit.collider.gameObject : null;
 			for (int i = 0; i < own.Length; i++) own[i].enabled = was[i];
 			return;
 		}
 		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE && ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE_OFF && ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 		m_dragging = false;
-		GameObject target = DropTarget;
-		DropTarget = null;
+		GameObject target = m_dropTarget;
+		m_dropTarget = null;
 		if (target != null)
 		{
 			target.SendMessage("OnEZDragDrop", new EZDragDropParams(EZDragDropEvent.OnCursorUp, this, ptr), SendMessageOptions.DontRequireReceiver);
@@ -138,8 +137,6 @@ public class UIButton : AutoSpriteControlBase
 	public IUIButtonResponder m_clickResponder;
 
 	CONTROL_STATE m_state = CONTROL_STATE.NORMAL;
-
-	public CONTROL_STATE controlState { get { return m_state; } }
 
 	public void SetControlState(CONTROL_STATE s) { m_state = s; }
 
@@ -180,15 +177,13 @@ public class UIStateToggleBtn : UIButton
 	protected override void ChangeValue() { m_state = (m_state + 1) % stateNames.Length; }
 }
 
-// Radio buttons under one parent with the same radioGroup form a group: setting one true clears
-// the others.
+// Radio buttons under one parent form a group: setting one true clears the others.
 public class UIRadioBtn : AutoSpriteControlBase
 {
 	// The game's addition to its copy of the library, as on UIButton.
 	public int m_buttonId;
 	public IUIButtonResponder m_clickResponder;
 
-	public int radioGroup;
 	bool m_value;
 
 	public virtual bool Value
@@ -201,7 +196,7 @@ public class UIRadioBtn : AutoSpriteControlBase
 			foreach (Transform sibling in transform.parent)
 			{
 				UIRadioBtn other = sibling.GetComponent<UIRadioBtn>();
-				if (other != null && other != this && other.radioGroup == radioGroup) other.m_value = false;
+				if (other != null && other != this) other.m_value = false;
 			}
 		}
 	}

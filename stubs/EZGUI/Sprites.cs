@@ -28,14 +28,9 @@ public class SpriteRoot : MonoBehaviour
 
 public class SimpleSprite : SpriteRoot
 {
-	public Vector2 lowerLeftPixel;
-	public Vector2 pixelDimensions;
-
 	public void Setup(float w, float h, Vector2 lowerleftPixel, Vector2 pixeldimensions, Material material)
 	{
 		SetSize(w, h);
-		lowerLeftPixel = lowerleftPixel;
-		pixelDimensions = pixeldimensions;
 		if (renderer != null) renderer.material = material;
 	}
 }

@@ -33,8 +33,6 @@ public class EZDragDropParams
 public interface IEZDragDrop
 {
 	object Data { get; set; }
-	bool IsDraggable { get; set; }
-	GameObject DropTarget { get; set; }
 }
 
 public interface IUIObject : IEZDragDrop
@@ -42,14 +40,12 @@ public interface IUIObject : IEZDragDrop
 	GameObject gameObject { get; }
 	Transform transform { get; }
 	string name { get; set; }
-	bool controlIsEnabled { get; set; }
 	IUIContainer Container { get; set; }
 	void OnInput(POINTER_INFO ptr);
 }
 
 public interface IUIContainer
 {
-	void AddChild(GameObject go);
 	void RemoveChild(GameObject go);
 }
 

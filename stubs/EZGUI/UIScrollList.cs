@@ -102,15 +102,10 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject, IUIContainer
 	public int gridConsume = 1;
 	public SpriteText spriteText;
 
-	readonly List<GameObject> m_children = new List<GameObject>();
-	bool m_controlIsEnabled = true;
 	internal UIScrollList m_list;
 
 	public object Data { get { return data; } set { data = value; } }
-	public bool IsDraggable { get; set; }
-	public GameObject DropTarget { get; set; }
 	public IUIContainer Container { get; set; }
-	public bool controlIsEnabled { get { return m_controlIsEnabled; } set { m_controlIsEnabled = value; } }
 
 	public string Text
 	{
@@ -134,13 +129,11 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject, IUIContainer
 
 	public void AddChild(GameObject go)
 	{
-		if (!m_children.Contains(go)) m_children.Add(go);
 		foreach (AutoSpriteControlBase c in go.GetComponents<AutoSpriteControlBase>()) c.Container = this;
 	}
 
 	public void RemoveChild(GameObject go)
 	{
-		m_children.Remove(go);
 		foreach (AutoSpriteControlBase c in go.GetComponents<AutoSpriteControlBase>())
 			if (c.Container == (IUIContainer)this) c.Container = null;
 	}

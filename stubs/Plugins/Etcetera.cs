@@ -63,17 +63,6 @@ public static class EtceteraAndroid
 		EtceteraAndroidManager.Send(m => m.alertButtonClicked(buttonText), nextFrame: false);
 	}
 
-	// The user backs out of the topmost alert.
-	public static void CancelAlert()
-	{
-		Alert alert = OpenAlert;
-		if (alert == null)
-			throw new InvalidOperationException("no open alert");
-		Alerts.Remove(alert);
-		UnityEngine.Debug.Log("Etcetera alert cancelled");
-		EtceteraAndroidManager.Send(m => m.alertCancelled(string.Empty), nextFrame: false);
-	}
-
 	// The user leaves the mail composer: its result ("Sent", "Cancelled"...) comes back through EtceteraManager.
 	public static void FinishMail(string result)
 	{
@@ -98,12 +87,6 @@ public class EtceteraAndroidManager : PluginManager<EtceteraAndroidManager>
 	{
 		if (alertButtonClickedEvent != null)
 			alertButtonClickedEvent(buttonText);
-	}
-
-	public void alertCancelled(string unused)
-	{
-		if (alertCancelledEvent != null)
-			alertCancelledEvent();
 	}
 }
 
