@@ -6,9 +6,6 @@ using UnityEngine;
 
 public class EZTransition
 {
-	public readonly bool bringingIn;
-
-	public EZTransition(bool bringIn) { bringingIn = bringIn; }
 }
 
 public class UIPanelBase : MonoBehaviour
@@ -16,13 +13,10 @@ public class UIPanelBase : MonoBehaviour
 	public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
 	public int index;
-	// Deactivates the panel and all beneath it when a dismissal ends; bringing it in undoes that.
-	public bool deactivateAllOnDismiss;
 
 	TransitionCompleteDelegate m_tempDelegates;
 	EZTransition m_transition;
 	int m_transitionFrame;
-	bool m_deactivated;
 
 	public bool IsTransitioning { get { return m_transition != null; } }
 
@@ -30,14 +24,9 @@ public class UIPanelBase : MonoBehaviour
 	public void AddTempTransitionDelegate(TransitionCompleteDelegate del) { m_tempDelegates += del; }
 
 	// A new transition replaces one still running; the delegates wait for the new one.
-	internal void StartTransition(bool bringIn)
+	internal void StartTransition()
 	{
-		if (bringIn && m_deactivated)
-		{
-			m_deactivated = false;
-			gameObject.SetActiveRecursively(true);
-		}
-		m_transition = new EZTransition(bringIn);
+		m_transition = new EZTransition();
 		m_transitionFrame = Time.frameCount;
 	}
 
@@ -46,11 +35,6 @@ public class UIPanelBase : MonoBehaviour
 		EZTransition t = m_transition;
 		if (t == null) return;
 		m_transition = null;
-		if (!t.bringingIn && deactivateAllOnDismiss)
-		{
-			m_deactivated = true;
-			gameObject.SetActiveRecursively(false);
-		}
 		TransitionCompleteDelegate del = m_tempDelegates;
 		m_tempDelegates = null;
 		if (del != null) del(this, t);
@@ -143,11 +127,11 @@ public class UIPanelManager : MonoBehaviour
 		if (panel == null) return;
 		if (m_current != null && m_current != panel)
 		{
-			m_current.StartTransition(false);
+			m_current.StartTransition();
 			Remember(m_current);
 		}
 		m_current = panel;
-		panel.StartTransition(true);
+		panel.StartTransition();
 	}
 
 	public void Dismiss() { Dismiss(MENU_DIRECTION.Auto); }
@@ -155,7 +139,7 @@ public class UIPanelManager : MonoBehaviour
 	public void Dismiss(MENU_DIRECTION dir)
 	{
 		if (m_current == null) return;
-		m_current.StartTransition(false);
+		m_current.StartTransition();
 		Remember(m_current);
 		m_current = null;
 	}
@@ -177,9 +161,9 @@ public class UIPanelManager : MonoBehaviour
 			m_history.RemoveAt(m_history.Count - 1);
 			if (prev == m_current) prev = null;
 		}
-		if (m_current != null) m_current.StartTransition(false);
+		if (m_current != null) m_current.StartTransition();
 		m_current = prev;
-		if (prev != null) prev.StartTransition(true);
+		if (prev != null) prev.StartTransition();
 	}
 
 	void Remember(UIPanelBase panel)
