@@ -22,16 +22,12 @@ namespace HutongGames.PlayMaker
 	public class FsmInt : NamedVariable
 	{
 		public int Value;
-		public FsmInt() { }
-		public FsmInt(string name) { Name = name; }
 	}
 
 	[Serializable]
 	public class FsmFloat : NamedVariable
 	{
 		public float Value;
-		public FsmFloat() { }
-		public FsmFloat(string name) { Name = name; }
 	}
 
 	[Serializable]
@@ -46,8 +42,6 @@ namespace HutongGames.PlayMaker
 	public class FsmVector3 : NamedVariable
 	{
 		public Vector3 Value;
-		public FsmVector3() { }
-		public FsmVector3(string name) { Name = name; }
 	}
 
 	[Serializable]
