@@ -8,7 +8,6 @@ public class iTween : MonoBehaviour
 {
 	public enum EaseType
 	{
-		linear,
 		easeInQuad,
 		easeOutCubic,
 		easeInOutCubic,
@@ -167,18 +166,8 @@ public class iTween : MonoBehaviour
 	float Ease(float t)
 	{
 		object ease = m_args["easetype"];
-		EaseType type = EaseType.easeOutExpo;
-		if (ease is EaseType)
+		switch (ease is EaseType ? (EaseType)ease : EaseType.easeOutExpo)
 		{
-			type = (EaseType)ease;
-		}
-		else if (ease != null)
-		{
-			Enum.TryParse(ease.ToString(), true, out type);
-		}
-		switch (type)
-		{
-			case EaseType.linear: return t;
 			case EaseType.easeInQuad: return t * t;
 			case EaseType.easeOutCubic: return 1f + Mathf.Pow(t - 1f, 3f);
 			case EaseType.easeInOutCubic: return t < 0.5f ? 4f * t * t * t : 1f + 4f * Mathf.Pow(t - 1f, 3f);
