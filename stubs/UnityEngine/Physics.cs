@@ -36,7 +36,7 @@ namespace UnityEngine
 					List<string> meets = new List<string>(parts[1].Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries));
 					for (int other = 0; other < 32; ++other)
 						if (!meets.Contains(other.ToString()))
-							IgnoreLayerCollision(int.Parse(parts[0].Trim()), other);
+							ms_ignoredLayers.Add(LayerPair(int.Parse(parts[0].Trim()), other));
 				}
 				return;
 			}
@@ -61,14 +61,6 @@ namespace UnityEngine
 		static int LayerPair(int layer1, int layer2)
 		{
 			return Mathf.Min(layer1, layer2) * 32 + Mathf.Max(layer1, layer2);
-		}
-
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-		{
-			if (ignore)
-				ms_ignoredLayers.Add(LayerPair(layer1, layer2));
-			else
-				ms_ignoredLayers.Remove(LayerPair(layer1, layer2));
 		}
 
 		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
