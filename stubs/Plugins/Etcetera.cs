@@ -14,10 +14,7 @@ public static class EtceteraAndroid
 
 	public class Mail
 	{
-		public string To;
-		public string Subject;
 		public string Body;
-		public bool IsHTML;
 	}
 
 	// alerts on screen, the topmost last
@@ -48,7 +45,7 @@ public static class EtceteraAndroid
 
 	public static void showEmailComposer(string toAddress, string subject, string text, bool isHTML)
 	{
-		Mails.Add(new Mail { To = toAddress, Subject = subject, Body = text, IsHTML = isHTML });
+		Mails.Add(new Mail { Body = text });
 		UnityEngine.Debug.Log("Etcetera mail to '" + toAddress + "': " + subject);
 	}
 
