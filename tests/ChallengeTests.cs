@@ -10,26 +10,17 @@ public class ChallengeTests : GameTest
 		ChallengeEditUi.m_nextChallengePayload = null;
 	}
 
-
-
-	static void Tap(AutoSpriteControlBase control)
-	{
-		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-	}
-
 	static void Tap(string name)
 	{
-		Tap(GameObject.Find(name).GetComponent<AutoSpriteControlBase>());
+		Ui.Tap(GameObject.Find(name).GetComponent<AutoSpriteControlBase>());
 	}
 
 	// A finger put down on the map where the world point shows, and lifted.
 	static void TouchMap(Vector3 world)
 	{
 		Vector3 p = Camera.main.WorldToScreenPoint(world);
-		Input.SetTouches(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Began });
-		Frames(1);
-		Input.SetTouches(new Touch { position = new Vector2(p.x, p.y), phase = TouchPhase.Ended });
-		Frames(2);
+		LevelScene.Touch(TouchPhase.Began, p);
+		LevelScene.Touch(TouchPhase.Ended, p, 2);
 	}
 
 	// A control dragged until the pointer is over the UI point (x, y) and let go.
@@ -71,10 +62,10 @@ public class ChallengeTests : GameTest
 		edit.methodToInvoke = "LoadChallengeLevel";
 		Frames(1);
 
-		Tap(open);
-		Tap(picker.m_scrollList.GetItem(1).transform.Find("button").GetComponent<UIRadioBtn>());
+		Ui.Tap(open);
+		Ui.Tap(picker.m_scrollList.GetItem(1).transform.Find("button").GetComponent<UIRadioBtn>());
 		Assert.Equal(ChallengeScene.Level, picker.SelectedLevel);
-		Tap(edit);
+		Ui.Tap(edit);
 		Frames(4);
 		Assert.Equal(ChallengeScene.Level, Application.loadedLevelName);
 		Assert.NotNull(ChallengeEditUi.Instance);
@@ -101,9 +92,9 @@ public class ChallengeTests : GameTest
 		Assert.Equal(gizmo, spawn.m_emitterGizmo);
 		Assert.Equal(gizmo.m_color, spawn.transform.Find("bg").GetComponent<PackedSprite>().Color);
 
-		Tap(spawn.transform.parent.GetComponent<UIButton>());
+		Ui.Tap(spawn.transform.parent.GetComponent<UIButton>());
 		Assert.Equal("zombieNumberPanel", GameObject.Find("popupPanelManager").GetComponent<UIPanelManager>().CurrentPanel.name);
-		Tap(GameObject.Find("number5").transform.Find("button").GetComponent<UIButton>());
+		Ui.Tap(GameObject.Find("number5").transform.Find("button").GetComponent<UIButton>());
 		Assert.Equal(5, spawn.m_count);
 		Assert.Equal("5", spawn.transform.parent.GetComponent<ChallengeButtonTimelineSpawn>().m_numberText.Text);
 
@@ -207,7 +198,7 @@ public class ChallengeTests : GameTest
 		Frames(1);
 		Tap("challengeButton");
 		RunUntil(() => GameObject.Find("challenges") != null && GameObject.Find("challenges").transform.childCount > 0);
-		Tap(GameObject.Find("challenges").transform.GetChild(0).GetComponent<UIButton>());
+		Ui.Tap(GameObject.Find("challenges").transform.GetChild(0).GetComponent<UIButton>());
 		Assert.Equal("Maker", GameObject.Find("ValLabel_Challenger").GetComponent<SpriteText>().Text);
 		Tap("playChallengeButton");
 		Frames(3);
@@ -270,8 +261,8 @@ public class ChallengeTests : GameTest
 		Drag(palette, TimelineX(12.3f), TimelineY);
 		Drag(palette, TimelineX(11.6f), TimelineY + 50);
 		ChallengeTimelineSpawn spawn = Assert.Single(ui.m_spawns);    // the second replaced the first at 12 s
-		Tap(spawn.transform.parent.GetComponent<UIButton>());
-		Tap(GameObject.Find("number10").transform.Find("button").GetComponent<UIButton>());
+		Ui.Tap(spawn.transform.parent.GetComponent<UIButton>());
+		Ui.Tap(GameObject.Find("number10").transform.Find("button").GetComponent<UIButton>());
 
 		Drag(spawn.transform.parent.GetComponent<UIButton>(), TimelineX(-1.6f), TimelineY);
 		ChallengeTimelineSpawn moved = Assert.Single(ui.m_spawns);

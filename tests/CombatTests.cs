@@ -13,7 +13,6 @@ public class CombatTests : GameTest
 		Random.seed = 8;
 	}
 
-
 	// A level already invaded, the defender in place and the infected coming out at P0's corner, bound for the VIP.
 	static LevelScene Level(GameObject defender, Vector3 at, params GameObject[] infected)
 	{
@@ -122,7 +121,7 @@ public class CombatTests : GameTest
 		LevelScene scene = Level(mine, OnThePath, zombie, zombie, LevelScene.Zombie(health: 500f, speed: 3f));
 		RunUntil(() => scene.Units[0] == null);
 		Frames(1);
-		List<InfectedZombie> left = new List<InfectedZombie>((InfectedZombie[])Object.FindObjectsOfType(typeof(InfectedZombie)));
+		List<InfectedZombie> left = LevelScene.All<InfectedZombie>();
 		Assert.Equal(2, left.FindAll(z => z.m_currHealth <= 0f).Count);
 		Assert.True(Logged("explosion killed: 2"));
 		Assert.Equal(20, scene.Placement.Funds);
@@ -242,7 +241,7 @@ public class CombatTests : GameTest
 		Assert.Equal(2, boss.m_recruits.Count);
 		Assert.Same(boss.m_navFollower, boss.m_recruits[0].m_marchTarget);
 		Assert.Same(boss.m_recruits[0], boss.m_recruits[1].m_marchTarget);
-		Assert.Single(new List<NavFollower>((NavFollower[])Object.FindObjectsOfType(typeof(NavFollower))).FindAll(f => f.m_recruiter == null && f != boss.m_navFollower));
+		Assert.Single(LevelScene.All<NavFollower>().FindAll(f => f.m_recruiter == null && f != boss.m_navFollower));
 
 		boss.TakeDamage(1000f, null);
 		Frames(1);
@@ -260,7 +259,7 @@ public class CombatTests : GameTest
 		PlayerUser.Instance.PlayerData["extra"]["campaignPlaythrough"].SetValue(2);
 		EngineHost.Run(1f);
 
-		List<InfectedZombie> zombies = new List<InfectedZombie>((InfectedZombie[])Object.FindObjectsOfType(typeof(InfectedZombie)));
+		List<InfectedZombie> zombies = LevelScene.All<InfectedZombie>();
 		Assert.Equal(2, zombies.Count);                             // held at the cap
 		Assert.True(scene.Level.Capped);
 		Assert.InRange(scene.Level.RageDamage, 1.1f, 4f);
@@ -293,7 +292,7 @@ public class CombatTests : GameTest
 		Assert.Equal(100f - 10f - 1f - 2f, gunner.m_currHealth, 3);
 		Assert.Equal(share - 0.13f, scene.Level.m_TotalHumanHealth, 3);
 
-		InfectedZombie biter = ((GameObject)Object.Instantiate(LevelScene.Zombie(), Spawn, Quaternion.identity)).GetComponent<InfectedZombie>();
+		InfectedZombie biter = LevelScene.Spawn<InfectedZombie>(LevelScene.Zombie(), Spawn);
 		gunner.TakeDamage(500f, biter);
 		gunner.TakeDamage(500f, biter);
 		Frames(1);

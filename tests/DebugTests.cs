@@ -17,20 +17,6 @@ public class DebugTests : GameTest
 		base.Dispose();
 	}
 
-	// A button of the scene that calls a method of a script when tapped.
-	static UIButton Button(string name, MonoBehaviour script, string method)
-	{
-		UIButton button = new GameObject(name).AddComponent<UIButton>();
-		button.scriptWithMethodToInvoke = script;
-		button.methodToInvoke = method;
-		return button;
-	}
-
-	static void Tap(AutoSpriteControlBase control)
-	{
-		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-	}
-
 	[Fact]
 	public void DebugLaunchLogsInByIdAndTheTestMenuCheats()
 	{
@@ -41,10 +27,10 @@ public class DebugTests : GameTest
 		launch.m_loginStatus = new GameObject("status").AddComponent<SpriteText>();
 		launch.m_loginID = new GameObject("loginID").AddComponent<UITextField>();
 		launch.m_loginID.Text = "4242";
-		UIButton login = Button("loginButton", launch, "GoLogin");
+		UIButton login = Ui.Button("loginButton", launch, "GoLogin");
 		Frames(2);
 
-		Tap(login);
+		Ui.Tap(login);
 		RunUntil(() => PlayerUser.Instance.Token.Length > 0);
 		Frames(1);
 		Assert.Equal(4242, PlayerUser.Instance.PID);
@@ -57,17 +43,15 @@ public class DebugTests : GameTest
 		menu.gameObject.SendMessage("OnPanelEnable");
 		Assert.Equal(PlayerUser.Instance.Token, menu.m_tokText.Text);
 
-		HumanBase sniperPrefab = EngineHost.BuildPrefab(() => new GameObject("Sniper")).AddComponent<HumanBase>();
-		InfectedObjectCatalogue.UnitInfo sniper = new InfectedObjectCatalogue.UnitInfo(sniperPrefab)
-			{ unlockedAtLevel = 10, unlockedByGoal = "", unlockedByMission = "" };
+		InfectedObjectCatalogue.UnitInfo sniper = StoreScene.Unit(StoreScene.Unit<HumanBase>("Sniper"), 10, 0, 0);
 		Assert.False(sniper.IsUnlocked());
-		Tap(Button("unlockUnits", menu, "OnUnlockAllUnits"));
+		Ui.Tap(Ui.Button("unlockUnits", menu, "OnUnlockAllUnits"));
 		Assert.True(sniper.IsUnlocked());
 
-		Tap(Button("enableMP", menu, "OnEnableMP"));
+		Ui.Tap(Ui.Button("enableMP", menu, "OnEnableMP"));
 		Assert.Equal((int)PlayerMarketTransaction.TutorialResult.ACCEPTED, PlayerUser.Instance.PlayerData["extra"]["MPTut"].AsInt());
 
-		Tap(Button("logout", menu, "OnLogoutButtonPressed"));
+		Ui.Tap(Ui.Button("logout", menu, "OnLogoutButtonPressed"));
 		Frames(1);
 		Assert.Equal(-1, PlayerUser.Instance.PID);
 		Assert.Equal("", PlayerUser.Instance.Token);

@@ -14,36 +14,10 @@ public class LevelTests : GameTest
 		Random.seed = 8;                                          // the same wandering and spots each run
 	}
 
-
-	static List<T> All<T>() where T : Object
-	{
-		return new List<T>((T[])Object.FindObjectsOfType(typeof(T)));
-	}
-
-	static void Touch(TouchPhase phase, Vector3 screen, int frames = 1)
-	{
-		Input.SetTouches(new Touch { phase = phase, position = screen });
-		Frames(frames);
-	}
-
-	// A finger pressing a unit button, dragging the new unit out and letting go over the ground.
-	static void DragOut(LevelScene scene, int button, Vector3 to)
-	{
-		Touch(TouchPhase.Began, scene.ButtonScreen);
-		scene.UnitButtons[button].OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
-		Touch(TouchPhase.Moved, scene.ScreenOf(to), 3);
-		Touch(TouchPhase.Ended, scene.ScreenOf(to));
-	}
-
 	static void Tap(Vector3 screen)
 	{
-		Touch(TouchPhase.Began, screen);
-		Touch(TouchPhase.Ended, screen);
-	}
-
-	static void Press(UIButton button)
-	{
-		button.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		LevelScene.Touch(TouchPhase.Began, screen);
+		LevelScene.Touch(TouchPhase.Ended, screen);
 	}
 
 	[Fact]
@@ -55,12 +29,12 @@ public class LevelTests : GameTest
 
 		EngineHost.Run(0.5f);
 		Assert.False(scene.Level.InvasionStarted);
-		Assert.Empty(All<InfectedZombie>());
+		Assert.Empty(LevelScene.All<InfectedZombie>());
 		Assert.Equal("0:01", scene.Hud.m_HUDCountdownTime.Text);
 
 		EngineHost.Run(2.6f);                                      // invasion at 2 s, the wave at 2.5 s and 3 s
 		Assert.True(scene.Level.InvasionStarted);
-		List<InfectedZombie> zombies = All<InfectedZombie>();
+		List<InfectedZombie> zombies = LevelScene.All<InfectedZombie>();
 		Assert.Equal(2, zombies.Count);
 		Assert.All(zombies, z => Assert.Same(scene.Emitters[0], z.GetComponent<NavFollower>().Emitter));
 		Assert.NotNull(GameObject.Find("radar blip(Clone)"));
@@ -69,13 +43,13 @@ public class LevelTests : GameTest
 		EngineHost.Run(2.5f);                                      // the clock runs out at 5 s
 		Assert.True(scene.Level.GameWon && scene.Level.GameOver);
 		Assert.Equal(250, scene.Level.m_levelExpGained);
-		Assert.Single(All<AttackHeli>());                          // a helicopter comes in over the emitter
+		Assert.Single(LevelScene.All<AttackHeli>());                          // a helicopter comes in over the emitter
 		Assert.False(scene.ResultsLoaded);
 
 		EngineHost.Run(1.5f);                                      // the summary a second later
 		Assert.True(scene.ResultsLoaded);
 		Assert.Null(GameObject.Find("_Environment"));
-		Assert.All(All<InfectedZombie>(), z => Assert.False(z.enabled));
+		Assert.All(LevelScene.All<InfectedZombie>(), z => Assert.False(z.enabled));
 	}
 
 	[Fact]
@@ -88,7 +62,7 @@ public class LevelTests : GameTest
 		Assert.Equal(30f, vip.m_currHealth);
 
 		RunUntil(() => vip.m_currHealth < 30f);
-		InfectedZombie biter = All<InfectedZombie>().Find(z => z.m_attackingHuman == vip);
+		InfectedZombie biter = LevelScene.All<InfectedZombie>().Find(z => z.m_attackingHuman == vip);
 		Assert.True(biter.m_follower.m_bPause);                    // stopped on a claimed attack spot beside the VIP
 		Assert.InRange((biter.transform.position - vip.transform.position).magnitude, 1f, 2f);
 		Assert.Contains(biter.gameObject, vip.GetComponent<NavTarget>().GetSurroundingAttackers());
@@ -108,8 +82,8 @@ public class LevelTests : GameTest
 		Assert.Equal(300, scene.Placement.Funds);
 		Assert.Equal("100", scene.UnitButtons[0].Text);
 
-		DragOut(scene, 0, Field);
-		HumanBase gunner = All<HumanBase>().Find(h => h.name == "A Gunner");
+		scene.DragOut(0, Field);
+		HumanBase gunner = LevelScene.All<HumanBase>().Find(h => h.name == "A Gunner");
 		Assert.True(gunner.m_bPlacementCommitted && gunner.enabled);
 		Assert.Equal(0f, (Field + new Vector3(0, 0, 3) - gunner.transform.position).magnitude, 3);   // held a little ahead of the finger
 		Assert.Equal(200, scene.Placement.Funds);
@@ -118,12 +92,12 @@ public class LevelTests : GameTest
 
 		// before the invasion a placed unit is picked up and moved, then sold for all it cost
 		Vector3 at = scene.ScreenOf(gunner.transform.position);
-		Touch(TouchPhase.Began, at);
-		Touch(TouchPhase.Moved, at + new Vector3(30, 0, 0), 2);
-		Touch(TouchPhase.Ended, at + new Vector3(30, 0, 0));
+		LevelScene.Touch(TouchPhase.Began, at);
+		LevelScene.Touch(TouchPhase.Moved, at + new Vector3(30, 0, 0), 2);
+		LevelScene.Touch(TouchPhase.Ended, at + new Vector3(30, 0, 0));
 		Assert.True(gunner.transform.position.x > Field.x + 3f);
 		Assert.Equal(HumanPlacement.PlacementMode.Selected, scene.Placement.Mode);
-		Press(scene.SellButton);
+		Ui.Tap(scene.SellButton);
 		Frames(1);
 		Assert.True(gunner == null);
 		Assert.Equal(300, scene.Placement.Funds);
@@ -136,15 +110,15 @@ public class LevelTests : GameTest
 		scene.HumanTypes.Add(LevelScene.Gunner(cost: 100));
 		scene.Load();
 
-		DragOut(scene, 0, new Vector3(5, 0, 32));                  // in the L's missing square
-		Touch(TouchPhase.Began, scene.ButtonScreen);               // let go over the unit panel
+		scene.DragOut(0, new Vector3(5, 0, 32));                  // in the L's missing square
+		LevelScene.Touch(TouchPhase.Began, scene.ButtonScreen);               // let go over the unit panel
 		scene.UnitButtons[0].OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
-		Touch(TouchPhase.Moved, scene.ButtonScreen + new Vector3(5, 5, 0), 3);
+		LevelScene.Touch(TouchPhase.Moved, scene.ButtonScreen + new Vector3(5, 5, 0), 3);
 		Assert.Equal(HumanBase.SelectState.Invalid, scene.Placement.GetSelectedUnit().m_bSelected);
-		Touch(TouchPhase.Ended, scene.ButtonScreen);
+		LevelScene.Touch(TouchPhase.Ended, scene.ButtonScreen);
 		Frames(1);
 
-		Assert.Empty(All<HumanBase>().FindAll(h => !(h is HumanVIP)));
+		Assert.Empty(LevelScene.All<HumanBase>().FindAll(h => !(h is HumanVIP)));
 		Assert.Equal(300, scene.Placement.Funds);
 	}
 
@@ -164,7 +138,7 @@ public class LevelTests : GameTest
 		Assert.Same(gunner, scene.Placement.GetSelectedUnit());
 		Assert.Equal(0f, (Field - gunner.transform.position).magnitude, 3);   // no moving once the infected come
 		Assert.Equal("60", scene.UpgradeButton.Text);
-		Press(scene.UpgradeButton);
+		Ui.Tap(scene.UpgradeButton);
 		Assert.Equal(240, scene.Placement.Funds);
 		Assert.True(gunner.IsUpgrading);
 		EngineHost.Run(1.2f);
@@ -176,7 +150,7 @@ public class LevelTests : GameTest
 		Tap(scene.ScreenOf(new Vector3(35, 0, 10)));              // a tap on open ground lets go of it, one on it takes it again
 		Tap(scene.ScreenOf(Field));
 		Assert.Equal("+71", scene.SellButton.Text);  // half the cost, 35% of the upgrade
-		Press(scene.SellButton);
+		Ui.Tap(scene.SellButton);
 		Assert.Equal(311, scene.Placement.Funds);
 	}
 
@@ -187,14 +161,14 @@ public class LevelTests : GameTest
 		scene.HumanTypes.Add(LevelScene.Blockade(cost: 80));
 		scene.Load();
 
-		DragOut(scene, 0, new Vector3(30, 0, 10));
+		scene.DragOut(0, new Vector3(30, 0, 10));
 		HumanBlockade blockade = (HumanBlockade)scene.Placement.GetSelectedUnit();
 		Assert.Equal(300, scene.Placement.Funds);                  // a blockade waits to be turned before it is set down
 		Vector3 at = blockade.transform.position;
-		Touch(TouchPhase.Began, scene.ScreenOf(at + new Vector3(8, 0, 0)));   // inside the ring: turning
+		LevelScene.Touch(TouchPhase.Began, scene.ScreenOf(at + new Vector3(8, 0, 0)));   // inside the ring: turning
 		Assert.Equal(HumanPlacement.PlacementMode.Rotating, scene.Placement.Mode);
-		Touch(TouchPhase.Moved, scene.ScreenOf(at + new Vector3(0, 0, 8)), 2);
-		Touch(TouchPhase.Ended, scene.ScreenOf(at + new Vector3(0, 0, 8)));
+		LevelScene.Touch(TouchPhase.Moved, scene.ScreenOf(at + new Vector3(0, 0, 8)), 2);
+		LevelScene.Touch(TouchPhase.Ended, scene.ScreenOf(at + new Vector3(0, 0, 8)));
 		Assert.Equal(0f, (blockade.transform.forward - new Vector3(-1, 0, 0)).magnitude, 3);
 		Tap(scene.ScreenOf(new Vector3(5, 0, 5)));                 // outside the ring: set down
 		Assert.True(blockade.m_bPlacementCommitted);
@@ -205,14 +179,14 @@ public class LevelTests : GameTest
 		Tap(scene.ScreenOf(at));
 		Frames(1);
 		Assert.Equal("50", scene.RepairButton.Text);               // what is missing of its repair cost
-		Press(scene.RepairButton);
+		Ui.Tap(scene.RepairButton);
 		Assert.Equal(170, scene.Placement.Funds);
 		EngineHost.Run(1f);
 		Assert.Equal(200f, blockade.m_currHealth);
 
 		Tap(scene.ScreenOf(new Vector3(5, 0, 5)));
 		Tap(scene.ScreenOf(at));
-		Press(scene.LightButton);
+		Ui.Tap(scene.LightButton);
 		Assert.True(blockade.IsBlockadeOnFire);
 		EngineHost.Run(1f);
 		Assert.InRange(blockade.m_currHealth, 197.5f, 198.5f);     // burning itself at 2 a second
@@ -237,7 +211,7 @@ public class LevelTests : GameTest
 		Input.SetButton("Select", false);
 		Frames(1);
 
-		HumanBase gunner = All<HumanBase>().Find(h => h.name == "A Gunner");
+		HumanBase gunner = LevelScene.All<HumanBase>().Find(h => h.name == "A Gunner");
 		Assert.True(gunner.m_bPlacementCommitted);
 		Assert.Equal(0f, (Field + new Vector3(0, 0, 3) - gunner.transform.position).magnitude, 3);
 		Assert.Equal(200, scene.Placement.Funds);
@@ -281,7 +255,7 @@ public class LevelTests : GameTest
 		List<NavFollower> walkers = new List<NavFollower>();
 		foreach (Vector3 start in new[] { new Vector3(5, 0, 5), new Vector3(5, 0, 6) })
 		{
-			NavFollower w = ((GameObject)Object.Instantiate(walkerType, start, Quaternion.identity)).GetComponent<NavFollower>();
+			NavFollower w = LevelScene.Spawn<NavFollower>(walkerType, start);
 			w.PrepNav(scene.Nav);
 			w.Seek(new NavTargetQuery { Target = goal });
 			walkers.Add(w);

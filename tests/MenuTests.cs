@@ -102,8 +102,7 @@ public class MenuTests : GameTest
 	static void Config()
 	{
 		Backend.BackendServer server = TestBackend.Server;   // the config asks the store for offers
-		TextAsset instabuys = new TextAsset("Name\tZiomonds\r\nVIRAL_makestronger\t5\r\nVIRAL_clearvirus\t3\r\n") { name = "Instabuys" };
-		Resources.Register("GameConfig", EngineHost.BuildPrefab(() => { GameConfig c = Ui.Add<GameConfig>("GameConfig"); c.m_configs = new[] { instabuys }; return c.gameObject; }));
+		StoreScene.Config("Instabuys", "Name\tZiomonds\r\nVIRAL_makestronger\t5\r\nVIRAL_clearvirus\t3\r\n");
 	}
 
 	// The build's levels; a loading screen holds its "Loading" object, the main menu its menu and two sub-menu scenes.
@@ -113,12 +112,7 @@ public class MenuTests : GameTest
 		Config();
 		EngineHost.Levels.Clear();
 		EngineHost.Levels.AddRange(new[] { "empty", "MainMenu", "MenuScreenStore", "MenuScreenWorldMap", "Town_1", "challengeEdit", "challengePlay", "FX_map_transition" });
-		for (int i = 0; i < 11; i++)
-		{
-			string name = "GenericLoading" + i;
-			EngineHost.Levels.Add(name);
-			EngineHost.SceneBuilders[name] = () => { loaded.Add(name); Ui.Add<LoadScreen>("LoadScreen").gameObject.tag = "Loading"; };
-		}
+		PlayScene.LoadingScreens(loaded.Add);
 		foreach (string level in EngineHost.Levels)
 		{
 			string name = level;
@@ -254,7 +248,7 @@ public class MenuTests : GameTest
 		Campaign c = new Campaign();
 		string[] names = { "Tutorials", "Bronx", "Queens", "Brooklyn", "Manhattan" };
 		UISinglePlayerMission survival = null;
-		EngineHost.BuildPrefab(() =>
+		StoreScene.RegisterCatalogue(cat =>
 		{
 			for (int i = 4; i >= 0; i--)
 			{
@@ -276,10 +270,7 @@ public class MenuTests : GameTest
 			survival = Ui.Add<UISinglePlayerMission>("Survival");
 			survival.m_levelName = "Survival_1";
 			survival.bNoEndlessVersion = true;
-			InfectedObjectCatalogue cat = Ui.Add<InfectedObjectCatalogue>("InfectedObjectCatalogue");
 			cat.m_missionDistricts = c.Infos;
-			Resources.Register("InfectedObjectCatalogue", cat.gameObject);
-			return null;
 		});
 
 		c.Main = Ui.Panels("CampaignPanels", 1, "_RootPanel", "CampaignPanel", "DistrictPanel", "Other", "UnitInventoryPanel");
@@ -612,10 +603,8 @@ public class MenuTests : GameTest
 		WorldMap w = BuildWorldMap();
 		Frames(2);
 		Vector2 at = w.Cam.WorldToScreenPoint(w.Europe.transform.position);
-		Input.SetTouches(new Touch { position = at, phase = TouchPhase.Began });
-		Frames(1);
-		Input.SetTouches(new Touch { position = at, phase = TouchPhase.Ended });
-		Frames(1);
+		LevelScene.Touch(TouchPhase.Began, at);
+		LevelScene.Touch(TouchPhase.Ended, at);
 		Input.SetTouches();
 		Assert.True(w.Map.m_camera.TargetPosition == new Vector3(10, 60, 50));
 		Assert.True(w.Europe.renderer.enabled);          // the continent lights up a moment

@@ -122,7 +122,7 @@ public class MultiplayerTests : GameTest
 		Assert.Equal("Bob", opp.m_opponentNameLabel.Text);
 
 		// ready on both sides starts the invasion; the host's clock runs this one's
-		MultiplayerScene.Tap(mp.Level.Hud.m_HUDCountdownButton);
+		Ui.Tap(mp.Level.Hud.m_HUDCountdownButton);
 		peer.Send("ready");
 		Play(mp, () => level.InvasionStarted && level.m_LevelTimer < level.m_timeToSurvive - 1f);
 
@@ -151,8 +151,8 @@ public class MultiplayerTests : GameTest
 		Play(mp, () => Time.timeScale == 1f && !mp.Level.Hud.m_HUDMPDisconnected.gameObject.active);
 
 		// this player surrenders from the pause menu: the host wins, the game's end is reported, the loss shown
-		mp.Level.Hud.OnPausePressed();
-		MultiplayerScene.Tap(mp.Pause.m_mpPausePanel.GetComponentInChildren<UIButton>());
+		Ui.Tap(mp.Level.PauseButton);
+		Ui.Tap(mp.Level.Pause.m_mpPausePanel.GetComponentInChildren<UIButton>());
 		Play(mp, () => mp.MPResults != null && mp.LoseObjects.active);
 		Assert.Equal(0, mp.Player.m_winner);
 		Assert.Equal("Bob", mp.WinnerName.Text);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class PlayTests : GameTest
 {
-	static readonly POINTER_INFO Tap = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
-
 	public override void Dispose()
 	{
 		while (PauseHandler.bIsPaused) PauseHandler.UnpauseGameNoMenu();   // the pause count is the game's static
@@ -30,7 +28,7 @@ public class PlayTests : GameTest
 		PlayerUser.Instance.SetCurrency(1000, 0);
 		HumanVIP vip = play.Scene.Vips[0];
 		vip.m_currHealth = 20f;
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 
 		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
 		for (int use = 1; use <= 4; use++)
@@ -38,7 +36,7 @@ public class PlayTests : GameTest
 			RunUntil(() => msgs.CurrentPanel == play.Offer.m_myPanel, 5f, 0.25f);
 			play.Offer.gameObject.SendMessage("OnPanelEnable");      // as the panel does when it comes in
 			Assert.Equal(use <= 3 ? "FREE!" : "100", play.Offer.m_instabuyCost.Text);
-			play.BuyButton.OnInput(Tap);
+			Ui.Tap(play.BuyButton);
 			Assert.Null(play.Scene.Level.m_currInstabuy);
 			Assert.Equal(use <= 3 ? 1000 : 900, PlayerUser.Instance.PlayerData["zollars"].AsInt());
 			if (use == 1) Assert.Equal(30f, vip.m_currHealth);    // healed by half its health now
@@ -52,19 +50,15 @@ public class PlayTests : GameTest
 	{
 		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
 		RunUntil(() => msgs.CurrentPanel == play.Offer.m_myPanel, 5f, 0.25f);
-		play.BuyButton.OnInput(Tap);
+		Ui.Tap(play.BuyButton);
 		Frames(2);
 	}
 
 	// A finger down, dragging and up at a point of the ground, as the touch screen gives it.
 	static void Place(PlayScene play, Vector3 world)
 	{
-		Vector2 at = play.Scene.ScreenOf(world);
 		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Moved, TouchPhase.Ended })
-		{
-			Input.SetTouches(new Touch { position = at, phase = phase });
-			Frames(1);
-		}
+			LevelScene.Touch(phase, play.Scene.ScreenOf(world));
 	}
 
 	[Fact]
@@ -78,9 +72,9 @@ public class PlayTests : GameTest
 		});
 		PlayScene play = Level(artillery);
 		play.Scene.Load();
-		InfectedBase near = ((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 10), Quaternion.identity)).GetComponent<InfectedBase>();
-		InfectedBase far = ((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 20), Quaternion.identity)).GetComponent<InfectedBase>();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		InfectedBase near = LevelScene.Spawn<InfectedBase>(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 10));
+		InfectedBase far = LevelScene.Spawn<InfectedBase>(LevelScene.Zombie(speed: 0f), new Vector3(10, 0, 20));
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Place(play, new Vector3(10, 0, 7));                   // the marker sits a little ahead of the finger
 		Power_PlacementProxy proxy = (Power_PlacementProxy)Object.FindObjectOfType(typeof(Power_PlacementProxy));
@@ -100,7 +94,7 @@ public class PlayTests : GameTest
 		PlayScene play = Level(beacon);
 		play.Scene.Waves.Add(new LevelScene.Wave { at = new Vector3(15, 0, 5), prefab = LevelScene.Zombie(speed: 2f), time = 14f });
 		play.Scene.Load();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Place(play, new Vector3(5, 0, 2));
 		Power_PlacementProxy proxy = (Power_PlacementProxy)Object.FindObjectOfType(typeof(Power_PlacementProxy));
@@ -121,7 +115,7 @@ public class PlayTests : GameTest
 		});
 		PlayScene play = Level(rally);
 		play.Scene.Load();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Place(play, new Vector3(20, 0, 12));
 		HumanVIP vip = play.Scene.Vips[0];
@@ -149,8 +143,8 @@ public class PlayTests : GameTest
 		play.Scene.Load();
 		List<InfectedBase> infected = new List<InfectedBase>();
 		for (int i = 0; i < 3; i++)
-			infected.Add(((GameObject)Object.Instantiate(LevelScene.Zombie(speed: 0f, dps: 0f), new Vector3(28 + i * 2, 0, 32), Quaternion.identity)).GetComponent<InfectedBase>());
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+			infected.Add(LevelScene.Spawn<InfectedBase>(LevelScene.Zombie(speed: 0f, dps: 0f), new Vector3(28 + i * 2, 0, 32)));
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Assert.True(pad.IsHeliActive);
 		Frames(180);
@@ -170,8 +164,8 @@ public class PlayTests : GameTest
 		});
 		PlayScene play = Level(scorch);
 		play.Scene.Load();
-		InfectedBase zombie = ((GameObject)Object.Instantiate(LevelScene.Zombie(health: 100f, speed: 0f), new Vector3(10, 0, 10), Quaternion.identity)).GetComponent<InfectedBase>();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		InfectedBase zombie = LevelScene.Spawn<InfectedBase>(LevelScene.Zombie(health: 100f, speed: 0f), new Vector3(10, 0, 10));
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Power_ScorchedEarth fireAt = (Power_ScorchedEarth)Object.FindObjectOfType(typeof(Power_ScorchedEarth));
 		Assert.Equal(zombie.transform.position, fireAt.transform.position);
@@ -188,7 +182,7 @@ public class PlayTests : GameTest
 		Power_SlowTime slow = PlayScene.Power<Power_SlowTime>("Slow", 6, p => { p.m_timeScale = 0.25f; p.m_duration = 1f; p.m_timeLerpFactor = 15f; });
 		PlayScene play = Level(slow);
 		play.Scene.Load();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Frames(10);
 		Assert.Equal(0.25f, Time.timeScale);
@@ -206,7 +200,7 @@ public class PlayTests : GameTest
 			(go, h) => h.m_upgradeCostsTime = new[] { new HumanBase.UpgradeCostsTime(60, 1f) }), new Vector3(10, 0, 10)));
 		play.Scene.Load();
 		HumanBase guard = play.Scene.Units[0];
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Assert.Equal(1, guard.UpgradeLevel);
 		Frames(70);
@@ -233,7 +227,7 @@ public class PlayTests : GameTest
 		Assert.False(play.VipButtons[1].gameObject.active);                                         // no second VIP
 		Assert.Equal("0:04", play.Scene.Hud.m_HUDCountdownTime.Text);
 
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		Frames(40);
 		Assert.True(play.Scene.Level.InvasionStarted);
 		Assert.False(play.Scene.Hud.m_HUDCountdownButton.gameObject.active);
@@ -249,7 +243,7 @@ public class PlayTests : GameTest
 		Assert.Same(guard, bar.m_unit);
 		Assert.Equal(0.5f, bar.m_healthBar.Value);
 
-		play.VipButtons[0].GetComponent<UIButton>().OnInput(Tap);                                  // the camera goes to the VIP
+		Ui.Tap(play.VipButtons[0].GetComponent<UIButton>());                                  // the camera goes to the VIP
 		Assert.Equal(new Vector3(vip.transform.position.x, 30f, vip.transform.position.z), play.Scene.Cam.GetComponent<SkyCam>().TargetPosition);
 
 		play.Scene.Hud.DisplayMessage("Hold on", 1f);
@@ -262,28 +256,28 @@ public class PlayTests : GameTest
 	[Fact]
 	public void PauseStopsTheLevelAndResumeGoesOn()
 	{
-		PlayScene play = Level().PauseMenu();
-		play.Scene.Load();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		PlayScene play = Level();
+		play.Scene.PauseMenu().Load();
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		Frames(2);
-		play.PauseButton.OnInput(Tap);
+		Ui.Tap(play.Scene.PauseButton);
 		float timer = play.Scene.Level.m_LevelTimer;
 		Frames(10);
 		Assert.True(PauseHandler.bIsPaused);
 		Assert.Equal(0f, Time.timeScale);
-		Assert.Same(play.Pause.m_pausePanel, play.Pause.m_panelMgr.CurrentPanel);
+		Assert.Same(play.Scene.Pause.m_pausePanel, play.Scene.Pause.m_panelMgr.CurrentPanel);
 		Assert.Equal(timer, play.Scene.Level.m_LevelTimer);
 
-		play.PauseButtons[0].OnInput(Tap);                       // resume
+		Ui.Tap(play.Scene.PauseButtons[0]);                       // resume
 		Frames(10);
 		Assert.False(PauseHandler.bIsPaused);
 		Assert.Equal(1f, Time.timeScale);
-		Assert.Null(play.Pause.m_panelMgr.CurrentPanel);
+		Assert.Null(play.Scene.Pause.m_panelMgr.CurrentPanel);
 		Assert.True(play.Scene.Level.m_LevelTimer < timer);
 
 		Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1);   // the back key pauses
 		Assert.True(PauseHandler.bIsPaused);
-		play.PauseButtons[3].OnInput(Tap);                       // quit
+		Ui.Tap(play.Scene.PauseButtons[3]);                       // quit
 		Assert.False(PauseHandler.bIsPaused);
 		Assert.True(EngineHost.QuitRequested);
 	}
@@ -291,19 +285,19 @@ public class PlayTests : GameTest
 	[Fact]
 	public void PauseMenuRestartsTheMissionOrGoesBackToTheMenu()
 	{
-		PlayScene play = Level().PauseMenu().Campaign();
-		play.Scene.Load();
+		PlayScene play = Level().Campaign();
+		play.Scene.PauseMenu().Load();
 		LevelSetup first = play.Scene.Level;
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
-		play.PauseButton.OnInput(Tap);
-		play.PauseButtons[1].OnInput(Tap);                       // restart
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
+		Ui.Tap(play.Scene.PauseButton);
+		Ui.Tap(play.Scene.PauseButtons[1]);                       // restart
 		RunUntil(() => first == null && LevelSetup.theLevel != null && Application.loadedLevelName == LevelScene.Mission);
 		Frames(2);
 		Assert.False(LevelSetup.theLevel.InvasionStarted);
 		Assert.Equal(1f, Time.timeScale);
 
-		play.PauseButton.OnInput(Tap);
-		play.PauseButtons[2].OnInput(Tap);                       // back to the menu
+		Ui.Tap(play.Scene.PauseButton);
+		Ui.Tap(play.Scene.PauseButtons[2]);                       // back to the menu
 		RunUntil(() => Application.loadedLevelName == "MainMenu");
 		Assert.False(PauseHandler.bIsPaused);
 	}
@@ -331,7 +325,7 @@ public class PlayTests : GameTest
 		play.Scene.Load();
 		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
 		GlobalSettings.Instance.SetValue("NewGoalUnlocks", "FirstBlood");   // as the goal left it when it unlocked
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		RunUntil(() => play.ResultsFsm != null && play.ResultsFsm.Fsm.m_sentEvents.Contains("POST_VIPS_NEXT"));
 		Frames(2);
 		EvvolorNode pd = PlayerUser.Instance.PlayerData;
@@ -369,7 +363,7 @@ public class PlayTests : GameTest
 		play.Scene.Load();
 		PlayerUser.Instance.PlayerData["level"].SetValue(5);
 		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		RunUntil(() => play.Results != null && play.Results.m_panels.CurrentPanel != null);
 		Frames(2);
 		Assert.False(play.Scene.Level.GameWon);
@@ -402,13 +396,7 @@ public class PlayTests : GameTest
 		Assert.True(tut.GetComponentInChildren<LineRenderer>().enabled);
 		tut.CheckPlacedAttacker();
 		Assert.Empty(fsm.Fsm.m_sentEvents);
-		Input.SetTouches(new Touch { phase = TouchPhase.Began, position = play.Scene.ButtonScreen }); Frames(1);
-		play.Scene.UnitButtons[0].OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
-		foreach (TouchPhase phase in new[] { TouchPhase.Moved, TouchPhase.Ended })
-		{
-			Input.SetTouches(new Touch { phase = phase, position = play.Scene.ScreenOf(new Vector3(25, 0, 12)) });
-			Frames(2);
-		}
+		play.Scene.DragOut(0, new Vector3(25, 0, 12));
 		tut.CheckPlacedAttacker();
 		Assert.Equal(new[] { "NEXT_TUTORIAL" }, fsm.Fsm.m_sentEvents);
 		Assert.Equal(1, PlayerUser.Instance.PlayerData["extra"]["sawIntro"].AsInt());
@@ -421,7 +409,7 @@ public class PlayTests : GameTest
 		tut.UpauseGameTimer();
 		tut.CheckForSetupDone();
 		Assert.Single(fsm.Fsm.m_sentEvents);
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		tut.CheckForSetupDone();
 		Assert.Equal(2, fsm.Fsm.m_sentEvents.Count);
 	}
@@ -479,7 +467,7 @@ public class PlayTests : GameTest
 		PlayerUser.Instance.PlayerData["extra"]["maxwave"].SetValue(2);
 		PlayerUser.Instance.PlayerData["level"].SetValue(5);
 		LevelSetup_Survival level = (LevelSetup_Survival)play.Scene.Level;
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		float health = 0f;
 		for (int wave = 1; wave <= 3; wave++)
 		{
@@ -545,7 +533,7 @@ public class PlayTests : GameTest
 		UIZollarManager shop = StoreScene.Zollars();
 		PlayerUser.Instance.PlayerData["extra"]["power2"].SetValue(3);       // the free uses are gone
 		PlayerUser.Instance.SetCurrency(99, 0);
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		BuyOffered(play);
 		Assert.True(PauseHandler.bIsPaused);
 		Assert.Equal("ZollarsPanel", shop.GetComponent<UIPanelManager>().CurrentPanel.name);
@@ -562,7 +550,7 @@ public class PlayTests : GameTest
 		PlayScene play = Level(heal);
 		play.Scene.Load();
 		UIPanelManager msgs = play.Scene.Hud.m_InGameMsgPanelObj.GetComponent<UIPanelManager>();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		RunUntil(() => msgs.CurrentPanel != null, 5f, 0.25f);
 		play.Offer.gameObject.SendMessage("OnPanelEnable");
 		Assert.Equal("2.00", play.Offer.m_instabuyTime.Text);
@@ -618,7 +606,7 @@ public class PlayTests : GameTest
 		int zollars = PlayerUser.Instance.PlayerData["zollars"].AsInt();
 		Frames(2);
 		play.Scene.Vips[1].TakeDamage(1000f, null);
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		RunUntil(() => play.ResultsFsm != null && play.ResultsFsm.Fsm.m_sentEvents.Contains("POST_VIPS_NEXT"));
 		Frames(2);
 		Assert.Equal("+87", play.Results.m_gainedExp.Text);     // a third of the mission's 250
@@ -657,15 +645,15 @@ public class PlayTests : GameTest
 		UIButton vipButton = play.VipButtons[0].GetComponent<UIButton>();
 		tut.HijaackVIPPanel();
 		tut.DisableReadyButton();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		Assert.False(play.Scene.Level.InvasionStarted);
 		Assert.NotEqual(30f, play.Scene.Cam.GetComponent<SkyCam>().TargetPosition.y);
-		vipButton.OnInput(Tap);
+		Ui.Tap(vipButton);
 		Assert.Equal(new[] { "NEXT_TUTORIAL" }, tut.GetComponent<PlayMakerFSM>().Fsm.m_sentEvents);
 		Assert.Equal(30f, play.Scene.Cam.GetComponent<SkyCam>().TargetPosition.y);   // and the press did what it does
 		Assert.Same(play.VipButtons[0], vipButton.scriptWithMethodToInvoke);
 		tut.EnableReadyButton();
-		play.Scene.Hud.m_HUDCountdownButton.OnInput(Tap);
+		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		Assert.True(play.Scene.Level.InvasionStarted);
 	}
 

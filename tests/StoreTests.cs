@@ -78,8 +78,8 @@ public class StoreTests : GameTest
 		{
 			store.gameObject.SendMessage("OnPanelEnable");     // as the panel's FSM does when it comes in
 			Frames(2);
-			StoreScene.Tap(ListButton(store.m_unitsList, item));
-			StoreScene.Tap(button == null ? store.m_buyButton : store.m_unlocknbuyButton);
+			Ui.Tap(ListButton(store.m_unitsList, item));
+			Ui.Tap(button == null ? store.m_buyButton : store.m_unlocknbuyButton);
 			Frames(3);
 		};
 		buy(humans, "Gunner", null);
@@ -147,8 +147,8 @@ public class StoreTests : GameTest
 		PlayerUser.Instance.SetCurrency(0, 50);
 		humans.gameObject.SendMessage("OnPanelEnable");
 		Frames(2);
-		StoreScene.Tap(ListButton(humans.m_unitsList, "UnlockAll"));
-		StoreScene.Tap(humans.m_buyButton);
+		Ui.Tap(ListButton(humans.m_unitsList, "UnlockAll"));
+		Ui.Tap(humans.m_buyButton);
 		Frames(3);
 		Assert.Equal(0, Ziomonds);
 		Assert.True(u[7].IsUnlocked() && u[7].HasPurchased());         // level 10 tank bought with the rest
@@ -174,9 +174,9 @@ public class StoreTests : GameTest
 		PlayerUser.Instance.SetCurrency(0, 20);
 		EngineHost.Run(0.6f);                                         // the roster fills its lists after half a second
 
-		StoreScene.Tap(ListButton(roster.m_unitsList, "Gunner"));
+		Ui.Tap(ListButton(roster.m_unitsList, "Gunner"));
 		UpgradePanelManager panel = UpgradePanelManager.Instance;
-		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
+		Ui.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
 		Assert.Equal("Gunner, Damage", panel.m_currentlyUpgradingLabel.Text);
 		Assert.Equal("2", panel.m_missionsLeftLabel.Text);
 		Assert.Equal("8", panel.m_upgradeNowButton.Text);
@@ -188,9 +188,9 @@ public class StoreTests : GameTest
 		Assert.Equal(1, info.GetUpgradedLevel(Cat.UnitInfo.eUpgradeAttributes.Damage));
 
 		panel.OnCompleteOK();
-		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
+		Ui.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Damage]);
 		Assert.Equal("4", panel.m_missionsLeftLabel.Text);            // each level takes twice the missions
-		StoreScene.Tap(panel.m_upgradeNowButton);
+		Ui.Tap(panel.m_upgradeNowButton);
 		Assert.Equal(4, Ziomonds);                                    // 4 x 2^2 ziomonds to finish now
 		Assert.Equal(2, info.GetUpgradedLevel(Cat.UnitInfo.eUpgradeAttributes.Damage));
 		Assert.Equal("nothing", panel.m_currentlyUpgradingLabel.Text);
@@ -210,9 +210,9 @@ public class StoreTests : GameTest
 		spewer.m_recommendedDefense = shotgun;
 		Cat catalogue = StoreScene.Catalogue(infos.ToArray());
 		catalogue.m_infectedUnits = new[] { spewer.gameObject };
-		DistrictInfo bronx = StoreScene.Add<DistrictInfo>("Bronx");
+		DistrictInfo bronx = Ui.Add<DistrictInfo>("Bronx");
 		bronx.m_districtName = "Bronx";
-		bronx.m_missions = new[] { StoreScene.Add<UISinglePlayerMission>("bronx1", bronx.transform) };
+		bronx.m_missions = new[] { Ui.Add<UISinglePlayerMission>("bronx1", bronx.transform) };
 		bronx.m_missions[0].m_levelName = "bronx1_gameplay";
 		bronx.m_missions[0].m_missionNumber = 1;
 		catalogue.m_missionDistricts = new[] { bronx };
@@ -226,7 +226,7 @@ public class StoreTests : GameTest
 		Assert.Equal("Spewer", threat.m_infectecdNameText.Text);          // the mission's new enemy, once
 		Assert.Equal("300", threat.m_humanCostText.Text);
 		Assert.True(threat.m_buyAreaCanPurchase.active && Extra["_threat_Spewer"].AsBool());
-		StoreScene.Tap(threat.m_humanBuyButton);
+		Ui.Tap(threat.m_humanBuyButton);
 		Frames(2);
 		Assert.Equal(700, Zollars);
 		Assert.Null(threat.GetComponent<UIPanelManager>().CurrentPanel);
@@ -234,12 +234,12 @@ public class StoreTests : GameTest
 
 		foreach (string name in names)
 		{
-			StoreScene.Tap(ListButton(inventory.m_unitsList, name));
-			StoreScene.Tap(inventory.m_addButton);
+			Ui.Tap(ListButton(inventory.m_unitsList, name));
+			Ui.Tap(inventory.m_addButton);
 		}
 		for (int i = 0; i < 6; i++) Assert.Equal(names[i], Extra["invSlot_" + i + "_Singleplayer"].AsString());
 		Assert.False(Extra.ContainsKey("invSlot_0_Multiplayer"));
-		StoreScene.Tap(inventory.m_inventoryIconDrop.m_disableButtonWhenNoUnits);
+		Ui.Tap(inventory.m_inventoryIconDrop.m_disableButtonWhenNoUnits);
 		Assert.Equal(names[..6], Level_UnitSelection.Instance.m_unitNames);
 		Level_UnitSelection.Instance.ClearUnits();
 		InventoryManager.SetUnitSelectionFromSaved(InventoryManager.SaveSlot.Singleplayer);   // as the results screen does
@@ -252,7 +252,7 @@ public class StoreTests : GameTest
 	{
 		const MktItemCatalogue.eCategory virus = MktItemCatalogue.eCategory.VIRUS;
 		Resources.Register("virusGreen", EngineHost.BuildPrefab(() => new GameObject("virusGreen").AddComponent<MktItemBase>().gameObject));
-		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		MktItemCatalogue items = Ui.Add<MktItemCatalogue>("Viruses");
 		items.m_items = new[] { StoreScene.Item(virus, "virusGreen", 1, 0, 0), StoreScene.Item(virus, "virusRed", 1, 200, 0),
 			StoreScene.Item(virus, "virusGold", 5, 0, 10, 12), StoreScene.Item(MktItemCatalogue.eCategory.OUTFIT, "outfitCape", 1, 100, 0) };
 		StoreScene.Zollars();
@@ -264,30 +264,30 @@ public class StoreTests : GameTest
 		Frames(2);
 		Assert.Equal(4, store.m_scrollList.Count);                      // three viruses and the buy-all
 
-		StoreScene.Tap(store.m_scrollList.GetItem(1).gameObject.GetComponentInChildren<UIListButton>());
+		Ui.Tap(store.m_scrollList.GetItem(1).gameObject.GetComponentInChildren<UIListButton>());
 		Assert.True(applier.m_buyButton.gameObject.active && !applier.m_applyButton.gameObject.active);
-		StoreScene.Tap(applier.m_buyButton);
+		Ui.Tap(applier.m_buyButton);
 		Assert.Equal(800, Zollars);
 		Assert.True(Extra["OwndCust_virusRed"].AsBool());
 		Assert.Equal("virusRed", Extra["Items_VIRUS"].AsString());
-		StoreScene.Tap(store.m_scrollList.GetItem(2).gameObject.GetComponentInChildren<UIListButton>());
+		Ui.Tap(store.m_scrollList.GetItem(2).gameObject.GetComponentInChildren<UIListButton>());
 		Assert.Equal("12", applier.m_unlockNBuyButton.Text);             // level 5 virus at level 1: unlock and buy
-		StoreScene.Tap(applier.m_unlockNBuyButton);
+		Ui.Tap(applier.m_unlockNBuyButton);
 		Assert.Equal(188, Ziomonds);
-		StoreScene.Tap(store.m_scrollList.GetItem(0).gameObject.GetComponentInChildren<UIListButton>());
-		StoreScene.Tap(applier.m_applyButton);
+		Ui.Tap(store.m_scrollList.GetItem(0).gameObject.GetComponentInChildren<UIListButton>());
+		Ui.Tap(applier.m_applyButton);
 		Assert.Equal("virusGreen", Extra["Items_VIRUS"].AsString());
 		Assert.Equal("virusGreen", applier.m_mktZombie.GetComponentInChildren<MktItemBase>().m_mktItemInternalName);
 
 		string sent = MktZombieSave.GetMktZombieNetworkString();
 		Assert.Equal("bodySportsFan|virusGreen", sent);
-		MktZombie other = StoreScene.Add<MktZombie>("opponent");
+		MktZombie other = Ui.Add<MktZombie>("opponent");
 		Frames(1);
 		other.ApplyNetworkString(sent);
 		Assert.Equal("virusGreen", other.GetComponentInChildren<MktItemBase>().m_mktItemInternalName);
 
-		StoreScene.Tap(store.m_scrollList.GetItem(3).gameObject.GetComponentInChildren<UIButton>());
-		StoreScene.Tap(UIZollarManager.Instance.m_buyConfirmManager.m_buyButton);
+		Ui.Tap(store.m_scrollList.GetItem(3).gameObject.GetComponentInChildren<UIButton>());
+		Ui.Tap(UIZollarManager.Instance.m_buyConfirmManager.m_buyButton);
 		EngineHost.Run(0.6f);
 		Assert.Equal(38, Ziomonds);
 		Assert.True(Extra["OwndCust_outfitCape"].AsBool());
@@ -295,22 +295,14 @@ public class StoreTests : GameTest
 		Assert.False(Logged("Exception"));
 	}
 
-	static UIButton MethodButton(string name, MonoBehaviour script, string method)
-	{
-		UIButton button = StoreScene.Button<UIButton>(name, script.transform);
-		button.scriptWithMethodToInvoke = script;
-		button.methodToInvoke = method;
-		return button;
-	}
-
 	[Fact]
 	public void CurrencyPacksComeFromTheBackendAndAnUnpaidPurchaseShowsTheFailure()
 	{
 		typeof(UIZollarManager).GetField("m_lastExchangeList", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		UIZollarManager shop = StoreScene.Zollars();
-		UIButton open = MethodButton("more", StoreScene.Add<UIZollarPanelRequester>("topBar"), "OnRequestZollarPanel");
-		UIButton video = MethodButton("video", shop, "OnAdColony");
-		UIButton offers = MethodButton("offers", StoreScene.Add<TapjoyOfferwallMgr>("offerWall"), "OnOpenOfferWall");
+		UIButton open = Ui.Button("more", Ui.Add<UIZollarPanelRequester>("topBar"), "OnRequestZollarPanel");
+		UIButton video = Ui.Button("video", shop, "OnAdColony");
+		UIButton offers = Ui.Button("offers", Ui.Add<TapjoyOfferwallMgr>("offerWall"), "OnOpenOfferWall");
 		PlayerUser.Instance.SetCurrency(100, 1);
 		RunUntil(() => shop.m_scrollList.Count > 0);
 
@@ -321,19 +313,19 @@ public class StoreTests : GameTest
 		Assert.Equal("$4.99", sack.transform.Find("Cost_text").GetComponent<SpriteText>().Text);
 		Assert.Equal("Vault of Zollars", column.Find("Buy Zollars").GetComponent<UIButton>().Text);
 
-		StoreScene.Tap(open);
+		Ui.Tap(open);
 		UIPanelManager panels = shop.GetComponent<UIPanelManager>();
 		Assert.Equal("ZollarsPanel", panels.CurrentPanel.name);
-		StoreScene.Tap(sack);
+		Ui.Tap(sack);
 		Assert.Equal("ProcessingPanel", panels.CurrentPanel.name);
 		Frames(3);                                                      // billing answers: not paid
 		Assert.Equal("In-App Billing Failed.  Please try again later.", EtceteraAndroid.OpenAlert.Title);
 		Assert.Equal("ZollarsPanel", panels.CurrentPanel.name);
 		EtceteraAndroid.PressAlertButton("OK");
 
-		StoreScene.Tap(video);
+		Ui.Tap(video);
 		Assert.Equal("You've already watched all the videos for today, come back tomorrow", EtceteraAndroid.OpenAlert.Message);
-		StoreScene.Tap(offers);
+		Ui.Tap(offers);
 		Frames(2);
 		Assert.True(Logged("no offers"));
 		Assert.Equal(100, Zollars);
@@ -348,7 +340,7 @@ public class StoreTests : GameTest
 		sniper.m_unitName = new LocalizedString("Sniper");
 		Cat catalogue = StoreScene.Catalogue(new[] { StoreScene.Unit(sniper, 1, 0, 10), StoreScene.Unit(tank, 3, 500, 0),
 			StoreScene.Unit(StoreScene.Unit<HumanBlockade>("Bus"), 3, 400, 0) });
-		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		MktItemCatalogue items = Ui.Add<MktItemCatalogue>("Viruses");
 		items.m_items = new[] { StoreScene.Item(MktItemCatalogue.eCategory.VIRUS, "virusRed", 2, 200, 0) };
 		PlayerUser.Instance.SetCurrency(0, 10);
 		PlayerUser.Instance.PlayerData["level"].SetValue(3);
@@ -364,15 +356,15 @@ public class StoreTests : GameTest
 		Assert.Equal("8", sale.m_newAmountText.Text);
 		Assert.Equal("SAVE 33%", sale.m_salePercText.Text);
 		Assert.Equal("Sniper", sale.m_buyItem.m_itemNameSpriteText.Text);
-		StoreScene.Tap(sale.m_buyItem.m_buyButton);
+		Ui.Tap(sale.m_buyItem.m_buyButton);
 		EngineHost.Run(0.5f);
 		Assert.Equal(2, Ziomonds);
 		Assert.True(catalogue.m_units[0].HasPurchased());
 		Assert.Null(sale.m_panelMgr.CurrentPanel);
 
-		NewItemNotifyMgr notify = StoreScene.Add<NewItemNotifyMgr>("storeFront");
+		NewItemNotifyMgr notify = Ui.Add<NewItemNotifyMgr>("storeFront");
 		GameObject[] badges = new GameObject[7];
-		for (int i = 0; i < badges.Length; i++) badges[i] = StoreScene.Go("badge" + i, notify.transform);
+		for (int i = 0; i < badges.Length; i++) badges[i] = Ui.Go("badge" + i, notify.transform);
 		notify.m_customizeNotify = badges[0];
 		notify.m_fightingNotify = badges[1];
 		notify.m_vehicleNotify = badges[2];
@@ -440,7 +432,7 @@ public class StoreTests : GameTest
 		HumanBase tank = StoreScene.Unit<HumanBase>("Tank");
 		MPAttackDef rage = StoreScene.Unit<MPAttackDef_Rage>("Rage");
 		StoreScene.Catalogue(new[] { StoreScene.Unit(tank, 1, 300, 0) }, StoreScene.Info(new Cat.MPAttackInfo(rage), 9, 0, 5, 9));
-		MktItemCatalogue items = StoreScene.Add<MktItemCatalogue>("Viruses");
+		MktItemCatalogue items = Ui.Add<MktItemCatalogue>("Viruses");
 		items.m_items = new[] { StoreScene.Item(MktItemCatalogue.eCategory.VIRUS, "virusRed", 1, 200, 0) };
 		WhileServed("offers", () => GameConfig.Instance.m_offerData.ContainsKey("Tank"), Offer("Tank", 250, 0, 20), Offer("virusRed", 150, 0, 0));
 		Assert.Equal(150, items.m_items[0].price);
@@ -468,13 +460,13 @@ public class StoreTests : GameTest
 		Assert.Equal("225", unlocked.m_itemNewCostSpriteText.Text);
 		Assert.Equal("SAVE 10%", unlocked.m_saveSpriteText.Text);
 		Assert.True(unlocked.m_oldCostStrikethroughText2.active && !unlocked.m_oldCostStrikethroughText1.active);
-		StoreScene.Tap(unlocked.m_buyButton);
+		Ui.Tap(unlocked.m_buyButton);
 		Assert.Equal(775, Zollars);
 		Assert.False(BuyConfirmManager.m_bNewItemDiscounted);
 		locked.SetPurchasableItem(rage, "saleNotifyPanel");            // an attack still locked: unlock and buy
 		Assert.True(locked.m_unlockNBuyButton.gameObject.active);
 		int shown = int.Parse(locked.m_itemOldCostSpriteText.Text);
-		StoreScene.Tap(locked.m_unlockNBuyButton);
+		Ui.Tap(locked.m_unlockNBuyButton);
 		Assert.Equal(shown, 20 - Ziomonds);
 	}
 
@@ -583,7 +575,7 @@ public class StoreTests : GameTest
 		StoreScene.UpgradePanel();
 		UpgradePanelManager panel = UpgradePanelManager.Instance;
 		panel.BringIn(gunner);
-		StoreScene.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Health]);
+		Ui.Tap(panel.m_upgradeButtons[(int)Cat.UnitInfo.eUpgradeAttributes.Health]);
 		catalogue.ForceUpgradeNow();
 		Assert.Equal(25f, gunner.m_Health);
 		panel.UpdateData();

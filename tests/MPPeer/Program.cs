@@ -45,13 +45,13 @@ public static class Program
 					case "login": PlayerUser.Instance.AuthTransaction("id", w[1], "Peer"); loggingIn = true; break;
 					case "match": scene.Lobby(float.Parse(w[1])).QuickMatch.StartQuickMatch(); break;
 					case "lobbyready": scene.Player.SetLobbyReady(); break;
-					case "ready": MultiplayerScene.Tap(scene.Level.Hud.m_HUDCountdownButton); break;
+					case "ready": Ui.Tap(scene.Level.Hud.m_HUDCountdownButton); break;
 					case "attack": scene.SendAttack(int.Parse(w[1])); break;
 					case "sell": scene.SellGuard(); break;
 					case "killvip": scene.Level.Vips[0].TakeDamage(scene.Level.VipHealth * 2f, null); break;
 					case "pause": EngineHost.PauseApp(true); break;
 					case "resume": EngineHost.PauseApp(false); break;
-					case "surrender": MultiplayerScene.Tap(scene.Pause.m_mpPausePanel.GetComponentInChildren<UIButton>()); break;
+					case "surrender": Ui.Tap(scene.Level.Pause.m_mpPausePanel.GetComponentInChildren<UIButton>()); break;
 					case "drop": Environment.Exit(0); break;
 					case "quit": return 0;
 				}

@@ -2,7 +2,6 @@
 // "challengePlay" (the level's systems: LevelSetup, HumanPlacement with its placement mesh and camera, civilians, creep
 // schedule), "challengeGUI" (ChallengeEditUi with its tool buttons, timeline, spawn palette, number and blocker panels),
 // and the catalogue's prefabs a challenge names.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,47 +23,31 @@ public class ChallengeScene
 		return scene;
 	}
 
-	static GameObject Prefab(string name, Action<GameObject> fill)
-	{
-		return EngineHost.BuildPrefab(() => { GameObject go = new GameObject(name); fill(go); return go; });
-	}
-
-	static T Child<T>(GameObject parent, string name, Vector3 localPos) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		go.transform.localPosition = localPos;
-		return go.AddComponent<T>();
-	}
-
 	void MakeCatalogue()
 	{
-		Gunner = Prefab("Gunner", go => go.AddComponent<HumanBase>());
-		EmitterGizmo = Prefab("EmitterGizmoPrefab", go => { go.AddComponent<SphereCollider>().radius = 1f; go.AddComponent<EmitCreepsGizmo>(); });
-		Emitter = Prefab("EmitterPrefab", go => go.AddComponent<EmitCreeps>());
-		Zombie = Prefab("Zombie", go => go.AddComponent<SphereCollider>());
-		GameObject widget = Prefab("moveWidget", go => { });
-		Vip = Prefab("VIP", go =>
+		Gunner = LevelScene.Prefab("Gunner", go => go.AddComponent<HumanBase>());
+		EmitterGizmo = LevelScene.Prefab("EmitterGizmoPrefab", go => { go.AddComponent<SphereCollider>().radius = 1f; go.AddComponent<EmitCreepsGizmo>(); });
+		Emitter = LevelScene.Prefab("EmitterPrefab", go => go.AddComponent<EmitCreeps>());
+		Zombie = LevelScene.Prefab("Zombie", go => go.AddComponent<SphereCollider>());
+		GameObject widget = LevelScene.Prefab("moveWidget", go => { });
+		Vip = LevelScene.Prefab("VIP", go =>
 		{
 			go.AddComponent<SphereCollider>().radius = 1f;
 			go.AddComponent<HumanVIP>().m_moveWidgetPrefab = widget;
 		});
-		Taxi = Prefab("Taxi", go => { go.AddComponent<BoxCollider>().size = new Vector3(2, 2, 4); go.AddComponent<HumanBlockade>(); });
-		GameObject catalogue = Prefab("InfectedObjectCatalogue", go =>
+		Taxi = LevelScene.Prefab("Taxi", go => { go.AddComponent<BoxCollider>().size = new Vector3(2, 2, 4); go.AddComponent<HumanBlockade>(); });
+		StoreScene.RegisterCatalogue(cat =>
 		{
-			InfectedObjectCatalogue cat = go.AddComponent<InfectedObjectCatalogue>();
 			cat.m_infectedUnits = new[] { Zombie };
 			cat.m_otherObjects = new[] { Gunner, EmitterGizmo, Emitter, Vip, Taxi };
 		});
-		Resources.Register("InfectedObjectCatalogue", catalogue);
-		Resources.Register("GameConfig", Prefab("GameConfig", go =>
-			go.AddComponent<GameConfig>().m_configs = new[] { new TextAsset("Mission\texp\r\n") { name = "Missions" } }));
+		StoreScene.Config("Missions", "Mission\texp\r\n");
 	}
 
 	// The base level: a 100 by 100 walkable square around the origin, its mesh (lying in the mesh's XY plane) for the placement collider.
 	static void BuildLevel()
 	{
-		NavMesh nav = (NavMesh)UnityEngine.Object.Instantiate(Prefab("_NavMesh", go =>
+		NavMesh nav = (NavMesh)UnityEngine.Object.Instantiate(LevelScene.Prefab("_NavMesh", go =>
 		{
 			NavMesh nm = go.AddComponent<NavMesh>();
 			nm.m_meshVerts = new List<Vector3> { new Vector3(-50, 0, -50), new Vector3(-50, 0, 50), new Vector3(50, 0, 50), new Vector3(50, 0, -50) };
@@ -87,7 +70,7 @@ public class ChallengeScene
 		cam.transform.position = new Vector3(0, 60, 0);
 		cam.transform.rotation = Quaternion.Euler(90, 0, 0);
 
-		UnityEngine.Object.Instantiate(Prefab("LevelSetup", go =>
+		UnityEngine.Object.Instantiate(LevelScene.Prefab("LevelSetup", go =>
 		{
 			go.AddComponent<AudioSource>();
 			go.AddComponent<AudioSourceExtras>();
@@ -100,15 +83,15 @@ public class ChallengeScene
 			level.m_musicPlayer = go.AddComponent<MusicControl>();
 		}));
 
-		GameObject ring = Prefab("ring", go => go.AddComponent<MeshRenderer>());
-		GameObject projector = Prefab("vipProjector", go => go.AddComponent<Projector>());
-		GameObject root = (GameObject)UnityEngine.Object.Instantiate(Prefab("GameRoot", go =>
+		GameObject ring = LevelScene.Prefab("ring", go => go.AddComponent<MeshRenderer>());
+		GameObject projector = LevelScene.Prefab("vipProjector", go => go.AddComponent<Projector>());
+		GameObject root = (GameObject)UnityEngine.Object.Instantiate(LevelScene.Prefab("GameRoot", go =>
 		{
-			HumanPlacement hp = Child<HumanPlacement>(go, "HumanPlacement", Vector3.zero);
+			HumanPlacement hp = Ui.Add<HumanPlacement>("HumanPlacement", go.transform);
 			hp.gameObject.layer = 8;
 			hp.gameObject.AddComponent<PlacementMesh>().m_vipProjectorPrefab = projector;
 			hp.m_radiusRing = hp.m_blockerRing = ring;
-			hp.m_HUDFunds = Child<SpriteText>(go, "funds", Vector3.zero);
+			hp.m_HUDFunds = Ui.Label("funds", go.transform);
 		}));
 		root.GetComponentInChildren<HumanPlacement>().cameras = new[] { cam };
 
@@ -116,13 +99,13 @@ public class ChallengeScene
 		civilians.m_bFakeFriendsOnly = true;
 		civilians.m_fakeFriends = new[] { new CiviliansManager.FakeFriends { m_name = new LocalizedString("Pat") } };
 		civilians.m_levelStats = new[] { new CivilianIdentity.LevelStats { m_health = 100, m_zollarsValue = 500 } };
-		civilians.m_defaultFriendIcons = Prefab("friendIcons", go => go.AddComponent<PackedSprite>()).GetComponent<PackedSprite>();
+		civilians.m_defaultFriendIcons = LevelScene.Prefab("friendIcons", go => go.AddComponent<PackedSprite>()).GetComponent<PackedSprite>();
 		new GameObject("ScheduleCreeps").AddComponent<ScheduleCreeps>();
 	}
 
 	static UIButton ToolButton(GameObject parent, string name, int id, ChallengeEditUi ui)
 	{
-		UIButton b = Child<UIButton>(parent, name, Vector3.zero);
+		UIButton b = Ui.Add<UIButton>(name, parent.transform);
 		b.m_buttonId = id;
 		b.m_clickResponder = ui;
 		return b;
@@ -130,8 +113,8 @@ public class ChallengeScene
 
 	static UIPanelManager PanelManager(GameObject parent, string name, string panel, out GameObject panelObj)
 	{
-		UIPanelManager mgr = Child<UIPanelManager>(parent, name, Vector3.zero);
-		panelObj = Child<UIPanel>(mgr.gameObject, panel, Vector3.zero).gameObject;
+		UIPanelManager mgr = Ui.Panels(Ui.Go(name, parent.transform), 0, panel);
+		panelObj = Ui.Panel(mgr, panel).gameObject;
 		return mgr;
 	}
 
@@ -148,7 +131,7 @@ public class ChallengeScene
 		ui.m_prefabVip = Vip;
 		ui.m_prefabTaxi = Taxi;
 		foreach (string[] field in new[] { new[] { "time1Button", "30" }, new[] { "time2Button", "120" }, new[] { "cashButton", "500" } })
-			Child<UITextField>(gui, field[0], Vector3.zero).Text = field[1];
+			Ui.Add<UITextField>(field[0], gui.transform).Text = field[1];
 		ToolButton(gui, "addSpawnButton", 10, ui);
 		ToolButton(gui, "addCiviButton", 11, ui);
 		ToolButton(gui, "deleteButton", 14, ui);
@@ -164,9 +147,9 @@ public class ChallengeScene
 		addBlocker.methodToInvoke = "BringIn";
 		blockerSelectedController blockers = panel.AddComponent<blockerSelectedController>();
 		blockers.blockerPanelManager = ui.m_blockerPanelManager;
-		blockers.blockerHighlightIcon = Child<MeshRenderer>(panel, "highlight", Vector3.zero).gameObject;
-		Child<MeshRenderer>(blockers.blockerHighlightIcon, "HL1", Vector3.zero);
-		blockers.placeUnitText = Child<SpriteText>(panel, "placeUnitText", Vector3.zero);
+		blockers.blockerHighlightIcon = Ui.Add<MeshRenderer>("highlight", panel.transform).gameObject;
+		Ui.Add<MeshRenderer>("HL1", blockers.blockerHighlightIcon.transform);
+		blockers.placeUnitText = Ui.Label("placeUnitText", panel.transform);
 		UIButton taxi = ToolButton(panel, "taxiButton", 20, ui);
 		taxi.scriptWithMethodToInvoke = blockers;
 		taxi.methodToInvoke = "SpawnTaxi";
@@ -178,22 +161,22 @@ public class ChallengeScene
 		BoxCollider strip = ui.m_timelinePanel.AddComponent<BoxCollider>();
 		strip.center = new Vector3(1000, 0, 0);
 		strip.size = new Vector3(2400, 400, 1);
-		Child<Transform>(ui.m_timelinePanel, "timeMeasure0", Vector3.zero);
-		Child<Transform>(ui.m_timelinePanel, "timeMeasure60", new Vector3(300, 0, 0));
-		Child<Transform>(ui.m_timelinePanel, "timeTextAttachPoint", new Vector3(0, -40, 0));
-		ui.m_timelineTextPrefab = Prefab("timeText", go => go.AddComponent<SpriteText>());
+		Ui.Go("timeMeasure0", ui.m_timelinePanel.transform);
+		Ui.Go("timeMeasure60", ui.m_timelinePanel.transform, new Vector3(300, 0, 0));
+		Ui.Go("timeTextAttachPoint", ui.m_timelinePanel.transform, new Vector3(0, -40, 0));
+		ui.m_timelineTextPrefab = LevelScene.Prefab("timeText", go => go.AddComponent<SpriteText>());
 
-		SpawnPrefab = Prefab("zombieSpawn", go =>
+		SpawnPrefab = LevelScene.Prefab("zombieSpawn", go =>
 		{
 			go.AddComponent<ChallengeTimelineSpawn>().m_prefabZombie = Zombie;
-			Child<PackedSprite>(go, "bg", Vector3.zero);
+			Ui.Add<PackedSprite>("bg", go.transform);
 		});
 		ui.m_prefabSpawns = new[] { SpawnPrefab };
-		SpawnButtonPrefab = Prefab("timelineSpawnButton", go =>
+		SpawnButtonPrefab = LevelScene.Prefab("timelineSpawnButton", go =>
 		{
 			go.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
 			ChallengeButtonTimelineSpawn cbts = go.AddComponent<ChallengeButtonTimelineSpawn>();
-			cbts.m_numberText = Child<SpriteText>(go, "count", Vector3.zero);
+			cbts.m_numberText = Ui.Label("count", go.transform);
 			UIButton b = go.AddComponent<UIButton>();
 			b.isDraggable = true;
 			b.scriptWithMethodToInvoke = cbts;
@@ -203,7 +186,7 @@ public class ChallengeScene
 
 		// the spawn palette that pops up beside a selected emitter: one zombie group to drag onto the timeline
 		PanelManager(gui, "spawnOptionPanelManager", "spawnPopupPanel", out panel);
-		GameObject palette = Child<UIButton>(panel, "paletteZombie", new Vector3(0, 100, 10)).gameObject;
+		GameObject palette = Ui.Add<UIButton>("paletteZombie", panel.transform, new Vector3(0, 100, 10)).gameObject;
 		palette.GetComponent<UIButton>().isDraggable = true;
 		palette.AddComponent<BoxCollider>().size = new Vector3(10, 10, 1);
 		GameObject paletteSpawn = (GameObject)UnityEngine.Object.Instantiate(SpawnPrefab);
@@ -214,9 +197,9 @@ public class ChallengeScene
 		PanelManager(gui, "popupPanelManager", "zombieNumberPanel", out panel);
 		foreach (string n in new[] { "1", "5", "10" })
 		{
-			SpriteText label = Child<SpriteText>(panel, "number" + n, Vector3.zero);
+			SpriteText label = Ui.Label("number" + n, panel.transform);
 			label.Text = n;
-			UIButton pick = Child<UIButton>(label.gameObject, "button", Vector3.zero);
+			UIButton pick = Ui.Add<UIButton>("button", label);
 			pick.scriptWithMethodToInvoke = pick.gameObject.AddComponent<zombieNumberSelect>();
 			pick.methodToInvoke = "passOnNumber";
 		}
@@ -229,17 +212,17 @@ public class ChallengeScene
 		bin.AddComponent<ChallengeTimelineDropTarget>().m_bSpawnEat = true;
 
 		// the scrolling timeline's slot at (0, 300) with its count and button, and a zombie group to drag into it
-		UIListItemContainer slotBG = Child<UIListItemContainer>(Child<UIScrollList>(gui, "scrollingTimeline", Vector3.zero).gameObject, "slotBG", new Vector3(0, 300, 10));
-		timelineDropTarget slot = Child<timelineDropTarget>(slotBG.gameObject, "slot0", Vector3.zero);
+		UIListItemContainer slotBG = Ui.Add<UIListItemContainer>("slotBG", Ui.Add<UIScrollList>("scrollingTimeline", gui.transform), new Vector3(0, 300, 10));
+		timelineDropTarget slot = Ui.Add<timelineDropTarget>("slot0", slotBG);
 		slot.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
-		slot.targetNumber = Child<SpriteText>(slot.gameObject, "number", Vector3.zero);
-		UIButton slotButton = Child<UIButton>(slot.gameObject, "zombieButton", Vector3.zero);
+		slot.targetNumber = Ui.Label("number", slot);
+		UIButton slotButton = Ui.Add<UIButton>("zombieButton", slot);
 		slotButton.scriptWithMethodToInvoke = slotButton.gameObject.AddComponent<zombieButtonController>();
 		slotButton.methodToInvoke = "ZombieButtonPressed";
-		UIButton group = Child<UIButton>(gui, "zombieGroup", new Vector3(100, 300, 10));
+		UIButton group = Ui.Add<UIButton>("zombieGroup", gui.transform, new Vector3(100, 300, 10));
 		group.isDraggable = true;
 		group.gameObject.AddComponent<BoxCollider>().size = new Vector3(20, 20, 1);
-		Child<zombieIcon>(group.gameObject, "zombieIcon", Vector3.zero).zombieType = "Zombie";
+		Ui.Add<zombieIcon>("zombieIcon", group).zombieType = "Zombie";
 	}
 
 	// The world map's challenge part: its challenges button and list panel, the panel of a picked challenge (challenger,
@@ -251,25 +234,25 @@ public class ChallengeScene
 		cam.AddComponent<Camera>();
 		SkyCam sky = cam.AddComponent<SkyCam>();
 		sky.enabled = false;
-		GameObject map = (GameObject)UnityEngine.Object.Instantiate(Prefab("UIMapManager", go =>
+		GameObject map = (GameObject)UnityEngine.Object.Instantiate(LevelScene.Prefab("UIMapManager", go =>
 		{
 			UIMapManager mgr = go.AddComponent<UIMapManager>();
 			mgr.m_camera = sky;
-			mgr.m_challengeIcon = Prefab("challengeDot", dot => dot.AddComponent<UIButton>());
+			mgr.m_challengeIcon = LevelScene.Prefab("challengeDot", dot => dot.AddComponent<UIButton>());
 			GameObject panel;
 			mgr.m_panelMgr = PanelManager(go, "mapPanels", "ChallengePanel", out panel);
-			panel = Child<UIPanel>(mgr.m_panelMgr.gameObject, "SelectChallengePanel", Vector3.zero).gameObject;
-			Child<SpriteText>(panel, "ValLabel_Challenger", Vector3.zero);
-			UIScrollList board = Child<UIScrollList>(panel, "leaderboardList", Vector3.zero);
+			panel = Ui.Add<UIPanel>("SelectChallengePanel", mgr.m_panelMgr).gameObject;
+			Ui.Label("ValLabel_Challenger", panel.transform);
+			UIScrollList board = Ui.Add<UIScrollList>("leaderboardList", panel.transform);
 			for (int i = 0; i < 10; i++)
 			{
-				UIListItemContainer row = Child<UIListItemContainer>(board.gameObject, "row" + i, Vector3.zero);
-				Child<SpriteText>(row.gameObject, "playerName", Vector3.zero);
-				Child<SpriteText>(row.gameObject, "Score", Vector3.zero);
+				UIListItemContainer row = Ui.Add<UIListItemContainer>("row" + i, board);
+				Ui.Label("playerName", row);
+				Ui.Label("Score", row);
 			}
 			foreach (string[] b in new[] { new[] { "challengeButton", "OnPressChallengeButton" }, new[] { "playChallengeButton", "OnPlayChallenge" } })
 			{
-				UIButton button = Child<UIButton>(go, b[0], Vector3.zero);
+				UIButton button = Ui.Add<UIButton>(b[0], go.transform);
 				button.scriptWithMethodToInvoke = mgr;
 				button.methodToInvoke = b[1];
 			}

@@ -56,11 +56,10 @@ public class LevelScene
 		Screen.height = 320;
 		EngineHost.Levels.Clear();
 		EngineHost.Levels.AddRange(new[] { "empty", Mission, Base, Results });
-		Resources.Register("GameConfig", GameConfigPrefab());
-		Resources.Register("InfectedObjectCatalogue", CataloguePrefab());
+		StoreScene.Config("Missions", MissionsTable);
+		StoreScene.RegisterCatalogue(cat => cat.m_units = HumanTypes.ConvertAll(t => StoreScene.Unit(t.GetComponent<HumanBase>(), 0, 0, 0)).ToArray());
 		Resources.Register(Sprite, Prefab("sprite", go => go.AddComponent<PackedSprite>().animations = new[] {
 			Anim("idle", -1), Anim("walk", -1), Anim("run", -1), Anim("fire_i", 0), Anim("attack_i", 0), Anim("hurt_i", 0), Anim("melee", 0), Anim("explode", 0) }));
-		Resources.Register("IconManager", Prefab("IconManager", go => go.AddComponent<IconManager>().m_HUDIconPrefab = Icon()));
 		EngineHost.SceneBuilders[Mission] = BuildMission;
 		EngineHost.SceneBuilders[Base] = BuildBase;
 		EngineHost.SceneBuilders[Results] = () => { ResultsLoaded = true; if (BuildResults != null) BuildResults(); };
@@ -69,23 +68,66 @@ public class LevelScene
 		return this;
 	}
 
+	// The HUD's pause menu, when a test asks for it: the panels for a single and a multiplayer game, the pause button, the
+	// single player panel's buttons and the multiplayer panel's surrender.
+	public PauseHandler Pause;
+	public UIButton PauseButton;
+	public UIButton[] PauseButtons;   // resume, restart, menu, quit
+
+	public LevelScene PauseMenu()
+	{
+		BuildMissionExtras += () =>
+		{
+			Pause = Ui.Add<PauseHandler>("PauseMenu", Hud);
+			Pause.m_panelMgr = Ui.Panels(Ui.Go("PausePanels", Pause), 0, "Pause", "MPPause");
+			Pause.m_pausePanel = (UIPanel)Ui.Panel(Pause.m_panelMgr, "Pause");
+			Pause.m_mpPausePanel = (UIPanel)Ui.Panel(Pause.m_panelMgr, "MPPause");
+			PauseButton = Ui.Button("PauseButton", Hud, "OnPausePressed", Hud);
+			string[] methods = { "OnResumeButton", "OnRestartLevel", "OnMenuButton", "OnQuitButton" };
+			PauseButtons = Array.ConvertAll(methods, m => Ui.Button(m, Pause, m, Pause.m_pausePanel));
+			Ui.Button("OnSurrenderButton", Pause, "OnSurrenderButton", Pause.m_mpPausePanel);
+		};
+		return this;
+	}
+
 	public Vector3 ScreenOf(Vector3 world) { return Cam.WorldToScreenPoint(world); }
 
 	public Vector3 ButtonScreen { get { return HudCam.WorldToScreenPoint(UnitButtons[0].transform.position); } }
+
+	/// An instance of a prefab standing at a point of the level.
+	public static T Spawn<T>(GameObject prefab, Vector3 at) where T : Component
+	{
+		return ((GameObject)UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity)).GetComponent<T>();
+	}
+
+	public static List<T> All<T>() where T : UnityEngine.Object
+	{
+		return new List<T>((T[])UnityEngine.Object.FindObjectsOfType(typeof(T)));
+	}
+
+	// ---- the player's finger ----
+
+	/// A finger on the screen at a point, in a phase, for some frames.
+	public static void Touch(TouchPhase phase, Vector3 screen, int frames = 1)
+	{
+		Input.SetTouches(new Touch { phase = phase, position = screen });
+		for (int i = 0; i < frames; i++) EngineHost.Frame(1f / 30f);
+	}
+
+	/// A finger pressing a unit button, dragging the new unit out and letting go over the ground.
+	public void DragOut(int button, Vector3 to)
+	{
+		Touch(TouchPhase.Began, ButtonScreen);
+		UnitButtons[button].OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+		Touch(TouchPhase.Moved, ScreenOf(to), 3);
+		Touch(TouchPhase.Ended, ScreenOf(to));
+	}
 
 	// ---- prefabs ----
 
 	public static GameObject Prefab(string name, Action<GameObject> fill)
 	{
 		return EngineHost.BuildPrefab(() => { GameObject go = new GameObject(name); fill(go); return go; });
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		go.transform.localPosition = Vector3.zero;
-		return go;
 	}
 
 	static T Trigger<T>(GameObject go, float radius, bool body) where T : Collider
@@ -101,11 +143,6 @@ public class LevelScene
 	static UVAnimation Anim(string name, int loops)
 	{
 		return new UVAnimation { name = name, frameCount = 4, framerate = 10f, loopCycles = loops };
-	}
-
-	static GameObject Icon()
-	{
-		return Prefab("icon", go => { go.AddComponent<PackedSprite>(); go.AddComponent<UIHudDroppableIcon>(); });
 	}
 
 	// A human unit on the human layer with a trigger sphere, a kinematic body and a nav target the infected seek.
@@ -218,39 +255,12 @@ public class LevelScene
 		});
 	}
 
-	// ---- Resources ----
-
-	GameObject GameConfigPrefab()
-	{
-		return Prefab("GameConfig", go =>
-		{
-			TextAsset missions = new TextAsset(MissionsTable) { name = "Missions" };
-			go.AddComponent<GameConfig>().m_configs = new[] { missions };
-		});
-	}
-
-	GameObject CataloguePrefab()
-	{
-		return Prefab("InfectedObjectCatalogue", go =>
-		{
-			InfectedObjectCatalogue cat = go.AddComponent<InfectedObjectCatalogue>();
-			List<InfectedObjectCatalogue.UnitInfo> units = new List<InfectedObjectCatalogue.UnitInfo>();
-			foreach (GameObject type in HumanTypes)
-			{
-				InfectedObjectCatalogue.UnitInfo info = new InfectedObjectCatalogue.UnitInfo(type.GetComponent<HumanBase>());
-				info.unlockedByMission = info.unlockedByGoal = info.specialPurchaseHack = string.Empty;
-				units.Add(info);
-			}
-			cat.m_units = units.ToArray();
-		});
-	}
-
 	// ---- the scenes ----
 
 	void BuildBase()
 	{
 		GameObject env = new GameObject("_Environment");
-		GameObject navObj = Child(env, "NavMesh");
+		GameObject navObj = Ui.Go("NavMesh", env.transform);
 		Mesh mesh = new Mesh();
 		Vector3[] meshVerts = new Vector3[NavVerts.Length];
 		for (int i = 0; i < NavVerts.Length; i++) meshVerts[i] = new Vector3(NavVerts[i].x, -NavVerts[i].z, 0f);  // as imported: the placement object turns it flat
@@ -330,9 +340,9 @@ public class LevelScene
 		Level = ((GameObject)UnityEngine.Object.Instantiate(LevelSetupPrefab())).GetComponent<LevelSetup>();
 
 		GameObject root = new GameObject("_Level");
-		GameObject hudObj = Child(root, "HUD");
+		GameObject hudObj = Ui.Go("HUD", root.transform);
 		Hud = hudObj.AddComponent<HUDManager>();
-		GameObject placeObj = Child(root, "Placement");
+		GameObject placeObj = Ui.Go("Placement", root.transform);
 		placeObj.layer = 8;
 		Placement = placeObj.AddComponent<HumanPlacement>();
 		BuildHud(hudObj);
@@ -354,9 +364,9 @@ public class LevelScene
 
 		GameObject vip = Vip();
 		foreach (Vector3 spot in VipSpots)
-			Vips.Add(((GameObject)UnityEngine.Object.Instantiate(vip, spot, Quaternion.identity)).GetComponent<HumanVIP>());
+			Vips.Add(Spawn<HumanVIP>(vip, spot));
 		foreach (KeyValuePair<GameObject, Vector3> placed in Placed)
-			Units.Add(((GameObject)UnityEngine.Object.Instantiate(placed.Key, placed.Value, Quaternion.identity)).GetComponent<HumanBase>());
+			Units.Add(Spawn<HumanBase>(placed.Key, placed.Value));
 		if (BuildMissionExtras != null) BuildMissionExtras();
 	}
 
@@ -375,8 +385,8 @@ public class LevelScene
 			level.m_camMin = level.m_camMax = new Vector3(20, 0, 20);
 			level.m_CamsnapFarHeight = level.m_CamMaxHeight = 60f;
 			level.m_CamsnapCloseHeight = 30f;
-			level.m_VOPlayer = Child(go, "VO").AddComponent<AudioSource>();
-			GameObject music = Child(go, "Music");
+			level.m_VOPlayer = Ui.Add<AudioSource>("VO", go.transform);
+			GameObject music = Ui.Go("Music", go.transform);
 			music.AddComponent<AudioSource>();
 			music.AddComponent<AudioSourceExtras>();
 			level.m_musicPlayer = music.AddComponent<MusicControl>();
@@ -386,7 +396,7 @@ public class LevelScene
 				Trigger<SphereCollider>(h, 10f, true);
 				h.AddComponent<PackedSprite>();
 				h.AddComponent<AttackHeli>();
-				Child(h, "blades");
+				Ui.Go("blades", h.transform);
 			});
 			level.m_prefabsToInstantiate = new[] { Prefab("CiviliansManager", c =>
 			{
@@ -399,19 +409,6 @@ public class LevelScene
 		});
 	}
 
-	static T Ui<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
-	}
-
-	static UIButton Button(GameObject parent, string name, MonoBehaviour script, string method)
-	{
-		UIButton b = Ui<UIButton>(parent, name);
-		b.scriptWithMethodToInvoke = script;
-		b.methodToInvoke = method;
-		return b;
-	}
-
 	void BuildHud(GameObject hudObj)
 	{
 		Hud.m_iconSpritePrefab = Prefab("icon holder", go => { });
@@ -419,17 +416,17 @@ public class LevelScene
 		Hud.m_upgradeTextPrefab = Prefab("upgrade text", go => go.AddComponent<SpriteText>());
 		Hud.m_radarBlipPrefab = Prefab("radar blip", go => { });
 		Hud.m_radarBlipSfxPrefab = Prefab("radar blip sfx", go => { });
-		GameObject countdown = Child(hudObj, "Countdown");
-		Hud.m_HUDCountdownText = Ui<SpriteText>(countdown, "CountdownText");
-		Hud.m_HUDCountdownTime = Ui<SpriteText>(countdown, "CountdownTime");
-		Hud.m_HUDCountdownButton = Button(countdown, "Ready", Hud, "OnReadyPressed");
-		Hud.m_HUDMPDisconnected = Ui<SpriteText>(hudObj, "Message");
-		Hud.m_InGameMsgPanelObj = Child(hudObj, "InGameMessages");
+		GameObject countdown = Ui.Go("Countdown", hudObj.transform);
+		Hud.m_HUDCountdownText = Ui.Label("CountdownText", countdown.transform);
+		Hud.m_HUDCountdownTime = Ui.Label("CountdownTime", countdown.transform);
+		Hud.m_HUDCountdownButton = Ui.Button("Ready", Hud, "OnReadyPressed", countdown.transform);
+		Hud.m_HUDMPDisconnected = Ui.Label("Message", hudObj.transform);
+		Hud.m_InGameMsgPanelObj = Ui.Go("InGameMessages", hudObj.transform);
 		Hud.m_InGameMsgPanelObj.AddComponent<UIPanelManager>();
 
 		// the unit buttons act on press, so the finger that pressed one drags the new unit out; the panel blocks input to
 		// the ground under it (bottom middle of the screen, over world x 26..34, z 0..5)
-		GameObject units = Child(hudObj, "UnitsPanel");
+		GameObject units = Ui.Go("UnitsPanel", hudObj.transform);
 		units.transform.localPosition = new Vector3(40, -70, 0);
 		GameInputUIBlocker blocker = units.AddComponent<GameInputUIBlocker>();
 		blocker.m_blockingArea = new Vector2(30, 20);
@@ -437,10 +434,10 @@ public class LevelScene
 		UnitButtons = new UIButton[6];
 		for (int i = 0; i < UnitButtons.Length; i++)
 		{
-			UnitButtons[i] = Ui<UIButton>(units, "Unit " + i + " button");
+			UnitButtons[i] = Ui.Add<UIButton>("Unit " + i + " button", units.transform);
 			UnitButtons[i].m_clickResponder = Placement;
 			UnitButtons[i].whenToInvoke = POINTER_INFO.INPUT_EVENT.PRESS;
-			Child(UnitButtons[i].gameObject, "buymore_text");
+			Ui.Go("buymore_text", UnitButtons[i]);
 		}
 	}
 
@@ -450,19 +447,19 @@ public class LevelScene
 		mesh.m_vipLayerBaseMat = new Material(Shader.Find("Diffuse"));
 		mesh.m_vipProjectorPrefab = Prefab("vip projector", go => go.AddComponent<Projector>());
 		Placement.cameras = new[] { Cam.gameObject };
-		Placement.m_HUDFunds = Ui<SpriteText>(hudObj, "Funds");
-		Placement.m_HUDSpecialFunds = Ui<SpriteText>(hudObj, "SpecialFunds");
-		Placement.m_cntUnitsText = Ui<SpriteText>(hudObj, "UnitCount");
+		Placement.m_HUDFunds = Ui.Label("Funds", hudObj.transform);
+		Placement.m_HUDSpecialFunds = Ui.Label("SpecialFunds", hudObj.transform);
+		Placement.m_cntUnitsText = Ui.Label("UnitCount", hudObj.transform);
 		Placement.m_radiusRing = Prefab("radius ring", go => go.AddComponent<MeshRenderer>().material.SetColor("_TintColor", Color.green));
 		Placement.m_blockerRing = Prefab("blocker ring", go => { });
-		Placement.m_PauseSelectedPanelObj = Child(hudObj, "SelectedPanels");
+		Placement.m_PauseSelectedPanelObj = Ui.Go("SelectedPanels", hudObj.transform);
 		Placement.m_PauseSelectedPanelObj.AddComponent<UIPanelManager>();
-		UIPanel panel = Ui<UIPanel>(Placement.m_PauseSelectedPanelObj, "SelectedUnitPanel");
+		UIPanel panel = Ui.Add<UIPanel>("SelectedUnitPanel", Placement.m_PauseSelectedPanelObj.transform);
 		Placement.m_HUDSelectedUnitPanel = panel;
-		SellButton = Button(panel.gameObject, "Sell Button", Placement, "SellSelected");
-		UpgradeButton = Button(panel.gameObject, "Upgrade Button", Placement, "UpgradeSelected");
-		RepairButton = Button(panel.gameObject, "Repair Button", Placement, "RepairSelected");
-		LightButton = Button(panel.gameObject, "Light Button", Placement, "LightSelectedOnFire");
-		Ui<SpriteText>(panel.gameObject, "UnitName");
+		SellButton = Ui.Button("Sell Button", Placement, "SellSelected", panel);
+		UpgradeButton = Ui.Button("Upgrade Button", Placement, "UpgradeSelected", panel);
+		RepairButton = Ui.Button("Repair Button", Placement, "RepairSelected", panel);
+		LightButton = Ui.Button("Light Button", Placement, "LightSelectedOnFire", panel);
+		Ui.Label("UnitName", panel);
 	}
 }

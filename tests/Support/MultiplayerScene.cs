@@ -16,7 +16,6 @@ public class MultiplayerScene
 	public NetPlayer Player;
 	public NetworkLevelLoad Loader;
 	public PlayMakerFSM Loading;
-	public PauseHandler Pause;
 	public MPResults MPResults;
 	public GameObject WinObjects, LoseObjects, QuitObjects;   // hidden until the results show one
 	public SpriteText WinnerName;
@@ -34,6 +33,7 @@ public class MultiplayerScene
 		Level.Placed.Add(new KeyValuePair<GameObject, Vector3>(blockade, new Vector3(30, 0, 10)));
 		Level.Waves.Add(new LevelScene.Wave { at = new Vector3(35, 0, 5), prefab = LevelScene.Zombie(), time = 590f });
 		Level.BuildMissionExtras = BuildMatch;
+		Level.PauseMenu();
 	}
 
 	// The world map's part: the quick matcher (its ranking handed on as UIMapManager.Start does), NetPlayer and the level loader.
@@ -87,51 +87,17 @@ public class MultiplayerScene
 	public void SendAttack(int id)
 	{
 		HUDManager.Hud.MPAttacking(Attacks[id]);
-		Tap(Opponent.m_button);
+		Ui.Tap(Opponent.m_button);
 	}
 
 	// The player sells a guard: selects it and presses the selected-unit panel's sell button.
 	public void SellGuard()
 	{
 		HumanPlacement.Instance.SelectUnit(Level.Units[0], false);
-		Tap(Level.Placement.m_HUDSelectedUnitPanel.transform.Find("Sell Button").GetComponent<UIButton>());
-	}
-
-	public static void Tap(UIButton button)
-	{
-		button.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+		Ui.Tap(Level.Placement.m_HUDSelectedUnitPanel.transform.Find("Sell Button").GetComponent<UIButton>());
 	}
 
 	// ---- the level's multiplayer parts ----
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static T Ui<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
-	}
-
-	static UIButton Button(GameObject parent, string name, MonoBehaviour script, string method)
-	{
-		UIButton b = Ui<UIButton>(parent, name);
-		b.scriptWithMethodToInvoke = script;
-		b.methodToInvoke = method;
-		return b;
-	}
-
-	static GameObject IconPrefab(string name)
-	{
-		return LevelScene.Prefab(name, go =>
-		{
-			go.AddComponent<PackedSprite>();
-			go.AddComponent<UIHudDroppableIcon>().m_consumableCountLabel = Ui<SpriteText>(go, "consumableCountLabel");
-		});
-	}
 
 	void BuildMatch()
 	{
@@ -140,26 +106,18 @@ public class MultiplayerScene
 		{
 			HUDMPOpponent opp = go.AddComponent<HUDMPOpponent>();
 			opp.m_unitIcon = LevelScene.Prefab("unit icon", i => i.AddComponent<PackedSprite>());
-			opp.m_button = Button(go, "Attack", opp, "SelectedForAttack");
-			opp.m_opponentNameLabel = Ui<SpriteText>(go, "Name");
-			opp.m_opponentScoreLabel = Ui<SpriteText>(go, "Score");
-			opp.m_frameRenderer = Ui<MeshRenderer>(go, "Frame");
-			opp.m_vipIcons = new[] { Ui<PackedSprite>(go, "VIP 0"), Ui<PackedSprite>(go, "VIP 1") };
+			opp.m_button = Ui.Button("Attack", opp, "SelectedForAttack", go.transform);
+			opp.m_opponentNameLabel = Ui.Label("Name", go.transform);
+			opp.m_opponentScoreLabel = Ui.Label("Score", go.transform);
+			opp.m_frameRenderer = Ui.Add<MeshRenderer>("Frame", go.transform);
+			opp.m_vipIcons = new[] { Ui.Add<PackedSprite>("VIP 0", go.transform), Ui.Add<PackedSprite>("VIP 1", go.transform) };
 		});
-		hud.m_MPAttackDesc = Ui<SpriteText>(hud.gameObject, "AttackDesc");
-		hud.m_MPAttackerName = Ui<SpriteText>(hud.gameObject, "AttackerName");
-		hud.m_MPAttackIconLoc = Child(hud.gameObject, "AttackIcon");
-		Ui<UIPanel>(hud.m_InGameMsgPanelObj, "MPAttackedPanel");
+		hud.m_MPAttackDesc = Ui.Label("AttackDesc", hud);
+		hud.m_MPAttackerName = Ui.Label("AttackerName", hud);
+		hud.m_MPAttackIconLoc = Ui.Go("AttackIcon", hud);
+		Ui.Add<UIPanel>("MPAttackedPanel", hud.m_InGameMsgPanelObj.transform);
 		new GameObject("MPAttacks").AddComponent<MPAttacks>();
 
-		GameObject pauseObj = new GameObject("Pause");
-		Pause = pauseObj.AddComponent<PauseHandler>();
-		Pause.m_panelMgr = Ui<UIPanelManager>(pauseObj, "PausePanels");
-		Pause.m_pausePanel = Ui<UIPanel>(Pause.m_panelMgr.gameObject, "PausePanel");
-		Pause.m_mpPausePanel = Ui<UIPanel>(Pause.m_panelMgr.gameObject, "MPPausePanel");
-		Button(Pause.m_mpPausePanel.gameObject, "Surrender", Pause, "OnSurrenderButton");
-
-		SingletonResource<IconManager>.Instance.m_HUDIconAttackPrefab = IconPrefab("attack icon");
 		List<InfectedObjectCatalogue.MPAttackInfo> infos = new List<InfectedObjectCatalogue.MPAttackInfo>();
 		Attack<MPAttackDef_BurnVehicles>(BurnVehicles, "Burn", a => { }, infos);
 		Attack<MPAttackDef_Focus>(Focus, "Focus", a => { }, infos);
@@ -175,9 +133,7 @@ public class MultiplayerScene
 		def.m_name = name;
 		def.m_attackID = id;
 		fill(def);
-		InfectedObjectCatalogue.MPAttackInfo info = new InfectedObjectCatalogue.MPAttackInfo(def);
-		info.unlockedByMission = info.unlockedByGoal = info.specialPurchaseHack = string.Empty;
-		infos.Add(info);
+		infos.Add(StoreScene.Info(new InfectedObjectCatalogue.MPAttackInfo(def), 0, 0, 0));
 		Attacks[id] = def;
 	}
 
@@ -187,17 +143,17 @@ public class MultiplayerScene
 		GameObject root = new GameObject("MPResults");
 		root.AddComponent<PlayMakerFSM>();
 		MPResults = root.AddComponent<MPResults>();
-		Ui<UIPanel>(Ui<UIPanelManager>(root, "Panels").gameObject, "ResultsPanel");
+		Ui.Add<UIPanel>("ResultsPanel", Ui.Add<UIPanelManager>("Panels", root.transform));
 		MPResults.GameOverFSM = root.GetComponent<PlayMakerFSM>();
 		MPResults.GameOverFSM.FsmVariables.m_bools.Add(new FsmBool("bGoalsUnlocked"));
-		WinObjects = MPResults.m_winObjects = Child(root, "Win");
-		LoseObjects = MPResults.m_loseObjects = Child(root, "Lose");
-		QuitObjects = MPResults.m_quitObjects = Child(root, "Quit");
+		WinObjects = MPResults.m_winObjects = Ui.Go("Win", root.transform);
+		LoseObjects = MPResults.m_loseObjects = Ui.Go("Lose", root.transform);
+		QuitObjects = MPResults.m_quitObjects = Ui.Go("Quit", root.transform);
 		foreach (GameObject shown in new[] { WinObjects, LoseObjects, QuitObjects }) shown.active = false;
-		WinnerName = MPResults.m_winnerNameText = Ui<SpriteText>(LoseObjects, "WinnerName");
-		PlayerList = MPResults.m_playerList = Ui<UIScrollList>(WinObjects, "Players");
-		MPResults.m_playerItemPrefab = LevelScene.Prefab("player item", go => { go.AddComponent<UIListItemContainer>(); Ui<SpriteText>(go, "num_text"); });
-		MPResults.m_fbtwButton = Button(root, "FBTwitter", MPResults, "OnFBTwitter");
-		MPResults.m_mktZombie = Ui<MktZombie>(root, "Zombie");
+		WinnerName = MPResults.m_winnerNameText = Ui.Label("WinnerName", LoseObjects.transform);
+		PlayerList = MPResults.m_playerList = Ui.Add<UIScrollList>("Players", WinObjects.transform);
+		MPResults.m_playerItemPrefab = LevelScene.Prefab("player item", go => { go.AddComponent<UIListItemContainer>(); Ui.Label("num_text", go.transform); });
+		MPResults.m_fbtwButton = Ui.Button("FBTwitter", MPResults, "OnFBTwitter", root.transform);
+		MPResults.m_mktZombie = Ui.Add<MktZombie>("Zombie", root.transform);
 	}
 }

@@ -1,5 +1,5 @@
 // What a level holds beyond LevelScene (scenes are not written): the catalogue's power prefabs and the HUD's instabuy
-// panels, VIP buttons, health bar prefab and pause menu, the campaign's district, the loading screens, the results scene
+// panels, VIP buttons, health bar prefab, the campaign's district, the loading screens, the results scene
 // and a tutorial window. A test asks for them on a PlayScene, then calls Scene.Load().
 using System;
 using UnityEngine;
@@ -85,27 +85,6 @@ public class PlayScene
 		});
 	}
 
-	// The HUD's pause menu: the panels for a single and a multiplayer game, the pause button and the menu's buttons.
-	public PauseHandler Pause;
-	public UIButton PauseButton;
-	public UIButton[] PauseButtons;   // resume, restart, menu, quit, surrender
-
-	public PlayScene PauseMenu()
-	{
-		Scene.BuildMissionExtras += () =>
-		{
-			Pause = Ui.Add<PauseHandler>("PauseMenu", Scene.Hud);
-			Pause.m_panelMgr = Ui.Panels("PausePanels", 0, "Pause", "MPPause");
-			Pause.m_panelMgr.transform.parent = Pause.transform;
-			Pause.m_pausePanel = (UIPanel)Ui.Panel(Pause.m_panelMgr, "Pause");
-			Pause.m_mpPausePanel = (UIPanel)Ui.Panel(Pause.m_panelMgr, "MPPause");
-			PauseButton = Ui.Button("PauseButton", Scene.Hud, "OnPausePressed", Scene.Hud);
-			string[] methods = { "OnResumeButton", "OnRestartLevel", "OnMenuButton", "OnQuitButton", "OnSurrenderButton" };
-			PauseButtons = Array.ConvertAll(methods, m => Ui.Button(m, Pause, m, Pause.m_pausePanel));
-		};
-		return this;
-	}
-
 	// The campaign's district holding this mission, the loading screens and the main menu, for a level that is left or played again.
 	public PlayScene Campaign()
 	{
@@ -124,14 +103,25 @@ public class PlayScene
 			district.m_missions[0].m_unlocksMissions = new[] { district.m_missions[1] };
 			SingletonResource<InfectedObjectCatalogue>.Instance.m_missionDistricts = new[] { district };
 			UISinglePlayerMission.SetCurrentMission(district.m_missions[0]);
-			for (int i = 0; i < 11; i++)
-			{
-				EngineHost.Levels.Add("GenericLoading" + i);
-				EngineHost.SceneBuilders["GenericLoading" + i] = () => Ui.Add<LoadScreen>("LoadScreen").gameObject.tag = "Loading";
-			}
+			LoadingScreens();
 			EngineHost.Levels.AddRange(new[] { "MainMenu", "NextMissionInventory" });
 		};
 		return this;
+	}
+
+	// The loading screens' scenes, each holding its "Loading" object; a test may hear which one is shown.
+	public static void LoadingScreens(Action<string> shown = null)
+	{
+		for (int i = 0; i < 11; i++)
+		{
+			string name = "GenericLoading" + i;
+			EngineHost.Levels.Add(name);
+			EngineHost.SceneBuilders[name] = () =>
+			{
+				if (shown != null) shown(name);
+				Ui.Add<LoadScreen>("LoadScreen").gameObject.tag = "Loading";
+			};
+		}
 	}
 
 	// The results scene loaded over the level: its panels, labels, exp bar, saved-VIP list, unlock and goal items and the fail offer.

@@ -4,30 +4,10 @@ using UnityEngine;
 
 public static class StoreScene
 {
-	public static GameObject Go(string name, Transform parent = null)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
-		return go;
-	}
-
-	public static T Add<T>(string name, Transform parent = null) where T : Component
-	{
-		return Go(name, parent).AddComponent<T>();
-	}
-
-	/// A text label as the library makes it: the text on a mesh renderer.
-	public static SpriteText Label(string name, Transform parent)
-	{
-		SpriteText text = Add<SpriteText>(name, parent);
-		text.gameObject.AddComponent<MeshRenderer>();
-		return text;
-	}
-
 	/// A sprite drawn with its material, as the game sets textures on it.
 	public static SimpleSprite Sprite(string name, Transform parent)
 	{
-		SimpleSprite sprite = Add<SimpleSprite>(name, parent);
+		SimpleSprite sprite = Ui.Add<SimpleSprite>(name, parent);
 		sprite.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
 		return sprite;
 	}
@@ -35,31 +15,18 @@ public static class StoreScene
 	/// A button with its label child, as the library's buttons are laid out.
 	public static T Button<T>(string name, Transform parent, params string[] labels) where T : UIButton
 	{
-		T button = Add<T>(name, parent);
-		button.spriteText = Label("text", button.transform);
-		foreach (string label in labels) Label(label, button.transform);
+		T button = Ui.Add<T>(name, parent);
+		button.spriteText = Ui.Label("text", button.transform);
+		foreach (string label in labels) Ui.Label(label, button.transform);
 		return button;
 	}
 
 	public static UICurrencyIcon CurrencyIcon(string name, Transform parent)
 	{
-		GameObject go = Go(name, parent);
+		GameObject go = Ui.Go(name, parent);
 		UICurrencyIcon icon = go.AddComponent<UICurrencyIcon>();
 		icon.m_sprite = go.AddComponent<PackedSprite>();
 		return icon;
-	}
-
-	/// A panel manager on the object with one panel per name, indexed in order.
-	public static UIPanelManager Panels(GameObject owner, params string[] names)
-	{
-		UIPanelManager manager = owner.AddComponent<UIPanelManager>();
-		for (int i = 0; i < names.Length; i++) Add<UIPanel>(names[i], owner.transform).index = i;
-		return manager;
-	}
-
-	public static Transform Panel(UIPanelManager manager, string name)
-	{
-		return manager.transform.Find(name);
 	}
 
 	/// A unit prefab of the given kind.
@@ -85,15 +52,27 @@ public static class StoreScene
 		return Info(new InfectedObjectCatalogue.UnitInfo(unit), level, zollars, ziomonds, unlockNBuy, consumables);
 	}
 
-	/// The catalogue prefab in Resources, where SingletonResource finds it; returns the live instance.
+	/// The catalogue prefab in Resources, where SingletonResource finds it, filled as the inspector sets it (what the fill
+	/// builds is part of the prefab), and the icon manager's prefab beside it.
+	public static void RegisterCatalogue(System.Action<InfectedObjectCatalogue> fill)
+	{
+		Resources.Register("InfectedObjectCatalogue", EngineHost.BuildPrefab(() =>
+		{
+			InfectedObjectCatalogue catalogue = new GameObject("InfectedObjectCatalogue").AddComponent<InfectedObjectCatalogue>();
+			fill(catalogue);
+			return catalogue.gameObject;
+		}));
+		Resources.Register("IconManager", IconManagerPrefab());
+	}
+
+	/// The catalogue of these units and attacks; returns the live instance.
 	public static InfectedObjectCatalogue Catalogue(InfectedObjectCatalogue.UnitInfo[] units, params InfectedObjectCatalogue.MPAttackInfo[] attacks)
 	{
-		GameObject prefab = EngineHost.BuildPrefab(() => new GameObject("InfectedObjectCatalogue"));
-		InfectedObjectCatalogue catalogue = prefab.AddComponent<InfectedObjectCatalogue>();
-		catalogue.m_units = units;
-		catalogue.m_mpAttacks = attacks;
-		Resources.Register("InfectedObjectCatalogue", prefab);
-		Resources.Register("IconManager", IconManagerPrefab());
+		RegisterCatalogue(catalogue =>
+		{
+			catalogue.m_units = units;
+			catalogue.m_mpAttacks = attacks;
+		});
 		return InfectedObjectCatalogue.Instance;
 	}
 
@@ -104,7 +83,7 @@ public static class StoreScene
 		{
 			GameObject icon = new GameObject("HUDIcon");
 			icon.AddComponent<PackedSprite>();
-			icon.AddComponent<UIHudDroppableIcon>().m_consumableCountLabel = Label("count", icon.transform);
+			icon.AddComponent<UIHudDroppableIcon>().m_consumableCountLabel = Ui.Label("consumableCountLabel", icon.transform);
 			return icon;
 		});
 	}
@@ -124,28 +103,28 @@ public static class StoreScene
 	static UIButton PackButton(string name, Transform parent)
 	{
 		UIButton button = Button<UIButton>(name, parent, "Cost_text", "bonus_text", "bonus_shadow_text");
-		Add<PackedSprite>("currencyIcon", button.transform);
+		Ui.Add<PackedSprite>("currencyIcon", button.transform);
 		return button;
 	}
 
 	/// The currency manager with its panels (packs, targeted offer, processing) and the buy confirmation it hands out.
 	public static UIZollarManager Zollars()
 	{
-		GameObject confirmGo = Go("BuyConfirm");
+		GameObject confirmGo = Ui.Go("BuyConfirm");
 		confirmGo.AddComponent<AudioSource>();
-		Panels(confirmGo, "BuyConfirmPanel");
+		Ui.Panels(confirmGo, 0, "BuyConfirmPanel");
 		BuyConfirmManager confirm = confirmGo.AddComponent<BuyConfirmManager>();
-		confirm.m_buyConfirmCostText = Label("cost", confirmGo.transform);
-		confirm.m_buyConfirmItemText = Label("item", confirmGo.transform);
+		confirm.m_buyConfirmCostText = Ui.Label("cost", confirmGo.transform);
+		confirm.m_buyConfirmItemText = Ui.Label("item", confirmGo.transform);
 		confirm.m_currencyIcon = CurrencyIcon("currency", confirmGo.transform);
 		confirm.m_buyButton = Button<UIButton>("buy", confirmGo.transform);
 		confirm.m_cancelButton = Button<UIButton>("cancel", confirmGo.transform);
 
-		GameObject go = Go("ZollarManager");
-		UIPanelManager panels = Panels(go, "ZollarsPanel", "CurrencyOffer", "ProcessingPanel");
-		Transform offer = Panel(panels, "CurrencyOffer");
+		GameObject go = Ui.Go("ZollarManager");
+		UIPanelManager panels = Ui.Panels(go, 0, "ZollarsPanel", "CurrencyOffer", "ProcessingPanel");
+		Transform offer = Ui.Panel(panels, "CurrencyOffer").transform;
 		foreach (string label in new[] { "data_title", "data_currencyAmt1", "data_currencyAmt2", "data_itemName" })
-			Label(label, offer);
+			Ui.Label(label, offer);
 		CurrencyIcon("data_currencyIcon1", offer);
 		CurrencyIcon("data_currencyIcon2", offer);
 		Button<UIButton>("BuyButton", offer);
@@ -153,8 +132,8 @@ public static class StoreScene
 
 		UIZollarManager zollars = go.AddComponent<UIZollarManager>();
 		zollars.m_buyConfirmManager = confirm;
-		zollars.m_scrollList = Add<UIScrollList>("packs", Panel(panels, "ZollarsPanel"));
-		zollars.m_watchVideoButton = Go("watchVideo", go.transform);
+		zollars.m_scrollList = Ui.Add<UIScrollList>("packs", Ui.Panel(panels, "ZollarsPanel").transform);
+		zollars.m_watchVideoButton = Ui.Go("watchVideo", go.transform);
 		zollars.m_scrollColumnPrefab = EngineHost.BuildPrefab(() =>
 		{
 			GameObject column = new GameObject("column");
@@ -175,10 +154,10 @@ public static class StoreScene
 			UIListButton button = Button<UIListButton>("button", item.transform, "textShadow", "unavailable_text");
 			Sprite("background", button.transform);
 			StoreScrollListItem look = item.AddComponent<StoreScrollListItem>();
-			look.m_selectedOverlay = Go("selected", item.transform);
-			look.m_lockedOverlay = Go("locked", item.transform);
-			look.m_newItemOverlay = Go("new", item.transform);
-			look.m_purchasedOverlay = Go("purchased", item.transform);
+			look.m_selectedOverlay = Ui.Go("selected", item.transform);
+			look.m_lockedOverlay = Ui.Go("locked", item.transform);
+			look.m_newItemOverlay = Ui.Go("new", item.transform);
+			look.m_purchasedOverlay = Ui.Go("purchased", item.transform);
 			look.m_currencyIcon = CurrencyIcon("currencyIcon", button.transform).gameObject;
 			item.AddComponent<UIListItemContainer>();
 			return item;
@@ -188,29 +167,29 @@ public static class StoreScene
 	/// The unit info panel beside a store or inventory list.
 	public static UIUnitInfoController UnitInfo(Transform parent)
 	{
-		UIUnitInfoController info = Add<UIUnitInfoController>("unitInfo", parent);
-		info.m_nameText = Label("name", info.transform);
-		info.m_descriptionText = Label("desc", info.transform);
-		info.m_icon = Add<SimpleSprite>("unit_icon", Go("unit_frame", info.transform).transform);
-		info.m_humanHealthBar = info.m_humanRangeBar = info.m_humanDamageBar = info.m_humanRateOfFireBar = Add<UIProgressBar>("bar", info.transform);
+		UIUnitInfoController info = Ui.Add<UIUnitInfoController>("unitInfo", parent);
+		info.m_nameText = Ui.Label("name", info.transform);
+		info.m_descriptionText = Ui.Label("desc", info.transform);
+		info.m_icon = Ui.Add<SimpleSprite>("unit_icon", Ui.Go("unit_frame", info.transform).transform);
+		info.m_humanHealthBar = info.m_humanRangeBar = info.m_humanDamageBar = info.m_humanRateOfFireBar = Ui.Add<UIProgressBar>("bar", info.transform);
 		info.m_vehicleHealthBar = info.m_vehicleBlastBar = info.m_humanHealthBar;
-		info.m_vehicleSizeText = Label("size", info.transform);
+		info.m_vehicleSizeText = Ui.Label("size", info.transform);
 		return info;
 	}
 
 	/// A unit store panel (fighting units, vehicles or MP attacks) with its list, info panel and buy buttons.
 	public static StoreUnitsManager UnitsStore(StoreUnitsManager.eUnitType type)
 	{
-		GameObject go = Go("UnitsStore");
+		GameObject go = Ui.Go("UnitsStore");
 		StoreUnitsManager store = go.AddComponent<StoreUnitsManager>();
 		store.m_unitType = type;
 		store.m_unavailableText = new LocalizedString("Unlock at Level {0}");
 		store.m_freeText = new LocalizedString("Free");
-		store.m_unitsList = store.m_attacksList = Add<UIScrollList>("list", go.transform);
+		store.m_unitsList = store.m_attacksList = Ui.Add<UIScrollList>("list", go.transform);
 		store.m_unitInfoController = UnitInfo(go.transform);
 		store.m_buyButton = Button<UIButton>("buy", go.transform);
 		store.m_unlocknbuyButton = Button<UIButton>("unlockNBuy", go.transform);
-		store.m_notifyBought = Go("bought", go.transform);
+		store.m_notifyBought = Ui.Go("bought", go.transform);
 		store.m_consumableNumPopup = EngineHost.BuildPrefab(() => new GameObject("num")).AddComponent<SpriteText>().gameObject;
 		store.m_unitItemPrefab = StoreItem();
 		store.m_HUDIconPrefab = store.m_HUDIconAttackPrefab = store.m_SpecialPurchaseIconPrefab = HudIcon();
@@ -225,11 +204,11 @@ public static class StoreScene
 			GameObject item = new GameObject("invItem");
 			Button<UIListButton>("button", item.transform);
 			InventoryScrollListItem look = item.AddComponent<InventoryScrollListItem>();
-			look.m_selectedOverlay = Go("selected", item.transform);
-			look.m_lockedOverlay = Go("locked", item.transform);
-			Label("lockedText", look.m_lockedOverlay.transform);
-			look.m_inInventoryOverlay = Go("inInventory", item.transform);
-			look.m_notPurchasedOverlay = Go("notPurchased", item.transform);
+			look.m_selectedOverlay = Ui.Go("selected", item.transform);
+			look.m_lockedOverlay = Ui.Go("locked", item.transform);
+			Ui.Label("lockedText", look.m_lockedOverlay.transform);
+			look.m_inInventoryOverlay = Ui.Go("inInventory", item.transform);
+			look.m_notPurchasedOverlay = Ui.Go("notPurchased", item.transform);
 			item.AddComponent<UIListItemContainer>();
 			return item;
 		});
@@ -239,19 +218,19 @@ public static class StoreScene
 	/// loadout slots with their confirm button, and the add button.
 	public static T Inventory<T>(InventoryManager.SaveSlot slot) where T : InventoryManager
 	{
-		GameObject go = Go("Inventory");
+		GameObject go = Ui.Go("Inventory");
 		T inventory = go.AddComponent<T>();
 		inventory.m_saveSlot = slot;
-		inventory.m_unitsList = Add<UIScrollList>("units", go.transform);
-		inventory.m_attacksList = Add<UIScrollList>("attacks", go.transform);
+		inventory.m_unitsList = Ui.Add<UIScrollList>("units", go.transform);
+		inventory.m_attacksList = Ui.Add<UIScrollList>("attacks", go.transform);
 		inventory.m_unitInfoController = UnitInfo(go.transform);
 		inventory.m_addButton = Button<UIButton>("add", go.transform);
 		inventory.m_unitItemPrefab = InventoryItem();
 		inventory.m_HUDIconPrefab = inventory.m_HUDIconAttackPrefab = HudIcon();
 		inventory.m_iconDropItemPrefab = EngineHost.BuildPrefab(() => Button<UIListButton>("dropped", null).gameObject);
-		UIInventoryIconDrop drop = Add<UIInventoryIconDrop>("slots", go.transform);
+		UIInventoryIconDrop drop = Ui.Add<UIInventoryIconDrop>("slots", go.transform);
 		drop.m_unitSlots = new Transform[InventoryManager.INVENTORY_SLOTS];
-		for (int i = 0; i < drop.m_unitSlots.Length; i++) drop.m_unitSlots[i] = Go("slot" + i, drop.transform).transform;
+		for (int i = 0; i < drop.m_unitSlots.Length; i++) drop.m_unitSlots[i] = Ui.Go("slot" + i, drop.transform).transform;
 		drop.m_disableButtonWhenNoUnits = Button<UIButton>("go", go.transform);
 		drop.m_disableButtonWhenNoUnits.m_clickResponder = drop;
 		drop.m_inventoryManager = inventory;
@@ -262,34 +241,34 @@ public static class StoreScene
 	/// The threat panel that introduces a new enemy type with the defence to buy against it.
 	public static InfectedThreatPanelManager ThreatPanel(Transform parent)
 	{
-		GameObject go = Go("ThreatPanel", parent);
-		Panels(go, "threat");
+		GameObject go = Ui.Go("ThreatPanel", parent);
+		Ui.Panels(go, 0, "threat");
 		InfectedThreatPanelManager threat = go.AddComponent<InfectedThreatPanelManager>();
-		threat.m_infectecdNameText = Label("name", go.transform);
-		threat.m_infectedDescText = Label("desc", go.transform);
-		threat.m_infectedIconSprite = Add<SimpleSprite>("icon", go.transform);
+		threat.m_infectecdNameText = Ui.Label("name", go.transform);
+		threat.m_infectedDescText = Ui.Label("desc", go.transform);
+		threat.m_infectedIconSprite = Ui.Add<SimpleSprite>("icon", go.transform);
 		threat.m_humanBuyButton = Button<UIButton>("buy", go.transform);
 		threat.m_humanUnlockNBuyButton = Button<UIButton>("unlockNBuy", go.transform);
 		threat.m_currencyIcon = CurrencyIcon("currency", go.transform);
-		threat.m_humanCostText = Label("cost", go.transform);
-		threat.m_humanUnlockCostText = Label("unlockCost", go.transform);
+		threat.m_humanCostText = Ui.Label("cost", go.transform);
+		threat.m_humanUnlockCostText = Ui.Label("unlockCost", go.transform);
 		threat.m_unitInfoController = UnitInfo(go.transform);
-		threat.m_buyAreaCanPurchase = Go("canBuy", go.transform);
-		threat.m_buyAreaDidPurchase = Go("bought", go.transform);
-		threat.m_buyAreaLocked = Go("locked", go.transform);
-		threat.m_defSaleSticker = Go("sale", go.transform);
+		threat.m_buyAreaCanPurchase = Ui.Go("canBuy", go.transform);
+		threat.m_buyAreaDidPurchase = Ui.Go("bought", go.transform);
+		threat.m_buyAreaLocked = Ui.Go("locked", go.transform);
+		threat.m_defSaleSticker = Ui.Go("sale", go.transform);
 		return threat;
 	}
 
 	/// A customisation store panel for one category, with the item applier and the zombie that wears the items.
 	public static StoreCustomizationManager Customisation(MktItemCatalogue.eCategory category)
 	{
-		GameObject go = Go("Customisation");
-		MktZombie zombie = Add<MktZombie>("zombie", go.transform);
-		MktItemApply applier = Add<MktItemApply>("applier", go.transform);
+		GameObject go = Ui.Go("Customisation");
+		MktZombie zombie = Ui.Add<MktZombie>("zombie", go.transform);
+		MktItemApply applier = Ui.Add<MktItemApply>("applier", go.transform);
 		applier.m_mktZombie = zombie;
-		applier.m_itemName = Label("name", applier.transform);
-		applier.m_itemDesc = Label("desc", applier.transform);
+		applier.m_itemName = Ui.Label("name", applier.transform);
+		applier.m_itemDesc = Ui.Label("desc", applier.transform);
 		string[] methods = { "OnApplyButton", "OnBuyButton", "OnUnlockNBuy" };
 		UIButton[] buttons = new UIButton[3];
 		for (int i = 0; i < 3; i++)
@@ -304,7 +283,7 @@ public static class StoreScene
 		StoreCustomizationManager store = go.AddComponent<StoreCustomizationManager>();
 		store.m_category = category;
 		store.m_itemApplier = applier;
-		store.m_scrollList = Add<UIScrollList>("list", go.transform);
+		store.m_scrollList = Ui.Add<UIScrollList>("list", go.transform);
 		store.m_itemPrefab = StoreItem();
 		store.m_unavailableText = new LocalizedString("Unlock at Level {0}");
 		store.m_hackyBuyAllButton = EngineHost.BuildPrefab(() =>
@@ -336,14 +315,14 @@ public static class StoreScene
 	/// An item offer: name, old and new price (with the strike-through for each width), saving, buy buttons and icon.
 	public static UIBuyItem BuyItem(Transform parent)
 	{
-		UIBuyItem item = Add<UIBuyItem>("buyItem", parent);
-		item.m_itemNameSpriteText = Label("name", item.transform);
-		item.m_itemOldCostSpriteText = Label("oldCost", item.transform);
-		item.m_itemNewCostSpriteText = Label("newCost", item.transform);
-		item.m_oldCostStrikethroughText1 = Go("strike1", item.transform);
-		item.m_oldCostStrikethroughText2 = Go("strike2", item.transform);
-		item.m_oldCostStrikethroughText3 = Go("strike3", item.transform);
-		item.m_saveSpriteText = Label("save", item.transform);
+		UIBuyItem item = Ui.Add<UIBuyItem>("buyItem", parent);
+		item.m_itemNameSpriteText = Ui.Label("name", item.transform);
+		item.m_itemOldCostSpriteText = Ui.Label("oldCost", item.transform);
+		item.m_itemNewCostSpriteText = Ui.Label("newCost", item.transform);
+		item.m_oldCostStrikethroughText1 = Ui.Go("strike1", item.transform);
+		item.m_oldCostStrikethroughText2 = Ui.Go("strike2", item.transform);
+		item.m_oldCostStrikethroughText3 = Ui.Go("strike3", item.transform);
+		item.m_saveSpriteText = Ui.Label("save", item.transform);
 		item.m_buyButton = Button<UIButton>("buy", item.transform);
 		item.m_unlockNBuyButton = Button<UIButton>("unlockNBuy", item.transform);
 		item.m_currencyIcon = CurrencyIcon("currency", item.transform);
@@ -354,14 +333,14 @@ public static class StoreScene
 	/// The sale panel that offers one of the backend's sales when the offers come in.
 	public static ItemSalePanel SalePanel()
 	{
-		GameObject go = Go("ItemSalePanel");
+		GameObject go = Ui.Go("ItemSalePanel");
 		ItemSalePanel sale = go.AddComponent<ItemSalePanel>();
-		sale.m_panelMgr = Panels(go, "sale");
-		Transform panel = Panel(sale.m_panelMgr, "sale");
-		sale.m_titleText = Label("title", panel);
-		sale.m_oldAmountText = Label("old", panel);
-		sale.m_newAmountText = Label("new", panel);
-		sale.m_salePercText = Label("percent", panel);
+		sale.m_panelMgr = Ui.Panels(go, 0, "sale");
+		Transform panel = Ui.Panel(sale.m_panelMgr, "sale").transform;
+		sale.m_titleText = Ui.Label("title", panel);
+		sale.m_oldAmountText = Ui.Label("old", panel);
+		sale.m_newAmountText = Ui.Label("new", panel);
+		sale.m_salePercText = Ui.Label("percent", panel);
 		sale.m_buyItem = BuyItem(panel);
 		return sale;
 	}
@@ -373,11 +352,11 @@ public static class StoreScene
 		Resources.Register("UpgradePanelManager", EngineHost.BuildPrefab(() =>
 		{
 			GameObject go = new GameObject("UpgradePanelManager");
-			Panels(go, "Upgrade", "Complete");
+			Ui.Panels(go, 0, "Upgrade", "Complete");
 			UpgradePanelManager panel = go.AddComponent<UpgradePanelManager>();
-			panel.m_currentlyUpgradingLabel = Label("upgrading", go.transform);
-			panel.m_missionsLeftLabel = Label("missionsLeft", go.transform);
-			panel.m_lastUpgradeAttributeLabel = Label("lastAttribute", go.transform);
+			panel.m_currentlyUpgradingLabel = Ui.Label("upgrading", go.transform);
+			panel.m_missionsLeftLabel = Ui.Label("missionsLeft", go.transform);
+			panel.m_lastUpgradeAttributeLabel = Ui.Label("lastAttribute", go.transform);
 			panel.m_upgradeNowButton = Button<UIButton>("upgradeNow", go.transform);
 			panel.m_upgradeNowButton.scriptWithMethodToInvoke = panel;
 			panel.m_upgradeNowButton.methodToInvoke = "OnUpgradeNow";
@@ -386,10 +365,10 @@ public static class StoreScene
 			for (int i = 0; i < 3; i++)
 			{
 				panel.m_upgradeButtons[i] = Button<UIButton>("upgrade" + i, go.transform);
-				panel.m_progressBars[i] = Add<UIProgressBar>("progress" + i, go.transform);
+				panel.m_progressBars[i] = Ui.Add<UIProgressBar>("progress" + i, go.transform);
 			}
-			panel.m_infectedIconSprite = Add<SimpleSprite>("icon", go.transform);
-			panel.m_finishedIconSprite = Add<SimpleSprite>("finishedIcon", go.transform);
+			panel.m_infectedIconSprite = Ui.Add<SimpleSprite>("icon", go.transform);
+			panel.m_finishedIconSprite = Ui.Add<SimpleSprite>("finishedIcon", go.transform);
 			return go;
 		}));
 	}
@@ -408,10 +387,5 @@ public static class StoreScene
 			}
 			return config.gameObject;
 		}));
-	}
-
-	public static void Tap(IUIObject control)
-	{
-		control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
 	}
 }
