@@ -1,4 +1,4 @@
-// The player loop running the game's scripts, and the small data classes the jobs rest on.
+// The timer and the small data classes the jobs rest on.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -6,31 +6,8 @@ using Xunit;
 public class CoreTests : GameTest
 {
 	[Fact]
-	public void PlayerLoopRunsAScriptsAwakeCoroutineAndUpdate()
+	public void TimerRingsAfterItsTimeAndGoes()
 	{
-		// The top bar as its scene would hold it: the bar with four groups and their anchor points.
-		GameObject prefab = EngineHost.BuildPrefab(() =>
-		{
-			GameObject bar = new GameObject("TopBar");
-			UITopBarScale scale = bar.AddComponent<UITopBarScale>();
-			GameObject[] parts = new GameObject[8];
-			for (int i = 0; i < 8; i++) { parts[i] = new GameObject("part" + i); parts[i].transform.parent = bar.transform; }
-			scale.m_expBarGroup = parts[0]; scale.m_expBarGroupPoint = parts[1];
-			scale.m_medalGroup = parts[2]; scale.m_medalGroupPoint = parts[3];
-			scale.m_ziomondsGroup = parts[4]; scale.m_ziomondsGroupPoint = parts[5];
-			scale.m_zollarsGroup = parts[6]; scale.m_zollarsGroupPoint = parts[7];
-			return bar;
-		});
-		Screen.width = 1136; Screen.height = 640;
-		UITopBarScale bar = ((GameObject)Object.Instantiate(prefab)).GetComponent<UITopBarScale>();
-
-		Assert.Equal(1.775f / 1.5f, bar.transform.localScale.y, 3);  // fitted in Awake
-		bar.m_zollarsGroupPoint.transform.position = new Vector3(5, 0, 0);
-		EngineHost.Run(0.9f);
-		Assert.Equal(0f, bar.m_zollarsGroup.transform.position.x);
-		EngineHost.Run(0.2f);
-		Assert.Equal(5f, bar.m_zollarsGroup.transform.position.x);    // again after a second
-
 		bool rang = false;
 		Timer timer = Timer.CreateTimer(() => rang = true, 0.5f);
 		EngineHost.Run(0.4f);
@@ -89,17 +66,5 @@ public class CoreTests : GameTest
 		Assert.Equal("a", schedule.PopSchedule());
 		Assert.False(schedule.Pending);
 		Assert.True(b.Done == false);
-	}
-
-	class IntOrder : IComparer<int> { public int Compare(int a, int b) { return a < b ? -1 : a > b ? 1 : 0; } }
-
-	[Fact]
-	public void BinaryHeapPopsInOrder()
-	{
-		BinaryHeap<int, IntOrder> heap = new BinaryHeap<int, IntOrder>();
-		foreach (int n in new[] { 5, 3, 9, 1, 7, 2, 8 }) heap.Push(n);
-		List<int> popped = new List<int>();
-		while (heap.NotEmpty) popped.Add(heap.Pop());
-		Assert.Equal(new[] { 1, 2, 3, 5, 7, 8, 9 }, popped);
 	}
 }

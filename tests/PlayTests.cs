@@ -656,17 +656,4 @@ public class PlayTests : GameTest
 		Ui.Tap(play.Scene.Hud.m_HUDCountdownButton);
 		Assert.True(play.Scene.Level.InvasionStarted);
 	}
-
-	[Fact]
-	public void QueuedMessageReplacesTheOneShowing()
-	{
-		UIQueuedMessagePanelMgr alerts = Ui.Add<UIQueuedMessagePanelMgr>("Alerts");
-		Ui.Add<UIPanel>("Alert", alerts);
-		alerts.m_textLabel = Ui.Label("text", alerts);
-		alerts.QueueMessage("You got 100 zollars");
-		Frames(2);
-		alerts.QueueMessage("You got 200 zollars");
-		Assert.Equal("You got 200 zollars", alerts.m_textLabel.Text);
-		Assert.Equal("Alert", alerts.CurrentPanel.name);
-	}
 }

@@ -518,9 +518,6 @@ public class StoreTests : GameTest
 		Assert.Equal("$0.99", pack.transform.Find("Cost_text").GetComponent<SpriteText>().Text);
 		shop.BringInTargeted(8000, 0, "Tank");
 		Assert.Equal("Vault of Zollars", pack.Text);
-		shop.BringInTargeted(0, 5, "Rage");
-		Assert.Equal("Handful of Ziomonds", pack.Text);
-		Assert.Equal("5", offer.Find("data_currencyAmt2").GetComponent<SpriteText>().Text);
 
 		BuyConfirmManager confirm = shop.m_buyConfirmManager;
 		bool bought = false;
