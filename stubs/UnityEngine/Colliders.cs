@@ -43,26 +43,6 @@ namespace UnityEngine
 			get { return this != null && enabled && gameObject != null && gameObject.active && !gameObject.m_asset; }
 		}
 
-		// a box in the collider's local space, carried into world space by its transform
-		internal Shape LocalBox(Vector3 center, Vector3 size)
-		{
-			Shape s = new Shape();
-			s.isSphere = false;
-			s.center = transform.TransformPoint(center);
-			s.axes = new Vector3[3];
-			s.half = new float[3];
-			for (int i = 0; i < 3; ++i)
-			{
-				Vector3 e = Vector3.zero;
-				e[i] = size[i] * 0.5f;
-				Vector3 a = transform.TransformPoint(center + e) - s.center;
-				s.half[i] = a.magnitude;
-				Vector3 unit = Vector3.zero;
-				unit[i] = 1f;
-				s.axes[i] = s.half[i] > 1e-6f ? a / s.half[i] : transform.TransformDirection(unit);
-			}
-			return s;
-		}
 	}
 
 	public class SphereCollider : Collider
@@ -100,7 +80,7 @@ namespace UnityEngine
 
 		internal override bool GetShape(out Shape shape)
 		{
-			shape = LocalBox(center, size);
+			shape = Shape.LocalBox(transform, center, size);
 			return true;
 		}
 	}
@@ -136,7 +116,7 @@ namespace UnityEngine
 				return false;
 			}
 			Bounds b = mesh.bounds;
-			shape = LocalBox(b.center, b.size);
+			shape = Shape.LocalBox(transform, b.center, b.size);
 			return true;
 		}
 	}
@@ -155,6 +135,27 @@ namespace UnityEngine
 		public float radius;
 		public Vector3[] axes;
 		public float[] half;
+
+		// a box in the local space of a transform, carried into world space by it
+		public static Shape LocalBox(Transform transform, Vector3 center, Vector3 size)
+		{
+			Shape s = new Shape();
+			s.isSphere = false;
+			s.center = transform.TransformPoint(center);
+			s.axes = new Vector3[3];
+			s.half = new float[3];
+			for (int i = 0; i < 3; ++i)
+			{
+				Vector3 e = Vector3.zero;
+				e[i] = size[i] * 0.5f;
+				Vector3 a = transform.TransformPoint(center + e) - s.center;
+				s.half[i] = a.magnitude;
+				Vector3 unit = Vector3.zero;
+				unit[i] = 1f;
+				s.axes[i] = s.half[i] > 1e-6f ? a / s.half[i] : transform.TransformDirection(unit);
+			}
+			return s;
+		}
 
 		public Bounds Bounds()
 		{

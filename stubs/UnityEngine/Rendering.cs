@@ -61,42 +61,22 @@ namespace UnityEngine
 		{
 			get { return transform.localToWorldMatrix; }
 		}
+	}
 
-		// world axis-aligned box of what the renderer draws
+	// the one renderer whose bounds the game asks for
+	public class MeshRenderer : Renderer
+	{
+		// world axis-aligned box of the mesh it draws
 		public Bounds bounds
 		{
 			get
 			{
-				Bounds local;
-				if (!LocalBounds(out local))
+				MeshFilter filter = GetComponent<MeshFilter>();
+				Mesh mesh = filter != null ? filter.sharedMesh : null;
+				if (mesh == null)
 					return new Bounds(transform.position, Vector3.zero);
-				Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-				for (int i = 0; i < 8; ++i)
-				{
-					Vector3 corner = local.center + Vector3.Scale(local.extents,
-						new Vector3((i & 1) != 0 ? 1f : -1f, (i & 2) != 0 ? 1f : -1f, (i & 4) != 0 ? 1f : -1f));
-					world.Encapsulate(transform.TransformPoint(corner));
-				}
-				return world;
+				return Shape.LocalBox(transform, mesh.bounds.center, mesh.bounds.size).Bounds();
 			}
-		}
-
-		// bounds in the renderer's local space; false when it draws nothing with a size
-		internal virtual bool LocalBounds(out Bounds local)
-		{
-			local = new Bounds();
-			return false;
-		}
-	}
-
-	public class MeshRenderer : Renderer
-	{
-		internal override bool LocalBounds(out Bounds local)
-		{
-			MeshFilter filter = GetComponent<MeshFilter>();
-			Mesh mesh = filter != null ? filter.sharedMesh : null;
-			local = mesh != null ? mesh.bounds : new Bounds();
-			return mesh != null;
 		}
 	}
 
@@ -104,12 +84,6 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh;
 		public Transform[] bones = new Transform[0];
-
-		internal override bool LocalBounds(out Bounds local)
-		{
-			local = sharedMesh != null ? sharedMesh.bounds : new Bounds();
-			return sharedMesh != null;
-		}
 	}
 
 	// the line's points (in world space)
@@ -135,19 +109,6 @@ namespace UnityEngine
 		// nothing is drawn, so the widths go nowhere
 		public void SetWidth(float start, float end)
 		{
-		}
-
-		internal override bool LocalBounds(out Bounds local)
-		{
-			local = new Bounds();
-			if (m_positions.Length == 0)
-				return false;
-			Bounds world = new Bounds(m_positions[0], Vector3.zero);
-			foreach (Vector3 p in m_positions)
-				world.Encapsulate(p);
-			world.SetMinMax(transform.InverseTransformPoint(world.min), transform.InverseTransformPoint(world.max));
-			local = world;
-			return true;
 		}
 	}
 
