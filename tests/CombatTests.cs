@@ -8,11 +8,6 @@ public class CombatTests : GameTest
 {
 	static readonly Vector3 Spawn = new Vector3(5, 0, 5), Aside = new Vector3(14, 0, 8), OnThePath = new Vector3(12, 0, 12);
 
-	public CombatTests()
-	{
-		Random.seed = 8;
-	}
-
 	// A level already invaded, the defender in place and the infected coming out at P0's corner, bound for the VIP.
 	static LevelScene Level(GameObject defender, Vector3 at, params GameObject[] infected)
 	{

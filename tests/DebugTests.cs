@@ -4,12 +4,6 @@ using Xunit;
 
 public class DebugTests : GameTest
 {
-	public DebugTests()
-	{
-		InfectedDebug.m_bUnlockAllUnits = InfectedDebug.m_bAllUnitsAvailable = InfectedDebug.m_bDebugShowFPS = false;
-		InfectedDebug.m_bDebugInfiniteMoney = InfectedDebug.m_bDebugCantLose = false;
-	}
-
 	public override void Dispose()
 	{
 		InfectedDebug.m_bUnlockAllUnits = InfectedDebug.m_bAllUnitsAvailable = InfectedDebug.m_bDebugShowFPS = false;

@@ -9,11 +9,6 @@ public class LevelTests : GameTest
 {
 	static readonly Vector3 Field = new Vector3(25, 0, 12);   // open ground in the nav mesh's P1
 
-	public LevelTests()
-	{
-		Random.seed = 8;                                          // the same wandering and spots each run
-	}
-
 	static void Tap(Vector3 screen)
 	{
 		LevelScene.Touch(TouchPhase.Began, screen);

@@ -19,12 +19,12 @@ public class MultiplayerTests : GameTest
 	{
 		m_relay.Log = line => { lock (m_relayLog) m_relayLog.Add(line); };
 		EngineHost.HostMap[MultiplayerScene.PhotonHost] = "127.0.0.1:" + m_relay.Start(0);
-		typeof(PauseHandler).GetField("m_pauseCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
 	}
 
 	public override void Dispose()
 	{
 		foreach (Peer peer in m_peers) peer.Dispose();
+		while (PauseHandler.bIsPaused) PauseHandler.UnpauseGameNoMenu();   // the pause count is the game's static
 		base.Dispose();
 		m_relay.Stop();
 		EngineHost.HostMap.Remove(MultiplayerScene.PhotonHost);

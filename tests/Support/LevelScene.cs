@@ -54,6 +54,7 @@ public class LevelScene
 		Backend.BackendServer server = TestBackend.Server;  // the config asks the store for offers
 		Screen.width = 480;                                 // the device the positions below are worked out for
 		Screen.height = 320;
+		UnityEngine.Random.seed = 8;                        // the same wandering and spots each run
 		EngineHost.Levels.Clear();
 		EngineHost.Levels.AddRange(new[] { "empty", Mission, Base, Results });
 		StoreScene.Config("Missions", MissionsTable);
