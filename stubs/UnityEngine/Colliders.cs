@@ -75,7 +75,6 @@ namespace UnityEngine
 		public Vector3 extents
 		{
 			get { return size * 0.5f; }
-			set { size = value * 2f; }
 		}
 
 		internal override bool GetShape(out Shape shape)

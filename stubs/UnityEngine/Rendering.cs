@@ -18,7 +18,6 @@ namespace UnityEngine
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_materials.Clone(); }
-			set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; }
 		}
 
 		// this renderer's own copy of its first material (made on first use, as in Unity)
@@ -42,7 +41,6 @@ namespace UnityEngine
 					Own(i);
 				return (Material[])m_materials.Clone();
 			}
-			set { sharedMaterials = value; }
 		}
 
 		// a material not yet this renderer's own is copied for it
@@ -342,7 +340,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		float m_aspect = -1f;
 
 		// the first enabled camera on an active object tagged MainCamera
 		public static Camera main
@@ -380,11 +377,10 @@ namespace UnityEngine
 			get { return Screen.height; }
 		}
 
-		// width over height of the screen unless set
+		// width over height of the screen
 		public float aspect
 		{
-			get { return m_aspect > 0f ? m_aspect : (float)pixelWidth / Mathf.Max(1, pixelHeight); }
-			set { m_aspect = value; }
+			get { return (float)pixelWidth / Mathf.Max(1, pixelHeight); }
 		}
 
 		// half the view's height and width at one unit of depth (perspective) or in world units (orthographic)
