@@ -105,9 +105,9 @@ public class MultiplayerTests : GameTest
 		NetPlayer.PlayerRec host = mp.Player.GetPlayerFromNumber(0);
 		Assert.Equal("Bob", host.name);
 		Assert.Equal(peer.Pid, host.pid);
-		string gameId;
-		lock (Log) gameId = Log.Single(line => line.StartsWith("Received game id: ")).Substring(18);
-		Assert.True(TestBackend.Server.State.Games.ContainsKey(gameId));
+		string[] gameIds;                                              // sent when the server names it and on registering: one game
+		lock (Log) gameIds = Log.Where(line => line.StartsWith("Received game id: ")).Select(line => line.Substring(18)).Distinct().ToArray();
+		Assert.True(TestBackend.Server.State.Games.ContainsKey(Assert.Single(gameIds)));
 		Assert.True(Logged("Received host id: " + peer.Pid));
 		RunUntil(() => peer.Saw("Registered player Ann"));
 	}
