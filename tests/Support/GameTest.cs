@@ -21,6 +21,7 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(m_dataPath);
 		EngineHost.DataPath = m_dataPath;
 		EngineHost.Reset();
+		UnityEngine.Random.seed = 1;
 		EngineHost.LogSink = line => { lock (Log) Log.Add(line); };
 	}
 
@@ -37,7 +38,7 @@ public abstract class GameTest : IDisposable
 	}
 
 	/// Steps frames until the condition holds, giving the background network a moment between frames; fails after the wall-clock timeout.
-	protected static void RunUntil(Func<bool> done, float timeoutSeconds = 10f, float deltaTime = 1f / 30f)
+	public static void RunUntil(Func<bool> done, float timeoutSeconds = 10f, float deltaTime = 1f / 30f)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		while (!done())

@@ -10,13 +10,7 @@ public static class Online
 		Backend.BackendServer server = TestBackend.Server;
 		PlayerUser user = PlayerUser.Instance;
 		user.AuthTransaction(type, id, name);
-		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		while (user.AuthInProgress)
-		{
-			Assert.True(clock.Elapsed.TotalSeconds < 10, "timed out waiting for the login");
-			EngineHost.Frame(1f / 30f);
-			System.Threading.Thread.Sleep(1);
-		}
+		GameTest.RunUntil(() => !user.AuthInProgress);
 		Assert.True(user.Token.Length > 0, "the login failed");
 		return user;
 	}
