@@ -222,24 +222,23 @@ public class MultiplayerTests : GameTest
 	}
 }
 
-// The second game process: tests/MPPeer, built once a run, scripted on its stdin; its log is kept.
+// The second game process: tests/MPPeer, built with the tests, scripted on its stdin; its log is kept.
 public sealed class Peer : IDisposable
 {
-	static readonly Lazy<string> ms_dll = new Lazy<string>(Build);
+	static readonly Lazy<string> ms_dll = new Lazy<string>(Locate);
 	readonly Process m_process;
 	readonly List<string> m_lines = new List<string>();
 	readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "game-tests", "peer-" + Guid.NewGuid().ToString("N"));
 	public readonly long Pid;
 
-	static string Build()
+	// Built with the tests (tests/Tests.csproj references it) into tests/bin/MPPeer/<configuration>/<framework>/.
+	static string Locate()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "MPPeer", "MPPeer.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-		Process build = Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(dir, "MPPeer", "MPPeer.csproj") + "\" -nologo -v q") { RedirectStandardOutput = true });
-		string output = build.StandardOutput.ReadToEnd();
-		build.WaitForExit();
-		Assert.True(build.ExitCode == 0, "building the peer failed: " + output);
-		return Path.Combine(dir, "bin", "MPPeer", "Debug", "net10.0", "MPPeer.dll");
+		DirectoryInfo framework = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+		DirectoryInfo configuration = framework.Parent;
+		string dll = Path.Combine(configuration.Parent.FullName, "MPPeer", configuration.Name, framework.Name, "MPPeer.dll");
+		Assert.True(File.Exists(dll), "the peer is not built: " + dll);
+		return dll;
 	}
 
 	public Peer(long pid)
