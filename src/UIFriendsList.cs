@@ -25,6 +25,8 @@ public class UIFriendsList : MonoBehaviour
 	void OnPanelEnable()
 	{
 		// setup
+		m_forwardButton.RemoveValueChangedDelegate(OnPressListForwardButton);
+		m_backwardButton.RemoveValueChangedDelegate(OnPressListBackwardButton);
 		m_forwardButton.AddValueChangedDelegate(OnPressListForwardButton);
 		m_backwardButton.AddValueChangedDelegate(OnPressListBackwardButton);
 		

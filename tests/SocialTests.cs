@@ -239,6 +239,9 @@ public class SocialTests : GameTest
 		Ui.Tap(list.m_backwardButton);
 		Ui.Tap(list.m_backwardButton);
 		Assert.Equal("50 F000 True False", shown());
+		list.gameObject.SendMessage("OnPanelEnable");      // shown again: a tap still moves one page
+		Ui.Tap(list.m_forwardButton);
+		Assert.Equal("50 F050 True True", shown());
 
 		list.m_type = UIFriendsList.eListType.PlayingInfected;
 		list.gameObject.SendMessage("OnPanelEnable");
