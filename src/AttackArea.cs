@@ -96,6 +96,12 @@ public class AttackArea : MonoBehaviour
         {
             m_infected.Remove(inf);
         }
+        else
+        {
+            AttackArea attack = other.GetComponent<AttackArea>();
+            if (attack != null && attack != this)
+                m_overlappingAreas.Remove(attack);
+        }
     }
 
     public void RemoveAttacker(HumanBaseAttacker attacker)
@@ -156,6 +162,7 @@ public class AttackArea : MonoBehaviour
 
     public List<AttackArea> GetOverlapping()
     {
+        m_overlappingAreas.RemoveAll(a => a == null); //remove if the area has been destroyed
         return m_overlappingAreas;
     }
 }
