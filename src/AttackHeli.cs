@@ -33,6 +33,7 @@ public class AttackHeli : MonoBehaviour {
 	private Transform m_defendPlace;
 	
 	static int numChoppers = 0;
+	private bool m_counted = false;
 	
 	// Use this for initialization
 	void Start () {
@@ -40,6 +41,7 @@ public class AttackHeli : MonoBehaviour {
 		m_sprite = GetComponent<PackedSprite>();
 		FindDefendPlace();
 		numChoppers++;
+		m_counted = true;
 		m_sprite.PlayAnim("body_idle");
 	}
 	
@@ -55,6 +57,10 @@ public class AttackHeli : MonoBehaviour {
 		if (m_rotorSoundGo != null) {
 			Destroy(m_rotorSoundGo);
 		}
+	}
+	
+	void OnDestroy() {
+		if (m_counted) numChoppers--;
 	}
 	
 	void FindDefendPlace() {
