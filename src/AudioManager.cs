@@ -103,7 +103,7 @@ public class AudioManager  {
    
     public void PauseType(AudioSourceExtras.eType eAudioType) {
         int iAudioTypeIndex = (int)eAudioType;
-        m_pausedSourcesMap[iAudioTypeIndex] = new List<AudioSource>(); 
+        if (m_pausedSourcesMap[iAudioTypeIndex] == null) m_pausedSourcesMap[iAudioTypeIndex] = new List<AudioSource>(); 
         AudioSource[] sources = (AudioSource[]) GameObject.FindObjectsOfType(typeof(AudioSource)); 
         foreach(AudioSource audioSource in sources) {             
             AudioSourceExtras extraComp = audioSource.GetComponent<AudioSourceExtras>();
