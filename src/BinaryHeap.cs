@@ -24,7 +24,7 @@ public class BinaryHeap<T, Comp>
 		while (i > 0)
 		{
 			int parentI = ((i - 1) & ~0x1) >> 1;
-			bool moveUp = comp.Compare(m_list[i], m_list[parentI]) == -1;
+			bool moveUp = comp.Compare(m_list[i], m_list[parentI]) < 0;
 			if (moveUp)
 			{
 				T t = m_list[i];
@@ -49,14 +49,14 @@ public class BinaryHeap<T, Comp>
 			int leftI = (i << 1) + 1;
 			int rightI = leftI + 1;
 			
-			bool moveLeftDown = leftI < m_list.Count && comp.Compare(m_list[i], m_list[leftI]) == 1;
-			bool moveRightDown = rightI < m_list.Count && comp.Compare(m_list[i], m_list[rightI]) == 1;
+			bool moveLeftDown = leftI < m_list.Count && comp.Compare(m_list[i], m_list[leftI]) > 0;
+			bool moveRightDown = rightI < m_list.Count && comp.Compare(m_list[i], m_list[rightI]) > 0;
 			
 			// move down left right only if two are available for swapping
 			// I.E. find smallest for swapping and making sure parent is smaller
 			if (moveLeftDown && moveRightDown)
 			{
-				if (comp.Compare(m_list[leftI], m_list[rightI]) == -1)
+				if (comp.Compare(m_list[leftI], m_list[rightI]) < 0)
 				{
 					moveRightDown = false;
 				}
