@@ -192,6 +192,11 @@ public class ChallengeEditUi : MonoBehaviour, IUIButtonResponder
     public void OnUIButtonPressed(int buttonID)
     {
         HumanPlacement hp = SingletonPhotonBehavior<HumanPlacement>.Instance;
+        if((buttonID == 40 || buttonID == 50 || buttonID == 80) && !NumericFieldsValid())
+        {
+            Debug.Log("Timer and cash fields must be whole numbers");
+            return;
+        }
         // Button IDs come from the UI buttons. The placement tools highlight their own button and
         // hand a prefab to HumanPlacement's two-step create.
         switch (buttonID)
@@ -294,6 +299,12 @@ public class ChallengeEditUi : MonoBehaviour, IUIButtonResponder
     UITextField time1Button;
     UITextField time2Button;
     UITextField cashButton;
+
+    private bool NumericFieldsValid()
+    {
+        int unused;
+        return int.TryParse(time1Button.Text, out unused) && int.TryParse(time2Button.Text, out unused) && int.TryParse(cashButton.Text, out unused);
+    }
 
 
     /// <summary>
@@ -494,6 +505,26 @@ public class ChallengeEditUi : MonoBehaviour, IUIButtonResponder
 
 
             GameObject prefab = SingletonResource<InfectedObjectCatalogue>.Instance.FindPrefab(prefabName);
+            if(prefab == null)
+            {
+                Debug.Log("can't find prefab " + prefabName);
+                if(prefabName == "EmitterGizmoPrefab")
+                {
+                    int skipCount = br.ReadInt32();
+                    if(!IsCountInRange(br, skipCount, 9))
+                    {
+                        Debug.Log("Challenge data is malformed");
+                        return;
+                    }
+                    for(int j = 0; j < skipCount; ++j)
+                    {
+                        br.ReadString();
+                        br.ReadSingle();
+                        br.ReadInt32();
+                    }
+                }
+                continue;
+            }
             GameObject go = (GameObject)GameObject.Instantiate(prefab, pos, Quaternion.Euler(0.0f, rotY, 0.0f));
             // The "A " prefix marks instances, and PrefabInfo records the catalogue prefab so a
             // later Save writes its name and not the instance name.
@@ -619,13 +650,15 @@ public class ChallengeEditUi : MonoBehaviour, IUIButtonResponder
             if(prefab == null)
             {
                 Debug.Log("can't find prefab " + prefabName);
+                if(prefabName != "EmitterGizmoPrefab")
+                    continue;
             }
 
 
             bool is_emitter = false;
             // The editor gizmo is swapped for EmitterPrefab, whose EmitCreeps component the
             // schedule is given; PrefabInfo then records EmitterPrefab.
-            if(prefab.name == "EmitterGizmoPrefab")
+            if(prefabName == "EmitterGizmoPrefab")
             {
                 is_emitter = true;
                 prefab = SingletonResource<InfectedObjectCatalogue>.Instance.FindPrefab("EmitterPrefab");
