@@ -235,7 +235,7 @@ public class ConnectQuickMatch : Photon.MonoBehaviour
 							if(name.Length >= 3)
 							{
 								string guid = name[2];
-								if(guid == PlayerUser.Instance.PID.ToString())
+								if(guid.StartsWith(PlayerUser.Instance.PID.ToString() + "_"))
 								{
 									myScore = -1;
 								}
