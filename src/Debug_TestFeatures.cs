@@ -176,6 +176,7 @@ public class Debug_TestFeatures : MonoBehaviour
             AdColonyControllerScript.getAwardCurrency(zone, currencyName, currencyName.Capacity);
             Debug.Log("[AC] Awarded " + AdColonyControllerScript.getAwardAmount(zone) + " " + currencyName.ToString());
         } else {
+            notYetPlayed = true;
             Debug.Log("[AC] Video failed to play for zone " + zone);
         }
     }
