@@ -33,10 +33,11 @@ public class EmitCreepsGizmo : HumanBase
         EmitCreepsGizmo[] otherOnes = FindObjectsOfType(typeof(EmitCreepsGizmo)) as EmitCreepsGizmo[];
         foreach(EmitCreepsGizmo ecg in otherOnes)
         {
-            unusedIds.Remove(ecg.m_colorId);
+            if(ecg != this)
+                unusedIds.Remove(ecg.m_colorId);
         }
 
-        m_colorId = unusedIds[0];
+        m_colorId = unusedIds.Count > 0 ? unusedIds[0] : (otherOnes.Length - 1) % Colors.Length;
         m_color = Colors[m_colorId];
     }
 
