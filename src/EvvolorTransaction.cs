@@ -233,6 +233,7 @@ public class EvvolorTransaction : MonoBehaviour
 
         Response = www.text;
         JSONObject response = new JSONObject(www.text);
+        www.Dispose();
 
         bool roundTrip = false;
         if (response.type != JSONObject.Type.NULL && response["meta"] != null)

@@ -91,6 +91,12 @@ namespace UnityEngine
 			});
 		}
 
+		// lets go of the downloaded bytes
+		public void Dispose()
+		{
+			m_bytes = new byte[0];
+		}
+
 		public bool isDone
 		{
 			get { return m_done; }
