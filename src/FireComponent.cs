@@ -36,8 +36,10 @@ public class FireComponent : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		if (m_bWaitingFXDone && m_burningFX.particleEmitter.particleCount <= 0)
+		if (m_bWaitingFXDone && (m_burningFXEmitter == null || m_burningFXEmitter.particleCount <= 0))
 		{
+			if (m_burningFXInstance != null)
+				GameObject.Destroy(m_burningFXInstance);
 			GameObject.Destroy(gameObject);
 		}
 		else
@@ -136,7 +138,8 @@ public class FireComponent : MonoBehaviour
 	public void StopFire()
 	{
 		Destroy(collider);
-		m_burningFXEmitter.particleEmitter.emit = false;
+		if (m_burningFXEmitter != null)
+			m_burningFXEmitter.particleEmitter.emit = false;
 		m_bWaitingFXDone = true;
 	}
 }
