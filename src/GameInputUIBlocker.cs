@@ -51,6 +51,14 @@ public class GameInputUIBlocker : MonoBehaviour
 
 	private void CalcPoints(bool bForce)
 	{
+		if (this.m_camera == null && UIManager.instance != null)
+		{
+			this.m_camera = UIManager.instance.rayCamera;
+		}
+		if (this.m_camera == null)
+		{
+			this.m_camera = Camera.mainCamera;
+		}
 		if (this.m_camera == null)
 		{
 			return;
