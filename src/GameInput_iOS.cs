@@ -255,8 +255,8 @@ public class GameInput_iOS : GameInputBase
 							//--> Check for taking too long.
 							if( Time.time - m_doubleTapFirstTouchUpStart >= m_doubleTapMaxTimeUpBetwenTaps )
 							{
-								//--> Player was too slow, jump back into not double tap.
-								m_doubleTapPhase = DoubleTapPhase.NotDoubleTap;	
+								//--> Player was too slow, treat a new touch as a fresh first touch, otherwise not double tap.
+								m_doubleTapPhase = ( phase1 == TouchPhase.Began ) ? DoubleTapPhase.FirstTouchDown : DoubleTapPhase.NotDoubleTap;	
 							}
 							else if( phase1 == TouchPhase.Began )
 							{
