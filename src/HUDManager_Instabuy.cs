@@ -109,7 +109,7 @@ public class HUDManager_Instabuy : MonoBehaviour
             m_instabuyTime.Text = string.Format("{0:f}", ls.m_currInstabuyTime);
         }
 
-        if (ls.m_currInstabuy == null && m_instabuyTime != null)
+        if (ls.m_currInstabuy == null)
         {
             UIPanelManager man = m_myPanel.transform.parent.GetComponent<UIPanelManager>();
             // Dismisses only while this panel is still the manager's current panel, so a panel
