@@ -63,6 +63,7 @@ public class HUDVIPSelector : MonoBehaviour
 				
 				button.Hide( false );
 				m_bVIPAcquired = true;
+				m_lastHealth = m_vip.m_currHealth;
 				button.controlIsEnabled = true;
 				
 				int level = m_vip.m_civilianID.m_saveData.m_level;
