@@ -42,7 +42,7 @@ public class HealingSpot : MonoBehaviour {
 			
 			m_healCooldownRemaining += m_healCooldown;
 			
-			m_units.Remove(null);
+			m_units.RemoveAll(u => u == null);
 			
 			if (bWorking) {
 				foreach (HumanBase hb2 in m_units) {
