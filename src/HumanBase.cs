@@ -206,7 +206,7 @@ public class HumanBase : UnitBase, IHumanPlacementItem, IPurchasable
 	
 	public override void OnDestroy()
 	{
-	    base.OnDisable();
+	    base.OnDestroy();
     
         m_placementSounds = null;
         m_zombieReplacement = null;
@@ -327,7 +327,7 @@ public class HumanBase : UnitBase, IHumanPlacementItem, IPurchasable
 
     public bool HasOverlappingHumans()
     {
-        m_touchingUnits.Remove(null);
+        m_touchingUnits.RemoveAll(u => u == null);
  
         BoxCollider bc = gameObject.GetComponent<BoxCollider>();
         if(bc != null)
@@ -421,7 +421,7 @@ public class HumanBase : UnitBase, IHumanPlacementItem, IPurchasable
         
         UpdateBars();
         
-        m_touchingUnits.Remove(null);
+        m_touchingUnits.RemoveAll(u => u == null);
     }
 	
 	protected virtual void UpdateBars()
