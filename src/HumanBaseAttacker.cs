@@ -172,8 +172,8 @@ public class HumanBaseAttacker : HumanBaseComponent
 							if (this.CheckIsInRange(component2, vector, out num))
 							{
 								this.m_currTarget = component2;
+								return;
 							}
-							return;
 						}
 					}
 				}
@@ -204,7 +204,7 @@ public class HumanBaseAttacker : HumanBaseComponent
 				vector.y = 0f;
 				if (this.CheckIsInRange(current, vector, out num) && (!this.m_bCheckLineOfSight || !current.m_follower.Nav.LosIntersect(position, position2)) && num <= sqrClosest)
 				{
-					if (num < this.m_sqrPrefMinAttackRad && num > sqrClosest)
+					if (num < this.m_sqrPrefMinAttackRad && this.m_currTarget != null)
 					{
 						break;
 					}
