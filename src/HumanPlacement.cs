@@ -237,7 +237,7 @@ public class HumanPlacement : SingletonPhotonBehavior<HumanPlacement>, IUIButton
 		{
 			tempButton.gameObject.SetActiveRecursively(true);
 			tempButton.Text = item.GetPlacementCost().ToString();
-			tempButton.m_buttonId = index;
+			tempButton.m_buttonId = m_allButtons.Count;
 			tempButton.Data = item;
 			m_allButtons.Add(tempButton);
 		
