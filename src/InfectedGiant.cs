@@ -75,6 +75,7 @@ public class InfectedGiant : InfectedZombie
 		// decide if we're attacking a zombie to knock over
 		bool stuck = (m_navFollower != null) ? m_navFollower.Stuck : false;
 		
+		m_attackingZombie = null;
 		if (stuck)
 		{
 			GameObject obst = m_navFollower.Obstruction;
