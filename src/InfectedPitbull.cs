@@ -84,7 +84,7 @@ public class InfectedPitbull : InfectedZombie
             float twitch = Random.Range(-BOUNCE_RANDOM_ANGLE, BOUNCE_RANDOM_ANGLE);
             m_wanderDir = Quaternion.AngleAxis(twitch, new Vector3(0f, 1f, 0f)) * m_wanderDir;
             m_wanderDir.y = 0f;
-            Vector3.Normalize(m_wanderDir);
+            m_wanderDir = Vector3.Normalize(m_wanderDir);
         }
 
         //dirt-catch to reset twitch in case of a bugged direction. just set a random dir if the curr is 0
@@ -132,6 +132,7 @@ public class InfectedPitbull : InfectedZombie
             else
             {
                 m_stuckCheck = STUCK_CHECK_TIME;
+                m_stuckCheckCount = 0;
             }
             m_lastPos = transform.position;
         }
@@ -187,7 +188,7 @@ public class InfectedPitbull : InfectedZombie
             m_follower.m_bUseAttackSpots = false;
 
             m_wanderDir = kickBackDir + (transform.position - attackerPos);
-            Vector3.Normalize(m_wanderDir);
+            m_wanderDir = Vector3.Normalize(m_wanderDir);
 
             Debug.Log("DEFLECTED!");
         }
