@@ -99,7 +99,7 @@ public class InfectedSpewer : InfectedZombie
 		objA.GetComponent<WeaponSpew>().Target = m_attackingHuman;
 		// Per-shot damage spreads the per-second rate over the cooldown: 5 per second with a 2 s
 		// cooldown and scale 1 gives 10 per shot.
-		objA.GetComponent<WeaponSpew>().m_damage = this.DamagePerSecond * m_shotCooldown * InfectedEndlessStats.ScaleDps;
+		objA.GetComponent<WeaponSpew>().m_damage = this.DamagePerSecond * m_shotCooldown;
 		// The arc ends at the target's position at firing time, but WeaponSpew damages Target
 		// wherever it has moved.
 		objA.GetComponent<MoveArcToTarget>().toTarget = fromPos + toTarget;
