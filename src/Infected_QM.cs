@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class Infected_QM
@@ -13,7 +14,7 @@ public class Infected_QM
 		float longitude;
 		PlayerUser.GetLocation(out longitude, out latitude);
 		string prefix = text;
-		text = prefix + "," + latitude + "," + longitude;
+		text = prefix + "," + latitude.ToString(CultureInfo.InvariantCulture) + "," + longitude.ToString(CultureInfo.InvariantCulture);
 		Debug.Log("@@@ my room name: " + text);
 		return text;
 	}
@@ -38,9 +39,9 @@ public class Infected_QM
 		int infected = 0;
 		int.TryParse(array[3], out infected);
 		float latitude = 0f;
-		float.TryParse(array[4], out latitude);
+		float.TryParse(array[4], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude);
 		float longitude = 0f;
-		float.TryParse(array[5], out longitude);
+		float.TryParse(array[5], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude);
 		float myLatitude;
 		float myLongitude;
 		PlayerUser.GetLocation(out myLongitude, out myLatitude);
