@@ -262,6 +262,10 @@ public class InventoryManager : UIUnitListManagerBase, IUIButtonResponder
 				if (name != String.Empty)
 				{
 					var unitPrefab = SingletonResource<InfectedObjectCatalogue>.Instance.FindPrefab(name);
+					if (unitPrefab == null)
+					{
+						continue;
+					}
 					IPurchasable unitHuman = unitPrefab.GetComponent<HumanBase>();
 					if (unitHuman == null)
 					{
@@ -1126,7 +1130,7 @@ public class InventoryManager : UIUnitListManagerBase, IUIButtonResponder
 	
 	public void OnUpgrade()
 	{
-		HumanBase unitBase = GetHumanBaseFromButton(m_currentUnitButton);
+		HumanBase unitBase = m_currentUnitButton != null ? GetHumanBaseFromButton(m_currentUnitButton) : null;
 		if (unitBase && unitBase.IsUpgradeAvailable())
 		{
 			SingletonResource<UpgradePanelManager>.Instance.BringIn(unitBase);
