@@ -19,7 +19,7 @@ public class InventoryPanelSwitcher : MonoBehaviour, IUIButtonResponder
 	{
 		//ButtonID is the same thing an panelManager.ControlIndex, 
 		//so we can grab the current index from teh panelManager and use it.
-		int currentIndex = 0;
+		int currentIndex = -1;
 		if(panelManager.CurrentPanel != null)
 		{
 			currentIndex = panelManager.CurrentPanel.index;
