@@ -84,6 +84,7 @@ public class ItemSalePanel : Singleton<ItemSalePanel>
                 {
                     ms_lastOfferIdx = saleIdx;
                     saleItem = ms_saleItems[saleIdx];
+                    this.m_itemOffered = null;
                     GameObject go = SingletonResource<InfectedObjectCatalogue>.Instance.FindPrefab(saleItem.itemName);
                     if (go != null)
                     {
