@@ -13,7 +13,7 @@ public class JALVANEXTapjoy : AutoCreatedSingleton<JALVANEXTapjoy>
 
    public void Init( string applicationId, string secretKey, bool shouldInitVideo )
    {
-      Debug.EnableChannel( "JALVANEXStoreKit", true );
+      Debug.EnableChannel( "JALVANEXTapJoy", true );
       TapjoyAndroid.init( applicationId, secretKey, shouldInitVideo );
    }
    
