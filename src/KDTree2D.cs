@@ -180,7 +180,7 @@ public class KDTree2D<T>
 			if (childQuads != null)
 			{
 				float val = pos[m_node.m_split];
-				if (val > m_node.m_minval - tolerance)
+				if (val >= m_node.m_minval - tolerance)
 				{
 					childQuads[1].Find(list, pos, tolerance);
 				}
