@@ -47,6 +47,7 @@ public class Level_UnitSelection : MonoBehaviour {
 
 	public GameObject[] GetUnitList() {
 		List<GameObject> units = new List<GameObject>();
+		if( m_unitNames != null )
 		foreach( string unitName in m_unitNames ) {
 			GameObject unit = SingletonResource<InfectedObjectCatalogue>.Instance.FindPrefab(unitName);
 			if( unit != null )
