@@ -10,7 +10,7 @@ public class MPAttackDef_BurnVehicles : MPAttackDef
 	{
 		base.Activate();
 		List<GameObject> list = new List<GameObject>(GameObject.FindGameObjectsWithTag("HumanBlockade"));
-		for (int i = 0; i < Mathf.Min(this.m_numberOfVehicles, list.Count); i++)
+		for (int i = 0, count = Mathf.Min(this.m_numberOfVehicles, list.Count); i < count; i++)
 		{
 			int index = UnityEngine.Random.Range(0, list.Count);
 			GameObject gameObject = list[index];
