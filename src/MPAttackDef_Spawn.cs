@@ -18,7 +18,8 @@ public class MPAttackDef_Spawn : MPAttackDef
 	{
 		base.Activate();
 		List<GameObject> list = new List<GameObject>(GameObject.FindGameObjectsWithTag("Emitter"));
-		for (int i = 0; i < Mathf.Min(list.Count, this.m_numberToSpawn); i++)
+		int num = Mathf.Min(list.Count, this.m_numberToSpawn);
+		for (int i = 0; i < num; i++)
 		{
 			int index = UnityEngine.Random.Range(0, list.Count);
 			EmitCreeps component = list[index].GetComponent<EmitCreeps>();
