@@ -153,7 +153,11 @@ public class MPResults : MonoBehaviour
 				int j = 0;
 				for (; j < list.Count; j++)
 				{
-					if (list[j].unitRecords != null && list[j].unitRecords.numDeadVIPs > playerRecordIdx.unitRecords.numDeadVIPs)
+					if (list[j].unitRecords == null || playerRecordIdx.unitRecords == null)
+					{
+						continue;
+					}
+					if (list[j].unitRecords.numDeadVIPs > playerRecordIdx.unitRecords.numDeadVIPs)
 					{
 						break;
 					}
