@@ -160,7 +160,7 @@ public class MenuTutorialManager : MonoBehaviour, IUIButtonResponder
 
     public void PointAtTopPlayer()
     {
-        if (this.m_top10.Count > 1)
+        if (this.m_top10.Count > 0)
         {
             this.m_tutorial.PointAtObject(this.m_top10.GetItem(0).gameObject);
             this.m_tutorialFSM.Fsm.Event("NEXT_TUTORIAL");
