@@ -125,7 +125,8 @@ public class MissionTutorial : MonoBehaviour
 			return;
 
 		// move the position of the panel
-		transform.position = m_tutorials[m_tutorialIdx].m_windowPos;
+		if (m_tutorialIdx < m_tutorials.Length)
+			transform.position = m_tutorials[m_tutorialIdx].m_windowPos;
 		
 		string tutText = "";
 
@@ -234,7 +235,7 @@ public class MissionTutorial : MonoBehaviour
 		if (m_currLines != null && !m_bClosing)
 		{
 			// create more if needed for line reqs
-			if (m_lines.Count < m_currLines.Count)
+			while (m_lines.Count < m_currLines.Count)
 			{
 				var lineObj = Instantiate(m_lines[0].gameObject) as GameObject;
 				m_lines.Add(lineObj.GetComponent<LineRenderer>());
@@ -722,6 +723,7 @@ public class MissionTutorial : MonoBehaviour
 				{
 					CloseTutorial();
 					m_FSM.Fsm.Event("TAXI_SELECTED");
+					return;
 				}
 			}
 		}
