@@ -46,6 +46,7 @@ public class MktCatalogueDLC : MonoBehaviour
 			
 			JALVANEXFlurry.LogEventWithParameters("DLCError", dlcErrorData, false);
 			
+			Destroy(gameObject);
 			yield break;
 		}
 		
