@@ -22,7 +22,7 @@ public class MoveArcToTarget : MonoBehaviour {
         float pct = Mathf.Min(m_accumTime * m_speed / m_totalDist, 1f);
 
         Vector3 pos = Vector3.Lerp(startingPos, toTarget, pct);
-        pos.y = m_arcHeight * Mathf.Sin(Mathf.PI * pct);
+        pos.y += m_arcHeight * Mathf.Sin(Mathf.PI * pct);
         transform.position = pos;
 
         if (pct >= 1f)
