@@ -22,6 +22,8 @@ public class MusicControl : MonoBehaviour
 		// set up track list
 		for( int i = 0; i < m_music.Length; ++i )
 		{
+			if( !System.Array.Exists( m_music, c => c != null ) )
+				break;
 			int pick = Random.Range( 0, m_music.Length );
 			while( m_music[ pick ] == null )
 				pick = ( pick + 1 ) % m_music.Length;
@@ -98,6 +100,7 @@ public class MusicControl : MonoBehaviour
 				
 				enabled = false;
 			}
+			return;
 		}
 
 		if( !audio.isPlaying )
