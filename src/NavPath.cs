@@ -35,7 +35,7 @@ public class NavPath
 
     public void SetDest(Vector3 dest)
     {
-        if (dest == m_dest)
+        if (dest == m_dest && m_destPolyIdx >= 0)
         {
             return;
         }
