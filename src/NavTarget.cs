@@ -130,6 +130,7 @@ public class NavTarget : MonoBehaviour
         if (m_markerToken != null)
         {
             OverlapDB.Remove(m_markerToken);
+            m_markerToken = null;
         }
     }
 
