@@ -598,7 +598,7 @@ public class NetPlayer : Photon.MonoBehaviour
 				}
 			}
 		}
-		else if (!m_bLevelReady)
+		else if (!m_bLevelReady && GetPlayerFromPhotonPlayer(PhotonNetwork.player) != null && GetPlayerFromPhotonPlayer(PhotonNetwork.player).bLoaded)
 		{
 			// it is someone else's turn to be queen bitch.  Re-tell him that I'm loaded
 			photonView.RPC("AllNotifyLoaded", PhotonTargets.All);
