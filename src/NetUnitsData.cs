@@ -168,13 +168,13 @@ public class NetUnitsData : Photon.MonoBehaviour
         int count = units.Length;
 
         // count could exceed fixed array dimension, so play it safe
-        records.numUnits = Mathf.Min(records.numUnits + count, MAX_NET_UNITSPERPLAYER);
+        int writei = starti;
 
         UnitRecord[] unitRecs = records.recs;
 
         // NOTE: never *EVER* let one player put more than MAX_NET_UNITSPERPLAYER units, b/c *all* clients
         // will each have a fixed array of MAX_NET_UNITSPERPLAYER ... to cut back on malloc's
-        for (int iU = 0; iU < count && iU + starti < MAX_NET_UNITSPERPLAYER; ++iU)
+        for (int iU = 0; iU < count && writei < MAX_NET_UNITSPERPLAYER; ++iU)
         {
             GameObject unit = units[iU];
             UnitBase unitBase = unit.GetComponent<UnitBase>();
@@ -194,11 +194,14 @@ public class NetUnitsData : Photon.MonoBehaviour
 
                 Vector3 pos = unitBase.transform.position;
 
-                unitRecs[iU + starti].type = type;
-                unitRecs[iU + starti].iconID = iconId;
-                unitRecs[iU + starti].position = new Vector2(pos.x, pos.z);
+                unitRecs[writei].type = type;
+                unitRecs[writei].iconID = iconId;
+                unitRecs[writei].position = new Vector2(pos.x, pos.z);
+                ++writei;
             }
         }
+
+        records.numUnits = writei;
     }
 	
 	private void ClientSerializeOutView( PhotonStream stream, PhotonMessageInfo info )
