@@ -53,7 +53,9 @@ public class NewItemNotifyMgr : MonoBehaviour
 		Debug.Log("enabling notifier " + go.name);
 		go.SetActiveRecursively(true);
 		go.transform.localScale = new Vector3(1, 1, 1);
-		PulsateScale pulsate = go.AddComponent<PulsateScale>();
+		PulsateScale pulsate = go.GetComponent<PulsateScale>();
+		if(pulsate == null)
+			pulsate = go.AddComponent<PulsateScale>();
 	}
 	
 	/// <summary>
