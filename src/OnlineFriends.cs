@@ -130,7 +130,7 @@ public class OnlineFriends
 		
 		//compare stored friends with new friends, and add/remove friends if necessary
 		string friendsListRaw = PlayerPrefs.GetString( "friends_" + PlayerUser.Instance.PID );
-		string[] friendsList = friendsListRaw.Split( '|' );
+		string[] friendsList = friendsListRaw.Split( new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries );
 
 		//storing both the fbId and a bool telling us whether or not we've found that id yet
 		Dictionary< long, bool > storedFriendsDict = new Dictionary< long, bool >();
@@ -272,9 +272,9 @@ public class OnlineFriends
 		Friend friend;
 		
 		//check to see if it matters - friends ordering based on profile pic isn't in yet
-		int tries = UnityEngine.Random.Range( 0, ms_friends.Count - 1 );
+		int tries = UnityEngine.Random.Range( 0, ms_friends.Count );
 		friend = ms_friends[ tries ];
-		if( friend.m_fbID > 0 )
+		if( friend.m_fbID <= 0 )
 		{
 			for( tries = 0; tries < ms_friends.Count; ++tries )
 			{
