@@ -10,6 +10,8 @@ public class PauseHandler : MonoBehaviour {
 	
 	private static float m_storedTimeScale;
 	
+	private static bool m_bTimeScaleStored;
+	
 	private static int m_pauseCount;
 	
 	// Use this for initialization
@@ -29,6 +31,7 @@ public class PauseHandler : MonoBehaviour {
 			    || NetPlayer.LocalPlayer.m_bWaitingInterrupted  )
 			{
 				m_storedTimeScale = Time.timeScale;
+				m_bTimeScaleStored = true;
 				Time.timeScale = 0;
 				AudioManager.Instance.PauseType(AudioSourceExtras.eType.SFX);
 				AudioManager.Instance.PauseType(AudioSourceExtras.eType.MUSIC);
@@ -72,8 +75,9 @@ public class PauseHandler : MonoBehaviour {
 				AudioManager.Instance.ResumeType(AudioSourceExtras.eType.SFX);
 				AudioManager.Instance.ResumeType(AudioSourceExtras.eType.MUSIC);
 				
-				if ( PhotonNetwork.PeerState.Disconnected == PhotonNetwork.connectionState || Time.timeScale == 0 )
+				if ( m_bTimeScaleStored && ( PhotonNetwork.PeerState.Disconnected == PhotonNetwork.connectionState || Time.timeScale == 0 ) )
 					Time.timeScale = m_storedTimeScale;
+				m_bTimeScaleStored = false;
 			}
 		}
 	}
