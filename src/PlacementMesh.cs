@@ -33,7 +33,10 @@ public class PlacementMesh : MonoBehaviour
 		this.m_vipLayerMesh.name = "vipPlacementRender";
 		this.m_vipLayerMesh.layer = base.gameObject.layer;
 		MeshFilter meshFilter = this.m_vipLayerMesh.AddComponent<MeshFilter>();
-		meshFilter.sharedMesh = component.mesh;
+		if (component)
+		{
+			meshFilter.sharedMesh = component.mesh;
+		}
 		MeshRenderer meshRenderer = this.m_vipLayerMesh.AddComponent<MeshRenderer>();
 		meshRenderer.material = this.m_vipLayerBaseMat;
 		this.m_vipLayerMesh.transform.parent = base.transform;
