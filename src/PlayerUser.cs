@@ -935,6 +935,7 @@ public class PlayerUser : MonoBehaviour {
 							writer.Write(kvp.Key);
 							writer.Write(string.Empty);
 							writer.Write((int)0);
+							huckSum += "" + kvp.Key + "0";
 							continue;
 						}
 						
@@ -960,7 +961,8 @@ public class PlayerUser : MonoBehaviour {
 						Debug.LogWarning("WARN: extras key " + kvp.Key + " is null");
 						writer.Write(kvp.Key);
 						writer.Write(string.Empty);
-						writer.Write((byte)0);
+						writer.Write((int)0);
+						huckSum += "" + kvp.Key + "0";
 						continue;
 					}
 						
