@@ -72,6 +72,7 @@ public class SFXCountCap : MonoBehaviour
 
     public static GameObject TrySpawnSFX(GameObject prefab, Vector3 pos, Quaternion rot)
     {
+        InitLists();
         SFXCountCap capCmp = prefab.GetComponent<SFXCountCap>();
         if (capCmp != null && !ClaimSlot(capCmp.m_capGroup, null))
         {
@@ -88,6 +89,8 @@ public class SFXCountCap : MonoBehaviour
             }
             if (go != null)
             {
+                go.transform.position = pos;
+                go.transform.rotation = rot;
                 go.SetActiveRecursively(true);
                 return go;
             }
@@ -97,7 +100,10 @@ public class SFXCountCap : MonoBehaviour
             SFXCountCapMgr.ms_sfxCache.Add(prefab, new List<GameObject>());
         }
         go = UnityEngine.Object.Instantiate(prefab, pos, rot) as GameObject;
-        go.GetComponent<SFXCountCap>().m_myPrefab = prefab;
+        if (capCmp != null)
+        {
+            go.GetComponent<SFXCountCap>().m_myPrefab = prefab;
+        }
         return go;
     }
 
