@@ -282,7 +282,7 @@ public class SPResults : MonoBehaviour
 														true);
 			}
 		}
-		else if (currentDistrict != null || currentMission != null)
+		else if (currentDistrict != null && currentMission != null)
 		{
 			string fullMissionText = currentDistrict.m_districtFriendlyName;
 			fullMissionText += " " + currentMission.m_missionNumber;
@@ -712,8 +712,7 @@ public class SPResults : MonoBehaviour
 			m_oldLevel = m_newLevel;
 			
 			topLimit = PlayerUser_Level.GetExpForLevel(m_oldLevel+1);
-			topLimit -= PlayerUser_Level.GetExpForLevel(m_oldLevel);
-			m_nextLvlExp.Text = topLimit.ToString();
+			m_nextLvlExp.Text = (topLimit - PlayerUser_Level.GetExpForLevel(m_oldLevel)).ToString();
 			pct = (m_currExp - bottomLimit) / (topLimit - bottomLimit);
 			Debug.Log(pct);
 			m_expBar.Value = pct;
@@ -988,6 +987,7 @@ public class SPResults : MonoBehaviour
 		
 		HumanBase betterUnit = null;
 		bool betterBought = false;
+		int betterCount = 0;
 		
 		// One-stop infected checking
 		foreach (KeyValuePair<HumanBase, int> def in killingDefenses)
@@ -1014,14 +1014,16 @@ public class SPResults : MonoBehaviour
 						{
 							betterUnit = current;
 							betterBought = defBought;
+							betterCount = def.Value;
 						}
 					}
 					else if ((betterBought && !defBought)
 						|| (betterBought == defBought
-						&& killingDefenses[original] < def.Value))
+						&& betterCount < def.Value))
 					{
 						betterUnit = current;
 						betterBought = defBought;
+						betterCount = def.Value;
 					}
 				}
 			}
@@ -1065,8 +1067,10 @@ public class SPResults : MonoBehaviour
 			{
 				int random = UnityEngine.Random.Range(0, m_fallbackFailOffers.Length);
 				int finalPos = 0;
-				while (!m_fallbackFailOffers[finalPos].IsConsumable() && finalPos < m_fallbackFailOffers.Length)
+				while (finalPos < m_fallbackFailOffers.Length && !m_fallbackFailOffers[finalPos].IsConsumable())
 					finalPos += 1;
+				if (finalPos == m_fallbackFailOffers.Length)
+					random = 0;
 					
 				while (random > 0)
 				{
@@ -1118,7 +1122,7 @@ public class SPResults : MonoBehaviour
 		}
 		
 		int id = -1;
-		for (int i = 0; i < m_loseHintLinkedUnit.Length - 1; ++i)
+		for (int i = 0; i < m_loseHintLinkedUnit.Length; ++i)
 		{
 			if (m_loseHintLinkedUnit[i] != null && m_loseHintLinkedUnit[i] == betterUnit)
 			{
