@@ -51,7 +51,7 @@ public class ScaleInOut : MonoBehaviour
             }
             else if (m_timer < 0.0f || m_timer > m_scaleTime)
             {
-                float abstime = Mathf.Abs(m_timer / m_bounceTime);
+                float abstime = (m_timer < 0.0f) ? Mathf.Abs(m_timer / m_bounceTime) : (m_timer - m_scaleTime) / m_bounceTime;
                 scale = Mathf.Sin(abstime * Mathf.PI) * m_bounceAmount + 1.0f;
             }
             else
