@@ -118,7 +118,7 @@ public class ScheduleCreeps : Singleton<ScheduleCreeps>
             {
                 first = relTime;
             }
-            else if (relTime > last)
+            if (relTime > last)
             {
                 last = relTime;
             }
