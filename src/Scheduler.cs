@@ -138,6 +138,7 @@ public class Scheduler<T>
 	public Token CycleScheduleToken()
 	{
 		Token token = PopScheduleToken();
+		token.m_done = false;
 		AddToken(token);
 		return token;
 	}
