@@ -28,6 +28,7 @@ public class SelfDestruct : MonoBehaviour
             if (m_bHideOnly)
             {
                 renderer.enabled = false;
+                enabled = false;
             }
             else
             {
