@@ -105,6 +105,7 @@ public class StoreCustomizationManager : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		MktItemCatalogue.ms_marketChangedEvent -= m_myMktEvent;
 		m_buyAllObj = null;
 		m_itemPrefab = null;
 		m_hackyBuyAllButton = null;
