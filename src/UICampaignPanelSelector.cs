@@ -291,7 +291,7 @@ public class UICampaignPanelSelector : MonoBehaviour, IUIButtonResponder {
 
         if (mainPanelManager.TransitioningPanelCount == 0)
         {
-            if (mainPanelManager.CurrentPanel.index == 2)
+            if (mainPanelManager.CurrentPanel == null || mainPanelManager.CurrentPanel.index == 2)
             {
                 mainPanelManager.BringIn("_RootPanel");
             }
