@@ -19,6 +19,8 @@ public class UIHudDroppableIcon : MonoBehaviour
 
 	void OnDestroy()
 	{
+		if(m_info != null)
+			m_info.m_consumableChangeDelegate -= new InfectedObjectCatalogue.ObjectInfoBase.ConsumableChangeDelegate(UpdateConsumableCount);
 		m_item = null;
 		m_info = null;
 		m_consumableCountLabel = null;
