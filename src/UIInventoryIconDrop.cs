@@ -50,6 +50,8 @@ public class UIInventoryIconDrop : MonoBehaviour, IUIButtonResponder
 				}
 			}
 		}
+		if ( m_disableButtonWhenNoUnits != null )
+			m_disableButtonWhenNoUnits.controlIsEnabled = false;
 	}
 	
 	public bool IsFull()
