@@ -220,6 +220,8 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 	{
 		EvvolorTransaction getPlayer = gameObject.AddComponent<EvvolorTransaction>();
 		getPlayer.CallbackSuccess = GetPlayerResponse;
+		getPlayer.CallbackFailure = GetPlayerFailure;
+		m_playerDataPending = true;
 		getPlayer.Method = "infected.player.getPlayer";
 		getPlayer.SetParameter("playerId", PlayerUser.Instance.PID);
 
@@ -228,8 +230,14 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 		getPlayer.Call();		
 	}
 
+	private void GetPlayerFailure(EvvolorTransaction trans)
+	{
+		m_playerDataPending = false;
+	}
+
 	public void GetPlayerResponse(EvvolorTransaction trans)
 	{
+		m_playerDataPending = false;
 		EvvolorNode result = trans.ResponseData;
 		PlayerUser.Instance.PlayerData["infected"].SetValue(result["player"]["infected"].AsInt());
 		PlayerUser.Instance.PlayerData["carrying"].SetValue(result["player"]["carrying"].AsInt());
@@ -607,7 +615,7 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 			// cache this is someone won and we need to flesh it out
 			m_lastMPGameRecs = lastMPGameRec;
 			StopCoroutine("PostMP");
-			StartCoroutine(PostMP());
+			StartCoroutine("PostMP");
 		}
 	}
 
@@ -616,7 +624,9 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 		GetMyPlayerTransaction();
 		// Wait for the new data to come in
 	
-		yield return new WaitForSeconds(0.5f);
+		float giveUp = Time.time + 10f;
+		while(m_playerDataPending && Time.time < giveUp)
+			yield return null;
 		PlayerUser.RecentGameRec rec = PlayerUser.Instance.RecentGame;
 		if (rec != null)
 		{
@@ -1151,9 +1161,13 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 				m_challenges[i].icon = dot;
 				UIButton but = dot.GetComponent<UIButton>();
 				but.m_buttonId = i;
+				but.RemoveValueChangedDelegate(ChallengePressedDelegate);
 				but.AddValueChangedDelegate(ChallengePressedDelegate);
 				but.renderCamera = m_camera.camera;
 			}
+			
+			if(numChallenges == 0)
+				return;
 			
 			float dist = Mathf.Max(maxX - minX, maxZ - minZ);
 			total /= numChallenges;
@@ -1240,6 +1254,7 @@ public class UIMapManager : SingletonPhotonBehavior<UIMapManager>
 	
 	bool m_bOpponentsDirty = false;
 	bool m_bRequestedLevel;
+	bool m_playerDataPending;
 	Vector3 m_savedCameraTarget;
 	public long m_overrideID;
 
