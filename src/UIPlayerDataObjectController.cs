@@ -25,6 +25,7 @@ public class UIPlayerDataObjectController : MonoBehaviour
 		{
 			if (m_lastValue >= this.m_triggerValue)
 			{
+				OBJ.SetActiveRecursively(true);
 				continue;
 			}
 			OBJ.SetActiveRecursively(false);
