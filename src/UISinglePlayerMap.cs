@@ -22,6 +22,7 @@ public class UISinglePlayerMap : MonoBehaviour
     public GameObject cameraPointLight;
     public float lightFadeDuration;
     private float savedLightValue;
+    private bool lightValueSaved;
 
 	public GameObject CampaignPanel;
 
@@ -90,8 +91,12 @@ public class UISinglePlayerMap : MonoBehaviour
 
     public void TurnOffLight()
     {
-        savedLightValue = cameraPointLight.light.intensity;
-        StartCoroutine(LerpLightValue(savedLightValue, 0f));
+        if (!lightValueSaved)
+        {
+            savedLightValue = cameraPointLight.light.intensity;
+            lightValueSaved = true;
+        }
+        StartCoroutine(LerpLightValue(cameraPointLight.light.intensity, 0f));
     }
 
     public void TurnOnLight()
