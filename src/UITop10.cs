@@ -269,6 +269,7 @@ public class UITop10 : MonoBehaviour
 		SingletonPhotonBehavior<UIMapManager>.Instance.OverrideInfectorId(null);
 		StartCoroutine(WaitForNewGuy());
 		m_displayingAllTop10 = false;
+		m_displayingFriends = false;
 		
 		m_youRadioButton.Value = true;
 		m_timeSliderObj.SetActiveRecursively(true);
