@@ -690,6 +690,7 @@ public class UIZollarManager : MonoBehaviour, IUIButtonResponder
 			//Flurry
 			var paramMap = new Dictionary<string, string>();
 			paramMap.Add( "result", "failed" );
+			notYetPlayed = true;
 			Util_GameObject.FlurryEventWithParamsAndPlayerLevel( "AdColony_success", paramMap, false );
 			
 			Debug.Log( "[AC] Video failed to play for zone " + zone );	
