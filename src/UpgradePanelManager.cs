@@ -155,6 +155,9 @@ public class UpgradePanelManager : SingletonResource<UpgradePanelManager>, IUIBu
 		int nAttribute = PlayerUser.Instance.PlayerData["extra"]["upgunitattr"].AsInt();
 		m_lastUpgradeAttributeLabel.Text = ((InfectedObjectCatalogue.UnitInfo.eUpgradeAttributes)nAttribute).ToString();
 		
+		if(m_iconSprite != null)
+			GameObject.Destroy(m_iconSprite.gameObject);
+		
 		SpriteRoot iconSprite = IconManager.Instance.GetHumanBaseIcon(unit);
 		iconSprite.SetSize(m_finishedIconSprite.width, m_finishedIconSprite.height);	
 		iconSprite.transform.parent = m_finishedIconSprite.transform;
@@ -185,7 +188,7 @@ public class UpgradePanelManager : SingletonResource<UpgradePanelManager>, IUIBu
 			m_currentlyUpgradingLabel.Text = info.GetObjectDisplayName() + ", " + upgradingAttribute.ToString();
 			m_missionsLeftLabel.Text = attributeMissions.ToString();
 			
-			info = SingletonResource<InfectedObjectCatalogue>.Instance.GetUnitInfo(m_unit);
+			info = SingletonResource<InfectedObjectCatalogue>.Instance.GetUnitInfo(activeUnit);
 			m_upgradeNowButton.gameObject.SetActiveRecursively(true);
 			m_upgradePurchasable.m_ziomonds = info.GetUpgradeNowCost(upgradingAttribute);
 			m_upgradeNowButton.Text = m_upgradePurchasable.m_ziomonds.ToString();
