@@ -59,12 +59,14 @@ public class blockerSelectedController : MonoBehaviour {
 	public void BlockerSelected(){
 		blockerHighlightIcon.renderer.enabled=true;
 		blockerHighlightIcon.transform.Find("HL1").gameObject.renderer.enabled=true;
-		StartCoroutine(BlinkPlaceText());
+		StopCoroutine("BlinkPlaceText");
+		StartCoroutine("BlinkPlaceText");
 	}
 	
 	public void DeSelectBlocker(){
 		blockerHighlightIcon.renderer.enabled=false;
 		blockerHighlightIcon.transform.Find("HL1").gameObject.renderer.enabled=false;
+		StopCoroutine("BlinkPlaceText");
 		placeUnitText.Text="";
 	}
 	
