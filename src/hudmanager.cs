@@ -254,8 +254,8 @@ public class HUDManager : Photon.MonoBehaviour
 			radarBlip.transform.parent = transform;
 			radarBlip.transform.localPosition = WorldToHUDPosition(pos);
 			radarBlip.transform.localRotation = Quaternion.identity;
+			m_nextRadarBlipSfxTime = Time.time + 400.0f;
 		}
-		m_nextRadarBlipSfxTime = Time.time + 400.0f;
 	}
 
 	public static Vector3 WorldToHUDPosition(Vector3 pos)
@@ -380,8 +380,11 @@ public class HUDManager : Photon.MonoBehaviour
 		}
 	}
 	
+	int m_messageSerial;
+	
 	public void DisplayMessage(string msg, float timeToDisplay)
 	{
+		++m_messageSerial;
 		if (msg.Length > 0) {
 			m_HUDMPDisconnected.gameObject.active = true;
 			m_HUDMPDisconnected.Text = msg;
@@ -395,15 +398,18 @@ public class HUDManager : Photon.MonoBehaviour
 	
 	IEnumerator TurnOffMessage(float time)
 	{
+		int serial = m_messageSerial;
 		yield return new WaitForSeconds(time);
-		HUDManager.Hud.DisplayMessage("", 0.0f);
+		if (serial == m_messageSerial) {
+			HUDManager.Hud.DisplayMessage("", 0.0f);
+		}
 	}
 	
 	IEnumerator WaitForMPInterruptOver()
 	{
 		while (true) {
 			yield return 1;
-			if (NetPlayer.LocalPlayer != null && NetPlayer.LocalPlayer.m_bWaitingInterrupted) {
+			if (NetPlayer.LocalPlayer != null && !NetPlayer.LocalPlayer.m_bWaitingInterrupted) {
 				DisplayMessage("", 0);
 				m_bWaitingInterrupt = false;
 				break;
