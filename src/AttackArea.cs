@@ -107,7 +107,7 @@ public class AttackArea : MonoBehaviour
     public void RemoveAttacker(HumanBaseAttacker attacker)
     {
         m_attackers.Remove(attacker);
-        m_attackers.Remove(null);//remove if the item has been killed
+        m_attackers.RemoveAll(a => a == null);//remove if the item has been killed
 
         if (m_attackers.Count == 0)
             GameObject.Destroy(gameObject);
@@ -121,7 +121,7 @@ public class AttackArea : MonoBehaviour
         }
         else
         {
-            m_attackers.Remove(null);//remove if the item has been killed
+            m_attackers.RemoveAll(a => a == null);//remove if the item has been killed
 
             Vector3 mPos = transform.position;
             Vector3 dirToCenter = attacker.transform.position - mPos;
@@ -151,7 +151,7 @@ public class AttackArea : MonoBehaviour
 
     void AddInfected(InfectedBase inf)
     {
-        m_infected.Remove(null); //remove if the item has been killed
+        m_infected.RemoveAll(i => i == null); //remove if the item has been killed
         m_infected.Add(inf);
     }
 

@@ -53,7 +53,7 @@ public class HumanMeleeAttackArea : MonoBehaviour
     public InfectedBase GetTarget()
     {
         
-        m_duders.Remove(null);
+        m_duders.RemoveAll(d => d == null);
         InfectedBase theTarget = null;
         float maxDotProduct = -1f;
 

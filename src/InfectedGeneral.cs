@@ -17,7 +17,7 @@ public class InfectedGeneral : InfectedZombie
     private static void UpdateCurrentGlobalSpeedScale()
     {
         ms_currentGlobalSpeedScale = 1f;
-        ms_generals.Remove(null);
+        ms_generals.RemoveAll(g => g == null);
         foreach (InfectedGeneral general in ms_generals)
         {
             ms_currentGlobalSpeedScale = Mathf.Max(ms_currentGlobalSpeedScale, general.m_globalZombieSpeedScale);
@@ -87,7 +87,7 @@ public class InfectedGeneral : InfectedZombie
 
     public void UpdateMarchTargets()
     {
-        m_recruits.Remove(null);
+        m_recruits.RemoveAll(r => r == null);
         for (int i = 0; i < m_recruits.Count; ++i)
         {
             if (i == 0)

@@ -38,7 +38,7 @@ public class NavTargetAttackSpot : MonoBehaviour
         {
             return;
         }
-        m_overlaps.Remove(null);
+        m_overlaps.RemoveAll(o => o == null);
         m_overlaps.Add(other);
         SpotEnableCheck();
     }
@@ -56,7 +56,7 @@ public class NavTargetAttackSpot : MonoBehaviour
     public void SpotEnableCheck()
     {
         // Remove destroyed objects
-        m_overlaps.Remove(null);
+        m_overlaps.RemoveAll(o => o == null);
 
         bool shouldEnable = m_onNav && m_overlaps.Count == 0 && m_claimer == null;
 
