@@ -222,6 +222,9 @@ public class ChallengeTests : GameTest
 		Assert.Equal(3, ChallengeEditUi.Instance.m_spawns.Count);
 		Tap("saveButton");
 		Assert.Equal(saved, File.ReadAllBytes(ChallengeFile));
+		GameObject.Find("time1Button").GetComponent<UITextField>().Text = "";   // a cleared timer leaves the saved file as it was
+		Tap("saveButton");
+		Assert.Equal(saved, File.ReadAllBytes(ChallengeFile));
 	}
 
 	[Fact]
