@@ -79,14 +79,6 @@ public class GameInputUIBlocker : MonoBehaviour
 		this.m_cachedRect.xMin = 1E+07f;
 		this.m_cachedRect.yMax = -1E+07f;
 		this.m_cachedRect.yMin = 1E+07f;
-		if (this.m_camera == null && UIManager.instance != null)
-		{
-			this.m_camera = UIManager.instance.rayCamera;
-		}
-		if (this.m_camera == null)
-		{
-			this.m_camera = Camera.mainCamera;
-		}
 		for (int i = 0; i < 4; i++)
 		{
 			Vector3 vector = this.m_camera.WorldToScreenPoint(this.m_points[i]);
