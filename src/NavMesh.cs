@@ -283,12 +283,12 @@ public class NavMesh : Singleton<NavMesh>
 
     public Vector3 ToWorld(Vector3 a)
     {
-        return m_toNav.MultiplyPoint3x4(a);
+        return m_toWorld.MultiplyPoint3x4(a);
     }
 
     public Vector3 ToNav(Vector3 a)
     {
-        return m_toWorld.MultiplyPoint3x4(a);
+        return m_toNav.MultiplyPoint3x4(a);
     }
 
     public Vector2 ToTree(Vector3 a)
@@ -530,7 +530,7 @@ public class NavMesh : Singleton<NavMesh>
     public bool ColliderInside(BoxCollider collider)
     {
         Vector3 e = collider.size / 2;
-        Vector3 cpos = collider.gameObject.transform.TransformPoint(collider.center);
+        Vector3 cpos = ToNav(collider.gameObject.transform.TransformPoint(collider.center));
 
 		int cidx = FindMeshPoly(cpos);
 		if (cidx < 0)			
@@ -550,8 +550,8 @@ public class NavMesh : Singleton<NavMesh>
                 if (!me.Wall)
                     continue;
 
-                Vector3 localNormal = collider.gameObject.transform.InverseTransformDirection(me.m_edgeDir);
-                Vector3 localMid = collider.gameObject.transform.InverseTransformPoint(me.m_mid);
+                Vector3 localNormal = collider.gameObject.transform.InverseTransformDirection(transform.TransformDirection(me.m_edgeDir));
+                Vector3 localMid = collider.gameObject.transform.InverseTransformPoint(ToWorld(me.m_mid));
                 Vector3 dtr = localMid - collider.center;
 
                 if (Mathf.Abs(dtr.x) > e.x + me.m_len / 2.0f * Math.Abs(localNormal.x))

@@ -236,6 +236,19 @@ public class LevelTests : GameTest
 		Assert.Equal(1f, path.GetDir(new Vector3(30, 0, 10)).z, 2);    // in sight: straight
 		Assert.False(path.PathComplete(new Vector3(30, 0, 10), 0.5f));
 		Assert.True(path.PathComplete(new Vector3(30, 0, 34.8f), 0.5f));
+
+		GameObject moved = new GameObject("moved nav");                 // the same mesh, set 100 along x
+		moved.transform.position = new Vector3(100, 0, 0);
+		NavMesh far = moved.AddComponent<NavMesh>();
+		LevelScene.FillNavMesh(far);
+		Frames(1);
+		Assert.Equal(new Vector3(140, 0, 10), far.ClosestOnMesh(new Vector3(145, 0, 10)));
+		GameObject box = new GameObject("box");
+		box.transform.position = new Vector3(110, 0, 10);
+		BoxCollider boxCollider = box.AddComponent<BoxCollider>();
+		Assert.True(far.ColliderInside(boxCollider));
+		box.transform.position = new Vector3(100.2f, 0, 10);            // over the wall at the mesh's edge
+		Assert.False(far.ColliderInside(boxCollider));
 	}
 
 	[Fact]
