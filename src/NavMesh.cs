@@ -166,6 +166,16 @@ public class NavMesh : Singleton<NavMesh>
         }
     }
 
+    void OnDisable()
+    {
+        // deactivating the object stops the build, so Rebuild starts it over
+        if (m_bBuildingPolys && !gameObject.active)
+        {
+            m_bBuildingPolys = false;
+            _m_polyList = null;
+        }
+    }
+
     void Update()
     {
         UpdateScheduler();
