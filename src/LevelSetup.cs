@@ -508,12 +508,12 @@ public class LevelSetup : Photon.MonoBehaviour {
 
 	public virtual void LoseGame() {
 		if(PhotonNetwork.connectionState == ConnectionState.Disconnected) {
-			Destroy(FindObjectOfType(typeof(HumanPlacement)) as GameObject);
+			Destroy((FindObjectOfType(typeof(HumanPlacement)) as HumanPlacement).gameObject);
 
 			KillWorld();
 		} else {
 			NetPlayer.LocalPlayer.LocalNotifyLost();
-			Destroy(FindObjectOfType(typeof(HumanPlacement)) as GameObject);
+			Destroy((FindObjectOfType(typeof(HumanPlacement)) as HumanPlacement).gameObject);
 		}
 		GameOver = true;
 	}

@@ -368,6 +368,7 @@ public class PlayTests : GameTest
 		Frames(2);
 		Assert.False(play.Scene.Level.GameWon);
 		Assert.Equal("Loser", play.Results.m_panels.CurrentPanel.name);
+		Assert.False(play.Scene.Placement);                              // no more placing once lost
 		Assert.Same(play.Scene.HumanTypes[0].GetComponent<HumanBase>(), play.Results.m_failOffers.GetComponent<UIBuyItem>().GetItem());
 		Assert.Equal(zollars, PlayerUser.Instance.PlayerData["zollars"].AsInt());
 		Assert.False(UISinglePlayerMission.GetCurrentMission().IsMissionCompleted());
