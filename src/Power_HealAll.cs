@@ -26,9 +26,8 @@ public class Power_HealAll : Power_Base
 			HumanBase human = go.GetComponent<HumanBase>();
 			if(human != null)
 			{
-				// The amount is a share of current health: at 0.5, a human at 40 health gains 20,
-				// so badly hurt units gain the least.
-				human.Heal (  human.m_currHealth * m_healByPercent );
+				// The amount is a share of full health: at 0.5, a human of 100 health gains 50.
+				human.Heal (  human.m_Health * m_healByPercent );
 			}
 		}
 		

@@ -39,7 +39,7 @@ public class PlayTests : GameTest
 			Ui.Tap(play.BuyButton);
 			Assert.Null(play.Scene.Level.m_currInstabuy);
 			Assert.Equal(use <= 3 ? 1000 : 900, PlayerUser.Instance.PlayerData["zollars"].AsInt());
-			if (use == 1) Assert.Equal(30f, vip.m_currHealth);    // healed by half its health now
+			if (use == 1) Assert.Equal(20f + vip.m_Health * 0.5f, vip.m_currHealth);    // healed by half its full health
 			Frames(2);
 			Assert.Null(msgs.CurrentPanel);
 		}
