@@ -66,7 +66,7 @@ public class OverlapDatabase<T> where T : OverlapDatabase<T>.OverlapDBQuery {
 
 	public void Move(Token token, Vector2 pos) {
 		ODToken t = (ODToken)token;
-		if(m_set[t] != null) {
+		if(m_set.ContainsKey(t)) {
 			float d = t.m_item.Bloat;
 			Vector2 extent = new Vector2(d, d) * 2;
 		
@@ -87,10 +87,9 @@ public class OverlapDatabase<T> where T : OverlapDatabase<T>.OverlapDBQuery {
 	
 	public void Remove(Token token) {
 		ODToken t = (ODToken)token;
-		if(m_set[t] != null) {
-			// The key stays with a null value, so later Move or Remove calls on this token do
-			// nothing.
-			m_set[t] = null;
+		// The key goes, so the set doesn't grow and later Move or Remove calls on this token do
+		// nothing.
+		if(m_set.Remove(t)) {
 			m_grid.Remove(t.m_region);
 		}
 	}
