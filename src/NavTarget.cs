@@ -112,7 +112,7 @@ public class NavTarget : MonoBehaviour
                     foreach (NavTargetAttackSpot spot in m_attackSpots)
                     {
                         spot.gameObject.transform.position = pos + spot.Offset;
-                        spot.m_onNav = navMesh.FindMeshPoly(navMesh.ToNav(spot.gameObject.transform.position)) >= 0;
+                        spot.m_onNav = navMesh.OnMeshPoly(spot.gameObject.transform.position);
                     }
                 }
             }
