@@ -113,8 +113,6 @@ public class OverlapDatabase<T> where T : OverlapDatabase<T>.OverlapDBQuery {
 
 			foreach(KeyValuePair<ODToken,ODToken> kvp in m_set) {
 				ODToken a = kvp.Key;
-				if(kvp.Value == null)
-					continue;
 				Region<ODToken> theReg = a.m_region;
 
 				if(a.m_frameCount < Time.frameCount - a.m_prio) {
